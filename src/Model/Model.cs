@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Collections.ObjectModel;
-using MAMP.Enums;
 using MAMP;
-using MAMP.ViewModel.ViewData;
 
 namespace MAMP.Model
 {

@@ -1,3 +1,5 @@
+using MAMP.Utility;
+
 namespace MAMP.Model
 {
     /// <summary>

@@ -1,4 +1,4 @@
-namespace BRIDATIA.Model
+namespace MAMP.Model
 {
     /// <summary>
     /// Every text field may be null; callers must handle unset values.

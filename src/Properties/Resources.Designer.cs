@@ -1,4 +1,4 @@
-namespace BRIDATIA.Properties {
+namespace MAMP.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -26,7 +26,7 @@ namespace BRIDATIA.Properties {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("BRIDATIA.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("MAMP.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -503,9 +503,9 @@ namespace BRIDATIA.Properties {
             }
         }
         
-        public static string ControlPanel_QuitBRIDATIA {
+        public static string ControlPanel_QuitMAMP {
             get {
-                return ResourceManager.GetString("ControlPanel_QuitBRIDATIA", resourceCulture);
+                return ResourceManager.GetString("ControlPanel_QuitMAMP", resourceCulture);
             }
         }
         
@@ -641,201 +641,201 @@ namespace BRIDATIA.Properties {
             }
         }
         
-        public static string BRIDATIA {
+        public static string MAMP {
             get {
-                return ResourceManager.GetString("BRIDATIA", resourceCulture);
+                return ResourceManager.GetString("MAMP", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cancel {
+        public static string MAMP_Cancel {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cancel", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cancel", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Archiving {
+        public static string MAMP_Cloud_Archiving {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Archiving", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Archiving", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_BackingUp {
+        public static string MAMP_Cloud_BackingUp {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_BackingUp", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_BackingUp", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Checking {
+        public static string MAMP_Cloud_Checking {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Checking", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Checking", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Cleanup {
+        public static string MAMP_Cloud_Cleanup {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Cleanup", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Cleanup", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Copying {
+        public static string MAMP_Cloud_Copying {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Copying", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Copying", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_DeletingCloud {
+        public static string MAMP_Cloud_DeletingCloud {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_DeletingCloud", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_DeletingCloud", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_DeletingOld {
+        public static string MAMP_Cloud_DeletingOld {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_DeletingOld", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_DeletingOld", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_DeletingTemp {
+        public static string MAMP_Cloud_DeletingTemp {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_DeletingTemp", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_DeletingTemp", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Downloading {
+        public static string MAMP_Cloud_Downloading {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Downloading", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Downloading", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Expired {
+        public static string MAMP_Cloud_Expired {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Expired", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Expired", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Importing {
+        public static string MAMP_Cloud_Importing {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Importing", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Importing", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Importing_Settings {
+        public static string MAMP_Cloud_Importing_Settings {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Importing_Settings", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Importing_Settings", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_NoInternet {
+        public static string MAMP_Cloud_NoInternet {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_NoInternet", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_NoInternet", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Trial {
+        public static string MAMP_Cloud_Trial {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Trial", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Trial", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Unpacking {
+        public static string MAMP_Cloud_Unpacking {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Unpacking", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Unpacking", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Cloud_Uploading {
+        public static string MAMP_Cloud_Uploading {
             get {
-                return ResourceManager.GetString("BRIDATIA_Cloud_Uploading", resourceCulture);
+                return ResourceManager.GetString("MAMP_Cloud_Uploading", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_CloudDelete {
+        public static string MAMP_CloudDelete {
             get {
-                return ResourceManager.GetString("BRIDATIA_CloudDelete", resourceCulture);
+                return ResourceManager.GetString("MAMP_CloudDelete", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_CloudDeleteCaption {
+        public static string MAMP_CloudDeleteCaption {
             get {
-                return ResourceManager.GetString("BRIDATIA_CloudDeleteCaption", resourceCulture);
+                return ResourceManager.GetString("MAMP_CloudDeleteCaption", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Configuration {
+        public static string MAMP_Configuration {
             get {
-                return ResourceManager.GetString("BRIDATIA_Configuration", resourceCulture);
+                return ResourceManager.GetString("MAMP_Configuration", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_ConfigureError {
+        public static string MAMP_ConfigureError {
             get {
-                return ResourceManager.GetString("BRIDATIA_ConfigureError", resourceCulture);
+                return ResourceManager.GetString("MAMP_ConfigureError", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_DoIt {
+        public static string MAMP_DoIt {
             get {
-                return ResourceManager.GetString("BRIDATIA_DoIt", resourceCulture);
+                return ResourceManager.GetString("MAMP_DoIt", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Done {
+        public static string MAMP_Done {
             get {
-                return ResourceManager.GetString("BRIDATIA_Done", resourceCulture);
+                return ResourceManager.GetString("MAMP_Done", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_ErrorStart {
+        public static string MAMP_ErrorStart {
             get {
-                return ResourceManager.GetString("BRIDATIA_ErrorStart", resourceCulture);
+                return ResourceManager.GetString("MAMP_ErrorStart", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_OK {
+        public static string MAMP_OK {
             get {
-                return ResourceManager.GetString("BRIDATIA_OK", resourceCulture);
+                return ResourceManager.GetString("MAMP_OK", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_PortUsed {
+        public static string MAMP_PortUsed {
             get {
-                return ResourceManager.GetString("BRIDATIA_PortUsed", resourceCulture);
+                return ResourceManager.GetString("MAMP_PortUsed", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_PortUsed_Caption {
+        public static string MAMP_PortUsed_Caption {
             get {
-                return ResourceManager.GetString("BRIDATIA_PortUsed_Caption", resourceCulture);
+                return ResourceManager.GetString("MAMP_PortUsed_Caption", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_StartLaunchBRIDATIA {
+        public static string MAMP_StartLaunchMAMP {
             get {
-                return ResourceManager.GetString("BRIDATIA_StartLaunchBRIDATIA", resourceCulture);
+                return ResourceManager.GetString("MAMP_StartLaunchMAMP", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_StartLaunchMAMPPRO {
+        public static string MAMP_StartLaunchMAMPPRO {
             get {
-                return ResourceManager.GetString("BRIDATIA_StartLaunchMAMPPRO", resourceCulture);
+                return ResourceManager.GetString("MAMP_StartLaunchMAMPPRO", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_StartLaunchMessage {
+        public static string MAMP_StartLaunchMessage {
             get {
-                return ResourceManager.GetString("BRIDATIA_StartLaunchMessage", resourceCulture);
+                return ResourceManager.GetString("MAMP_StartLaunchMessage", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Title {
+        public static string MAMP_Title {
             get {
-                return ResourceManager.GetString("BRIDATIA_Title", resourceCulture);
+                return ResourceManager.GetString("MAMP_Title", resourceCulture);
             }
         }
         
-        public static string BRIDATIA_Warning {
+        public static string MAMP_Warning {
             get {
-                return ResourceManager.GetString("BRIDATIA_Warning", resourceCulture);
+                return ResourceManager.GetString("MAMP_Warning", resourceCulture);
             }
         }
         
@@ -989,9 +989,9 @@ namespace BRIDATIA.Properties {
             }
         }
         
-        public static string Preferences_ApacheMySQLDefaultBRIDATIAPorts {
+        public static string Preferences_ApacheMySQLDefaultMAMPPorts {
             get {
-                return ResourceManager.GetString("Preferences_ApacheMySQLDefaultBRIDATIAPorts", resourceCulture);
+                return ResourceManager.GetString("Preferences_ApacheMySQLDefaultMAMPPorts", resourceCulture);
             }
         }
         
@@ -1007,9 +1007,9 @@ namespace BRIDATIA.Properties {
             }
         }
         
-        public static string Preferences_CheckBRIDATIAPro {
+        public static string Preferences_CheckMAMPPro {
             get {
-                return ResourceManager.GetString("Preferences_CheckBRIDATIAPro", resourceCulture);
+                return ResourceManager.GetString("Preferences_CheckMAMPPro", resourceCulture);
             }
         }
         
@@ -1169,15 +1169,15 @@ namespace BRIDATIA.Properties {
             }
         }
         
-        public static string Preferences_WhenStartingBRIDATIA {
+        public static string Preferences_WhenStartingMAMP {
             get {
-                return ResourceManager.GetString("Preferences_WhenStartingBRIDATIA", resourceCulture);
+                return ResourceManager.GetString("Preferences_WhenStartingMAMP", resourceCulture);
             }
         }
         
-        public static string Preferences_WhenStoppingBRIDATIA {
+        public static string Preferences_WhenStoppingMAMP {
             get {
-                return ResourceManager.GetString("Preferences_WhenStoppingBRIDATIA", resourceCulture);
+                return ResourceManager.GetString("Preferences_WhenStoppingMAMP", resourceCulture);
             }
         }
         

@@ -1,0 +1,9 @@
+namespace MAMP.Model
+{
+    public enum CloudDisplayType
+    {
+        Disabled,
+        Enabled,
+        Registration
+    }
+}

@@ -1,0 +1,9 @@
+namespace MAMP.Model
+{
+    public enum MySQLToolsCommandEnum
+    {
+        verify,
+        repair,
+        update
+    }
+}
