@@ -869,9 +869,9 @@ namespace MAMP.Properties {
             }
         }
         
-        public static string Menu_UpgradeBridatiaToBridatiaPro {
+        public static string Menu_UpgradeMampToMampPro {
             get {
-                return ResourceManager.GetString("Menu_UpgradeBridatiaToBridatiaPro", resourceCulture);
+                return ResourceManager.GetString("Menu_UpgradeMampToMampPro", resourceCulture);
             }
         }
         

@@ -73,7 +73,7 @@ namespace MAMP.Windows
                 if (filetext.Length < 16 || filetext.Length > 32)
                 {
                     //error
-                    MessageBox.Show(Resources.Encryption_AtLeast16Description, Resources.title_LoadFile, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(MAMP.Properties.Resources.Encryption_AtLeast16Description, MAMP.Properties.Resources.title_LoadFile, MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 

@@ -518,6 +518,7 @@ namespace MAMP.Windows
             }
 
             CheckVisualCPPRuntimes();
+            workerCheckMAMPPROServices.RunWorkerAsync();
 
             // Init banner data
             InitilizeBannerData();
@@ -551,7 +552,7 @@ namespace MAMP.Windows
             catch (Exception exc)
             {
                 gj.Add2Log("E", "Error in fetching MySQL bin version.");
-                gj.Add2Log("E", MAMPLib.Utility.FileManager.GetAllMessagesFromExceptionAndInnerExceptionAsString(exc));
+                gj.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerExceptionAsString(exc));
             }
             //fetch from data files
             return GetPROMySQLVersionAsTextDataFiles();
@@ -828,7 +829,7 @@ namespace MAMP.Windows
 
 
             string phpinidir = parse.GetPHPIniDirFromConf();
-            string cachedir = parse.GetCacheversion();
+            string cachedir = parse.GetCacheversion().ToString();
             // For send to preferences
             data.apacheport = apacheport;
             data.mysqlport = mysqlport;
@@ -1359,17 +1360,13 @@ namespace MAMP.Windows
             // Create new thread for checking and manging Cloud data updating
             threadCloud = new Thread(async () =>
             {
-                // The loop ends for good if the parser is not ready or initialization has not
-                // finished when the thread first runs. It is not retried later.
+                // The loop waits until the parser is ready and initialization has finished.
                 while (true)
                 {
-                    if (ParserConfiguration == null)
+                    if (ParserConfiguration == null || !FinishedInitialization)
                     {
-                        return;
-                    }
-                    if (!FinishedInitialization)
-                    {
-                        return;
+                        Thread.Sleep(1000);
+                        continue;
                     }
                     try
                     {

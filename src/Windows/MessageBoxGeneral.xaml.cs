@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
-using static MAMP.Windows.MainWindow;
+using static MAMP.Windows.ControlPanel;
 using static MAMP.Utility.Constants;
 using Newtonsoft.Json;
 

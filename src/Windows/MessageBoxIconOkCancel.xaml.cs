@@ -3,7 +3,7 @@ using MAMP.Utility;
 using System.Windows;
 using System.Windows.Controls;
 using static MAMP.Utility.Constants;
-using static MAMP.Windows.MainWindow;
+using static MAMP.Windows.ControlPanel;
 
 namespace MAMP.Windows
 {

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using static MAMP.Utility.Constants;
-using static MAMP.Windows.MainWindow;
+using static MAMP.Windows.ControlPanel;
 
 namespace MAMP.Windows
 {

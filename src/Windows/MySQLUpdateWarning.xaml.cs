@@ -1,7 +1,6 @@
 using MAMP.Model;
 using MAMP.Properties;
 using MAMP.Utility;
-using MAMP.Windows.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Text;
