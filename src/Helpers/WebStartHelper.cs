@@ -17,7 +17,7 @@ namespace MAMP.Helpers
 
         public WebStartHelper() 
         {
-            filename = MAMPLib.Settings.Settings.GetBaseMampPath() + @"bin\mamp\index.php";
+            filename = Settings.GetBaseMampPath() + @"bin\mamp\index.php";
         }
 
         public string FixLinkToMampWebLink(string url, IWebServer webServer, MAMPSettings data)

@@ -413,6 +413,21 @@ namespace MAMP.Utility
         }
 
 
+        /// <summary>
+        /// Ends the process and every process it started. An id that names no running process,
+        /// such as the -1 of a missing pid file, is ignored.
+        /// </summary>
+        public static void KillProcessAndChildren(int pid)
+        {
+            try
+            {
+                Process.GetProcessById(pid).Kill(true);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         public static bool OpenDocumentOnSystem(string page)
         {
             try

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Threading;
 using MAMP.Interfaces;
-using Settings = MAMPLib.Utility.Settings;
 
 namespace MAMP.Utility;
 
@@ -16,10 +15,6 @@ public class ProccessStartManager
 
     private ServiceHelper.HandleRequest request;
     public ServiceHelper.HandleRequest finishedrequest;
-    /// <summary>
-    /// Static and never assigned in this class, so worker errors reach a handler only if something
-    /// outside sets it. The constructors store their handler in simpleExceptionHandler instead.
-    /// </summary>
     public static ServiceHelper.HandleErrorRequest exceptionHandler;
 
     private readonly BackgroundWorker workerServicesStart;
@@ -90,9 +85,9 @@ public class ProccessStartManager
 
     private void workerServicesStart_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-        if (e.Result is Exception && exceptionHandler != null)
+        if (e.Result is Exception && simpleExceptionHandler != null)
         {
-            exceptionHandler((Exception)e.Result);
+            simpleExceptionHandler((Exception)e.Result);
         }
     }
 
@@ -366,6 +361,7 @@ public class ProccessStartManager
         {
             finishedrequest();
         }
+        continuehandler?.Invoke();
     }
 
     //lastresort! Only to shutdown MAMP if MAMP does not want to shutdown

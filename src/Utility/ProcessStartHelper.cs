@@ -371,7 +371,7 @@ namespace MAMP.Utility
         /// Starts a hidden process and returns its id without waiting. A null workingDirectory
         /// keeps the default.
         /// </summary>
-        public static int DoShellExecuteCommandProcessIDBlockUI(string pathMamp, string filename, string arguments, string workingDirectory)
+        public static int DoShellExecuteCommandProcessIDBlockUI(string pathMamp, string filename, string arguments, string workingDirectory = null)
         {
             ProcessStartInfo procInfo = new ProcessStartInfo()
             {
