@@ -1,0 +1,233 @@
+using MAMP.Interfaces;
+using MAMP.Utility;
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Versioning;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace MAMP.Tests
+{
+    /// <summary>
+    /// Start, stop and status of the servers, the port check and the start page. Shell scripts
+    /// under the install's program names (spelled as the code spells them) stand in for the
+    /// servers: each records its arguments in "name.args", writes its pid file and goes on as a
+    /// sleeping process under the server's process name.
+    /// </summary>
+    [SupportedOSPlatform("linux")]
+    public class ServerTests
+    {
+        private const string PhpCgi = "bin\\php\\php8.2.0\\php-cgi.exe";
+        private const string Nginx = "bin\\nginx\\nginx.exe";
+        private const string Mysqld = "\\bin\\mysql\\bin\\mysqld.exe";
+        private const string Mysqladmin = "\\bin\\mysql\\bin\\mysqladmin.exe";
+        private static readonly string ApachePid = Install.PathOf(Constants.apacheprocesspidpath);
+        private static readonly string NginxPid = Install.PathOf(Constants.NginxProcessPidPath);
+        private static readonly string MysqlPid = Install.PathOf(Constants.mysqlprocesspidpath + "mysqld.pid");
+
+        public ServerTests()
+        {
+            Install.Reset();
+            foreach (var pid in new[] { ApachePid, NginxPid, MysqlPid })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(pid));
+                File.Delete(pid);
+            }
+        }
+
+        /// <summary>
+        /// A link to sleep under a process name; name may lie in a sub-folder of standin/.
+        /// </summary>
+        private static string Named(string name)
+        {
+            string link = Install.PathOf("standin/" + name);
+            Directory.CreateDirectory(Path.GetDirectoryName(link));
+            if (!File.Exists(link))
+            {
+                File.CreateSymbolicLink(link, "/bin/sleep");
+            }
+            return link;
+        }
+
+        private static void StandIn(string installName, string body)
+        {
+            string path = Install.Base + installName;
+            File.WriteAllText(path, "#!/bin/sh\nprintf '%s\\n' \"$*\" > \"$0.args\"\n" + body + "\n");
+            File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        }
+
+        private static string Args(string installName) => File.ReadAllText(Install.Base + installName + ".args").Trim();
+
+        private static bool Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 50 && !condition(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        private static bool MySqlRunning() => ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, null);
+
+        [Fact]
+        public void StartRunsNginxPhpAndMySqlAndStopEndsThemThenCallsBack()
+        {
+            Directory.CreateDirectory(Install.Base + "bin\\nginx\\");
+            StandIn(PhpCgi, "exec '" + Named("php-cgi") + "' 60");
+            StandIn(Nginx, "case \"$*\" in *'-s stop'*) kill $(cat '" + NginxPid + "'); exit;; esac\necho $$ > '" + NginxPid + "'\nexec '" + Named("nginx") + "' 60");
+            StandIn(Mysqld, "echo $$ > '" + MysqlPid + "'\nexec '" + Named("mysqld") + "' 60");
+            StandIn(Mysqladmin, "kill $(cat '" + MysqlPid + "')");
+
+            // The web server as WindowBase.ChooseWebServer builds it for Nginx.
+            Parser parser = new Parser(Install.Base + Constants.apacheconfpath, Install.Base + Constants.mysqlconfpath);
+            string phpIni = FileManager.ClearExcessBackSlashes(Install.Base + Constants.mainconfPath + parser.GetPHPversion() + "\\php.ini");
+            IWebServer web = new NginxWebServer("127.0.0.1", parser.getNginxListenPort(), 9100, parser.GetPHPversion(), phpIni);
+
+            using var started = new ManualResetEventSlim();
+            Exception failure = null;
+            new ProccessStartManager(started.Set, e => failure = e).StartProcesses(web);
+            Assert.True(started.Wait(10000));
+            Assert.True(Until(() => web.IsRunning() && MySqlRunning()));
+            Assert.Equal("-b 127.0.0.1:9100 -c " + phpIni, Args(PhpCgi));
+            Assert.Equal("-c " + FileManager.ChangeBackSlashToSlash(Install.Base + "conf/nginx/nginx.conf"), Args(Nginx));
+            Assert.Equal("--defaults-file=" + Install.Base + "conf\\mysql\\my.ini", Args(Mysqld));
+
+            using var stopped = new ManualResetEventSlim();
+            new ProccessStartManager(() => { }, 3307, null).StopProcesses(stopped.Set, web);
+            Assert.True(stopped.Wait(30000));
+            Assert.Equal("-s stop -c " + FileManager.ChangeBackSlashToSlash(Install.Base + "conf/nginx/nginx.conf"), Args(Nginx));
+            Assert.Equal(string.Format(Settings.ReadAppSetting("StopMysqlCommand"), 3307), Args(Mysqladmin));
+            Assert.True(Until(() => !web.IsRunning()));
+            Assert.False(MySqlRunning());
+            Assert.Null(failure);
+        }
+
+        [Fact]
+        public void ApacheRunsByItsPidFileAndStopEndsItThenCallsBack()
+        {
+            Process httpd = Process.Start(Named("httpd"), "60");
+            IWebServer apache = new ApacheWebServer(8888);
+            Assert.False(apache.IsRunning());
+            File.WriteAllText(ApachePid, httpd.Id + "\r\n");
+            Assert.True(apache.IsRunning());
+
+            using var stopped = new ManualResetEventSlim();
+            new ProccessStartManager(() => { }, 3307, null).StopProcesses(stopped.Set, apache);
+            Assert.True(stopped.Wait(15000));
+            Assert.True(httpd.WaitForExit(5000));
+            Assert.False(apache.IsRunning());
+        }
+
+        [Fact]
+        public void PortCheckReportsATakenWebServerPortAndPassesFreeOnes()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            string failedApp = null;
+            bool ok = false;
+            NetworkHelper.HandleError failed = (app, p) => failedApp = app + ":" + p;
+
+            new CheckAllPorts(() => ok = true, failed, port, port + 1, Constants.nginx_app).StartBasicCheckingPorts();
+            Assert.Equal(Constants.nginx_app + ":" + port, failedApp);
+            Assert.False(ok);
+
+            listener.Stop();
+            failedApp = null;
+            new CheckAllPorts(() => ok = true, failed, port, port + 1, Constants.nginx_app).StartBasicCheckingPorts();
+            Assert.True(ok);
+            Assert.Null(failedApp);
+        }
+
+        [Fact]
+        public void StartPageIsTheWebServerPortWithTheStartPageSettingAndLanguage()
+        {
+            var culture = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
+            try
+            {
+                // ControlPanel.OpenWebStartPage's address.
+                IWebServer web = new ApacheWebServer(8888);
+                string url = Settings.StartPageUpdateUrl("http://localhost" + ":" + web.GetPort() + Settings.ReadAppSetting("StartPageForMAMP"));
+                Assert.Equal("http://localhost:8888/MAMP/?language=de", url);
+            }
+            finally
+            {
+                CultureInfo.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
+        public void OlderApacheConfigurationIsBackedUpAndGetsThePhpModuleForApache24()
+        {
+            string conf = Install.PathOf(Constants.apacheconfpath);
+            File.WriteAllText(conf, File.ReadAllText(conf).Replace("apache2_4.dll", "apache2_2.dll"));
+            var update = new UpdateConfigurations(new Logger.LoggerToFile(Constants.mampFreeLogFile));
+            Assert.False(update.IsApache24Configuration());
+
+            update.CreateNewApache24Configuration();
+            Assert.True(update.IsApache24Configuration());
+            Assert.Contains("LoadModule php_module \"" + Install.Base + "bin\\php\\php8.2.0\\php8apache2_4.dll\"", Install.Read(Constants.apacheconfpath));
+            Assert.Single(Directory.GetFiles(Install.PathOf("conf/apache"), "httpd-*.conf"));
+        }
+
+        [Fact]
+        public void WithoutANumberInItsPidFileNoServerCountsAsRunning()
+        {
+            Process httpd = Process.Start(Named("httpd"), "60");
+            Process mysqld = Process.Start(Named("mysqld"), "60");
+            try
+            {
+                Assert.False(new ApacheWebServer(8888).IsRunning());
+                Assert.False(MySqlRunning());
+
+                File.WriteAllText(ApachePid, "starting");
+                File.WriteAllText(MysqlPid, "");
+                Assert.Equal(-1, ProccessHelper.GetLatestProcessID(Constants.PROC_APACHE));
+                Assert.False(new ApacheWebServer(8888).IsRunning());
+                Assert.False(MySqlRunning());
+            }
+            finally
+            {
+                httpd.Kill();
+                mysqld.Kill();
+            }
+        }
+
+        [Fact]
+        public void BusyMySqlPortIsReportedAsMySql()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            string failedApp = null;
+            new CheckAllPorts(() => { }, (app, p) => failedApp = app + ":" + p, port + 1, port, Constants.apache_app).StartBasicCheckingPorts();
+            listener.Stop();
+            Assert.Equal(Constants.APP_MYSQL + ":" + port, failedApp);
+        }
+
+        [Fact]
+        public async Task MySqlThatCannotStartIsReportedToTheStartErrorHandler()
+        {
+            File.Delete(Install.Base + Mysqld);
+            Process httpd = Process.Start(Named("httpd"), "60");
+            File.WriteAllText(ApachePid, httpd.Id.ToString());
+            try
+            {
+                var result = new TaskCompletionSource<Exception>();
+                new ProccessStartManager(() => result.TrySetResult(null), e => result.TrySetResult(e)).StartProcesses(new ApacheWebServer(8888));
+                Assert.IsType<Win32Exception>(await result.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            }
+            finally
+            {
+                httpd.Kill();
+            }
+        }
+    }
+}
