@@ -26,5 +26,13 @@ namespace MAMPLib.Settings
         {
             return Constants.registryCurrentUser + @"\" + Constants.registrySoftwareBranch + @"\" + Constants.companyName + @"\" + Constants.appName + @"\";
         }
+
+        /// <summary>
+        /// Asks the licence server whether the cloud is registered on this machine.
+        /// </summary>
+        public static bool IsCloudRegistered()
+        {
+            return MAMPLib.Utility.CloudTypeOperation.StartOperation() == MAMPLib.Utility.ZendUnitTestTypes.Registered;
+        }
     }
 }

@@ -1,0 +1,13 @@
+namespace MAMPLib.Utility
+{
+    /// <summary>
+    /// The state of the machine's cloud licence.
+    /// </summary>
+    public enum ZendUnitTestTypes
+    {
+        TrialAvailable,
+        Registered,
+        TrialActive,
+        Expired
+    }
+}
