@@ -1,4 +1,3 @@
-using Dropbox.Api.Sharing;
 using System;
 using System.Globalization;
 using System.Windows.Data;

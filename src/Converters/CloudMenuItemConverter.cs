@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Data;
 using MAMP.Model;
+using MAMP.Utility;
 
 namespace MAMP.Converters
 {

@@ -1,0 +1,7 @@
+namespace CloudProviders
+{
+    public enum CloudProvider
+    {
+        Dropbox
+    }
+}

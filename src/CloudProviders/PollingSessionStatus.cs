@@ -1,0 +1,9 @@
+namespace CloudProviders
+{
+    public enum PollingSessionStatus
+    {
+        Stopped,
+        Running,
+        Paused
+    }
+}
