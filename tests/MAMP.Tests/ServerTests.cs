@@ -164,6 +164,31 @@ namespace MAMP.Tests
         }
 
         [Fact]
+        public void FavouriteLinkIsSavedAndWrittenIntoTheStartPage()
+        {
+            // WebStartHelper reads the start page by the path as the code spells it.
+            string index = Settings.GetBaseMampPath() + @"bin\mamp\index.php";
+            File.WriteAllText(index, "<ul>\n\t\t\t\t\t\t\t<?php $myFavLink=''; if($myFavLink!='') { echo $myFavLink; } ?>\n</ul>\n");
+            string before = Settings.ReadAppSetting("MyWebLink");
+            IWebServer web = new ApacheWebServer(8888);
+            try
+            {
+                // The control panel's HandleWebLinkOpening.
+                MAMP.Model.MAMPSettings data = null;
+                data = new MAMP.Model.MAMPSettings(url => new MAMP.Helpers.WebStartHelper().DoMatching(new MAMP.Helpers.WebStartHelper().FixLinkToMampWebLink(url, web, data)));
+                data.MyWebLink = "it's/";
+
+                Assert.Equal("it's/", Settings.ReadAppSetting("MyWebLink"));
+                Assert.Contains("$myFavLink='http://localhost:8888/it\\'s/'; if($myFavLink!='')", File.ReadAllText(index));
+                Assert.Equal("http://localhost:8888/it's/", new MAMP.Helpers.WebStartHelper().GetCurrentMyWebLink());
+            }
+            finally
+            {
+                Settings.SaveAppSetting("MyWebLink", before);
+            }
+        }
+
+        [Fact]
         public void OlderApacheConfigurationIsBackedUpAndGetsThePhpModuleForApache24()
         {
             string conf = Install.PathOf(Constants.apacheconfpath);
