@@ -195,6 +195,10 @@ public class ProccessStartManager
         // web server is up. If webServer is null this line throws, after the error above has been
         // logged.
         webServer.SetNextProgramEntity(request);
+        if (webServer is ApacheWebServer apache)
+        {
+            apache.simpleExceptionHandler = apachenotstarted;
+        }
         // When the web server is already running no callback will come, so MySQL is started
         // directly.
         if (!webServer.IsRunning())

@@ -861,8 +861,6 @@ namespace MAMP.Windows
                 gj.Add2Log("I", "Initialize MyWebLink.");
                 data.MyWebLink = Settings.ReadAppSetting("MyWebLink");
 
-                gj.Add2Log("I", "Initialize CloudFileRev.");
-                data.MyWebLink = Settings.ReadAppSetting("CloudFileRev");
             }
             catch (Exception)
             {

@@ -238,6 +238,14 @@ namespace MAMP.Tests
         }
 
         [Fact]
+        public async Task ApacheThatCannotStartIsReportedToTheStartErrorHandler()
+        {
+            var result = new TaskCompletionSource<Exception>();
+            new ProccessStartManager(() => result.TrySetResult(null), e => result.TrySetResult(e)).StartProcesses(new ApacheWebServer(8888));
+            Assert.IsType<Win32Exception>(await result.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public async Task MySqlThatCannotStartIsReportedToTheStartErrorHandler()
         {
             File.Delete(Install.Base + Mysqld);
