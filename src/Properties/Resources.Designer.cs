@@ -1013,6 +1013,12 @@ namespace MAMP.Properties {
             }
         }
         
+        public static string Preferences_CloudNoDatabase {
+            get {
+                return ResourceManager.GetString("Preferences_CloudNoDatabase", resourceCulture);
+            }
+        }
+        
         public static string Preferences_DatabaseServer {
             get {
                 return ResourceManager.GetString("Preferences_DatabaseServer", resourceCulture);

@@ -16,19 +16,25 @@ namespace MAMP.Windows
 
         #endregion
 
+        /// <summary>
+        /// True when the user chose to pick a database instead of going on without one.
+        /// </summary>
+        public bool SetDatabase { get; private set; }
+
         #region control events
 
         private void yesbtn_Click_1(object sender, RoutedEventArgs e)
         {
-
+            DialogResult = true;
         }
         private void nobtn_Click_2(object sender, RoutedEventArgs e)
         {
-
+            DialogResult = false;
         }
         private void SetDatabase_Click(object sender, RoutedEventArgs e)
         {
-
+            SetDatabase = true;
+            DialogResult = false;
         }
 
         #endregion

@@ -1777,7 +1777,7 @@ namespace MAMP.Windows
             var mapper = mapperConf.CreateMapper();
 
             //copy menu initilization data to form data
-            data = mapper.Map<MAMPSettings, MAMPSettings>(data);
+            mapper.Map(initData, data);
         }
 
         /// <summary>
