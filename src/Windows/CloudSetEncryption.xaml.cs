@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -32,6 +33,8 @@ namespace MAMP.Windows
             // Both codes start from the same decoded key, so the two entries begin equal.
             datax.FirstCode = Conversions.basicconverttodec(datax.dataMAMP.CloudEncryptionKey);
             datax.SecondCode = Conversions.basicconverttodec(datax.dataMAMP.CloudEncryptionKey);
+            tbFirstKey.Password = datax.FirstCode;
+            tbSecondKey.Password = datax.SecondCode;
 
             DataContext = datax;
             // Closing runs on every way out: OK, Cancel and the title bar.
@@ -80,6 +83,8 @@ namespace MAMP.Windows
                 //store the text in the model passwordbox
                 datax.FirstCode = filetext;
                 datax.SecondCode = filetext;
+                tbFirstKey.Password = filetext;
+                tbSecondKey.Password = filetext;
             }
         }
 
@@ -94,8 +99,11 @@ namespace MAMP.Windows
         }
         private void OK_Click(object sender, RoutedEventArgs e)
         {
-            // The key is stored and passwordOk set only when both entries match.
-            if (tbFirstKey.Password == tbSecondKey.Password)
+            // The typed entries go through the model's rules: the key is stored and passwordOk set
+            // only when both are 16 to 32 characters long and match.
+            datax.SecondCode = tbSecondKey.Password;
+            datax.FirstCode = tbFirstKey.Password;
+            if (!datax.HasErrors)
             {
                 datax.dataMAMP.CloudEncryptionKey = Conversions.basicconverttoenc(tbFirstKey.Password);
                 // This must be set before Close so that the Closing handler keeps the encryption
@@ -110,7 +118,7 @@ namespace MAMP.Windows
                 }
             }
             else
-                MessageBox.Show("Passwords need to match!");
+                MessageBox.Show(((List<string>)datax.GetErrors("FirstCode"))[0]);
 
             this.Close();
         }

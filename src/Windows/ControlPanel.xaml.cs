@@ -2455,6 +2455,9 @@ namespace MAMP.Windows
                     CloudController.Provider.OnAuthCompleted -= Provider_OnAuthCompleted;
                     CloudController.PollingSession.OnFilesUpdated -= Provider_OnFilesUpdated;
                     CloudController.Provider.OnAuthFailed -= Provider_OnAuthFailed;
+                    // A new provider is left for the next turn-on; HandleCloudProviderChanged gives it
+                    // its handlers.
+                    await CloudController.SetProvider(CloudController.Provider.Type);
                 }
                 data.IsCloudActive = false;
                 SwitchStatusCloud();
@@ -2668,15 +2671,10 @@ namespace MAMP.Windows
                                 if (FileManager.ZipExtract(databaseArchive, outputFolder))
                                 {
                                     string databasesFile = outputFolder + Constants.CloudDatabasesFile;
-                                    MAMPPROProcessData mamppro = GetMAMPPROProcessMySQLPassword();
-                                    // The dump is imported using the MAMP PRO port and password
-                                    // from the temp file.
-                                    if (mamppro != null)
-                                    {
-                                        MySQLDBOperations operations = new MySQLDBOperations(mamppro.port, mamppro.mysqlpass);
-                                        operations.ImportMySQLDumpDatabases(databasesFile);
-                                        gj.Add2Log("I", "Database Imported.");
-                                    }
+                                    // The dump is imported with the port and login that the save dumped it with.
+                                    MySQLDBOperations operations = new MySQLDBOperations(data.mysqlport, "root");
+                                    operations.ImportMySQLDumpDatabases(databasesFile);
+                                    gj.Add2Log("I", "Database Imported.");
                                     databaseImported = true;
                                 }
                                 else

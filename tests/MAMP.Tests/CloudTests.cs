@@ -60,10 +60,10 @@ namespace MAMP.Tests
         /// <summary>
         /// UploadHost's chain.
         /// </summary>
-        private async Task<Exception> Save(string key)
+        private async Task<Exception> Save(string key, string database = "", int mysqlport = 0)
         {
-            MAMPSettings data = new MAMPSettings { DocumentRoot = DocumentRoot, WebServer = Constants.nginx_app };
-            Assert.True(await CloudController.SetupPackDirectoryForUpload(data, "", message => { }));
+            MAMPSettings data = new MAMPSettings { DocumentRoot = DocumentRoot, WebServer = Constants.nginx_app, mysqlport = mysqlport };
+            Assert.True(await CloudController.SetupPackDirectoryForUpload(data, database, message => { }));
             return await MAMPCloudZipperExtensions.ZippedUpload(CloudController.Provider.CreateUploadSession(), CloudController.HostPackFolderPath, Constants.LocalhostCloudName, key, null);
         }
 
@@ -138,6 +138,24 @@ namespace MAMP.Tests
 
             Assert.Equal(saved, Tree(DocumentRoot));
             Assert.Equal(changed, Tree(Directory.GetDirectories(MAMPCloudZipperExtensions.PackFolder + "backup").Single()));
+        }
+
+        [Fact]
+        public async Task LoadImportsTheSavedDatabasesOnTheInstallsServer()
+        {
+            MySQLTests mysql = new MySQLTests();
+            mysql.Sql("DROP DATABASE IF EXISTS alpha; DROP DATABASE IF EXISTS beta; CREATE DATABASE alpha; CREATE DATABASE beta; " +
+                "CREATE TABLE alpha.items (id INT PRIMARY KEY, name VARCHAR(20)); INSERT INTO alpha.items VALUES (1, 'it''s'), (2, NULL); " +
+                "CREATE TABLE beta.items (id INT PRIMARY KEY); INSERT INTO beta.items VALUES (7);");
+            Assert.Null(await Save(null, "alpha beta", mysql.Port));
+            mysql.Sql("UPDATE alpha.items SET name = 'changed'; INSERT INTO alpha.items VALUES (3, 'gamma'); DELETE FROM beta.items;");
+
+            // DownloadHost's chain, which imports with the port and login that the save dumped with.
+            Assert.Null(await MAMPCloudZipperExtensions.ZippedDownload(CloudController.Provider.CreateDownloadSession(), "/" + Constants.LocalhostCloudName, Output, null, null));
+            Assert.True(FileManager.ZipExtract(Output + Constants.CloudDatabasesZipFile, Output));
+            Assert.True(new MySQLDBOperations(mysql.Port, "root").ImportMySQLDumpDatabases((Output + Constants.CloudDatabasesFile).Replace('\\', '/')));
+
+            Assert.Equal("1\tit's\n2\tNULL\n7\n", mysql.Sql("SELECT id, name FROM alpha.items ORDER BY id; SELECT id FROM beta.items; DROP DATABASE alpha; DROP DATABASE beta;"));
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace MAMP.Tests
     public class MySQLTests
     {
         const string Password = "root";
-        readonly int Port;
+        internal readonly int Port;
 
         public MySQLTests()
         {
@@ -39,7 +39,7 @@ namespace MAMP.Tests
             File.CreateSymbolicLink(Settings.GetBaseMampPath() + name, target);
         }
 
-        string Sql(string sql, string password = Password)
+        internal string Sql(string sql, string password = Password)
         {
             var psi = new ProcessStartInfo("/usr/bin/mysql") { RedirectStandardOutput = true };
             foreach (string arg in new[] { "--no-defaults", "-h127.0.0.1", "-P" + Port, "-uroot", "-p" + password, "-N", "-B", "-e", sql })
@@ -79,20 +79,6 @@ namespace MAMP.Tests
             {
                 Sql("SET GLOBAL general_log = 0; SET PASSWORD FOR root@localhost = PASSWORD('" + Password + "');", "");
             }
-        }
-
-        [Fact]
-        public void ADumpOfChosenDatabasesImportsBack()
-        {
-            Sql("DROP DATABASE IF EXISTS cloudtest; CREATE DATABASE cloudtest; CREATE TABLE cloudtest.items (id INT PRIMARY KEY, name VARCHAR(20)); INSERT INTO cloudtest.items VALUES (1, 'one'), (2, 'two');");
-            var operations = new MySQLDBOperations(Port, Password);
-            string dump = Install.PathOf("cloudtest.sql");
-            File.WriteAllText(dump, operations.DoMySQLDumpDatabases("cloudtest"));
-            Sql("DROP DATABASE cloudtest");
-
-            Assert.True(operations.ImportMySQLDumpDatabases(dump));
-
-            Assert.Equal("1\tone\n2\ttwo\n", Sql("SELECT id, name FROM cloudtest.items ORDER BY id; DROP DATABASE cloudtest;"));
         }
 
         [Fact]
