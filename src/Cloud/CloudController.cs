@@ -31,14 +31,23 @@ namespace MAMP.Cloud
         /// <summary>
         /// The folder in which the host is packed for upload.
         /// </summary>
-        public static string HostPackFolderPath => MAMPCloudZipperExtensions.PackFolder + Constants.MAMPCloudArchiveFile + Path.DirectorySeparatorChar;
+        public static string HostPackFolderPath
+        {
+            get { return MAMPCloudZipperExtensions.PackFolder + Constants.MAMPCloudArchiveFile + Path.DirectorySeparatorChar; }
+        }
 
         /// <summary>
         /// Cancelled by CancelOperations.
         /// </summary>
-        internal static CancellationToken Token => cancellation.Token;
+        internal static CancellationToken Token
+        {
+            get { return cancellation.Token; }
+        }
 
-        private static string SettingsFile => Path.Combine(MAMPCloudZipperExtensions.PackFolder, GlobalCloudConfig.CacheContainer, "provider.txt");
+        private static string SettingsFile
+        {
+            get { return Path.Combine(MAMPCloudZipperExtensions.PackFolder, GlobalCloudConfig.CacheContainer, "provider.txt"); }
+        }
 
         public static async Task SetProvider(CloudProvider provider)
         {
@@ -46,11 +55,14 @@ namespace MAMP.Cloud
             {
                 await PollingSession.Stop();
             }
-            Provider = provider switch
+            switch (provider)
             {
-                CloudProvider.Dropbox => new DropboxProvider(),
-                _ => throw new NotSupportedException(provider.ToString())
-            };
+                case CloudProvider.Dropbox:
+                    Provider = new DropboxProvider();
+                    break;
+                default:
+                    throw new NotSupportedException(provider.ToString());
+            }
             PollingSession = new PollingSession(Provider);
             OnProviderSwitched?.Invoke(Provider);
         }
@@ -100,12 +112,8 @@ namespace MAMP.Cloud
                         zip.Save(HostPackFolderPath + Constants.CloudDocumentRootZipFile);
                     }
 
-                    string settings;
-                    if (string.IsNullOrEmpty(database))
-                    {
-                        settings = JsonConvert.SerializeObject(new DropBoxModelNoDatabase { serverName = Constants.MAMPCloudArchiveFile, local = true, useWithApache = data.WebServer == Constants.apache_app, useWithNginx = data.WebServer == Constants.nginx_app });
-                    }
-                    else
+                    List<string> databases = null;
+                    if (!string.IsNullOrEmpty(database))
                     {
                         progressMessage(Resources.Cloud_CreatingDatabaseFiles);
                         string dump = new MySQLDBOperations(data.mysqlport, "root").DoMySQLDumpDatabases(database);
@@ -114,9 +122,9 @@ namespace MAMP.Cloud
                             zip.AddEntry(Constants.CloudDatabasesFile, dump);
                             zip.Save(HostPackFolderPath + Constants.CloudDatabasesZipFile);
                         }
-                        List<string> databases = database.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
-                        settings = JsonConvert.SerializeObject(new DropBoxModel { serverName = Constants.MAMPCloudArchiveFile, local = true, useWithApache = data.WebServer == Constants.apache_app, useWithNginx = data.WebServer == Constants.nginx_app, databases = databases });
+                        databases = database.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
                     }
+                    string settings = JsonConvert.SerializeObject(new DropBoxModel { serverName = Constants.MAMPCloudArchiveFile, local = true, useWithApache = data.WebServer == Constants.apache_app, useWithNginx = data.WebServer == Constants.nginx_app, databases = databases });
 
                     progressMessage(Resources.Cloud_MetaDataCreating);
                     FileManager.SaveTextToFile(HostPackFolderPath + Constants.CloudSettingsFile, settings);

@@ -40,7 +40,11 @@ namespace CloudProviders
                     }
                 }
             }
-            catch (Exception exc) when (!(exc is OperationCanceledException))
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
+            catch (Exception exc)
             {
                 OnDownloadFailed?.Invoke(this, exc);
                 throw;

@@ -18,7 +18,10 @@ namespace CloudProviders
     {
         private DropboxClient client;
 
-        public CloudProvider Type => CloudProvider.Dropbox;
+        public CloudProvider Type
+        {
+            get { return CloudProvider.Dropbox; }
+        }
 
         public event Action OnAuthCompleted;
         public event Action<CloudAuthException> OnAuthFailed;
@@ -27,7 +30,17 @@ namespace CloudProviders
         public event Action<Exception> OnAuthCancelled;
 #pragma warning restore CS0067
 
-        private DropboxClient Client => client ?? throw new CloudAuthException("The cloud account is not signed in.");
+        private DropboxClient Client
+        {
+            get
+            {
+                if (client == null)
+                {
+                    throw new CloudAuthException("The cloud account is not signed in.");
+                }
+                return client;
+            }
+        }
 
         public Task<bool> IsLoggedIn()
         {

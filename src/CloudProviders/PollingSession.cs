@@ -46,7 +46,7 @@ namespace CloudProviders
             await Stop();
             this.remotePath = remotePath;
             knownFile = Path.Combine(localFolder, GlobalCloudConfig.CacheContainer, "polling.json");
-            known = File.Exists(knownFile) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(knownFile)) : await List();
+            known = FileManager.FileExists(knownFile) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(FileManager.LoadTextFromFile(knownFile)) : await List();
             stop = new CancellationTokenSource();
             Status = PollingSessionStatus.Running;
             _ = Run(stop.Token);
@@ -145,8 +145,7 @@ namespace CloudProviders
             known = files;
             if (knownFile != null)
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(knownFile));
-                File.WriteAllText(knownFile, JsonConvert.SerializeObject(files));
+                FileManager.SaveTextToFileThrowException(knownFile, JsonConvert.SerializeObject(files), true);
             }
         }
     }

@@ -37,9 +37,9 @@ namespace MAMP.Helpers
                 : Environment.SpecialFolder.SystemX86;
             string systemPath = Environment.GetFolderPath(folder);
 
-            IsVC2010 = File.Exists(Path.Combine(systemPath, "msvcr100.dll"));
-            IsVC2012 = File.Exists(Path.Combine(systemPath, "msvcr110.dll"));
-            IsVC2015 = File.Exists(Path.Combine(systemPath, "vcruntime140.dll"));
+            IsVC2010 = FileManager.FileExists(Path.Combine(systemPath, "msvcr100.dll"));
+            IsVC2012 = FileManager.FileExists(Path.Combine(systemPath, "msvcr110.dll"));
+            IsVC2015 = FileManager.FileExists(Path.Combine(systemPath, "vcruntime140.dll"));
             IsSuccess = IsVC2010 && (!IsVistaOrNewer || (IsVC2012 && IsVC2015));
             return IsSuccess;
         }

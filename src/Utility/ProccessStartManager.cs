@@ -195,9 +195,9 @@ public class ProccessStartManager
         // web server is up. If webServer is null this line throws, after the error above has been
         // logged.
         webServer.SetNextProgramEntity(request);
-        if (webServer is ApacheWebServer apache)
+        if (webServer is ApacheWebServer)
         {
-            apache.simpleExceptionHandler = apachenotstarted;
+            ((ApacheWebServer)webServer).simpleExceptionHandler = apachenotstarted;
         }
         // When the web server is already running no callback will come, so MySQL is started
         // directly.

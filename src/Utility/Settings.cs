@@ -76,7 +76,7 @@ namespace MAMP.Utility
         /// </summary>
         public static bool IsThis64BitBinariesDistro()
         {
-            return SytemInformation.CheckIfExeIs64bit(GetBaseMampPath() + Path.Combine("bin", "apache", "bin", "httpd.exe"));
+            return SytemInformation.CheckIfExeIs64bit(GetBaseMampPath() + @"bin\apache\bin\httpd.exe");
         }
 
         /// <summary>

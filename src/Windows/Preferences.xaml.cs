@@ -60,7 +60,7 @@ namespace MAMP.Windows
                 }
                 catch (Exception exc)
                 {
-                    SimpleLogger.Add2LogDirectly("Error - could not read the database list: " + exc.Message);
+                    gj.Add2Log("E", "Could not read the database list: " + exc.Message);
                 }
             }
 
@@ -72,7 +72,8 @@ namespace MAMP.Windows
         private void PHPVersion_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The first selection comes from the binding, not from the user.
-            if (!IsLoaded || !(cboPHPVersion.SelectedItem is PHPVersionMAMP version))
+            PHPVersionMAMP version = cboPHPVersion.SelectedItem as PHPVersionMAMP;
+            if (!IsLoaded || version == null)
             {
                 return;
             }

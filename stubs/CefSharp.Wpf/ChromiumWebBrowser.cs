@@ -1,5 +1,4 @@
-// Stand-in for the CefSharp browser control, which no registry here serves; the Chromium renderer
-// is not rebuilt: the control shows its Address in WPF's own WebBrowser and runs scripts there.
+// Stand-in for the CefSharp browser control: it shows its Address in WPF's own WebBrowser and runs scripts there.
 using System;
 using System.Threading.Tasks;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Stand-in for the MahApps.Metro window library, which no registry here serves: a plain WPF window.
+// Stand-in for the MahApps.Metro window library: a plain WPF window.
 using System.Windows;
 
 namespace MahApps.Metro.Controls

@@ -1,5 +1,4 @@
-// Stand-in for the Telerik callout control, which no registry here serves: the callout is a plain
-// content control, shown by CalloutPopupService in a plain WPF popup at its target.
+// Stand-in for the Telerik callout control: a plain content control that CalloutPopupService shows in a WPF popup.
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

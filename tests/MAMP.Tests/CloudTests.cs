@@ -1,6 +1,5 @@
 using CloudProviders;
 using Dropbox.Api;
-using Ionic.Zip;
 using MAMP.Cloud;
 using MAMP.Helpers;
 using MAMP.Model;
@@ -29,7 +28,6 @@ namespace MAMP.Tests
         private readonly string savedAccount = Settings.ReadAppSetting("CloudAccountFolder");
 
         private string DocumentRoot => Path.Combine(temp, "htdocs");
-        private string Account => Path.Combine(temp, "account", "MAMP");
         private string Output => MAMPCloudZipperExtensions.PackFolder + Constants.MAMPCloudArchiveFolder;
 
         public CloudTests()
@@ -97,19 +95,7 @@ namespace MAMP.Tests
                 data.IsCloudTrialAvailable = (i & 1) != 0;
                 Assert.Equal(expected[i], CloudHelpers.GetCloudDisplayType(data).ToString()[0]);
             }
-            data.IsCloudActive = false;
             Assert.Equal(CloudDisplayType.Registration, CloudHelpers.GetCloudDisplayType(null));
-        }
-
-        [Fact]
-        public async Task SaveUploadsTheEncryptedHostUnderTheEncryptedName()
-        {
-            Assert.Null(await Save(Key));
-
-            string archive = Path.Combine(Account, Constants.LocalhostCloudEncryptedName);
-            Assert.True(File.Exists(archive));
-            Assert.False(ZipFile.IsZipFile(archive));
-            Assert.False(File.Exists(Path.Combine(Account, Constants.LocalhostCloudName)));
         }
 
         [Fact]

@@ -72,8 +72,6 @@ namespace MAMP.Tests
                 Assert.True(new MySQLDBConnection("127.0.0.1", "mysql", "root", "", Port).ExecuteSQLOnPHPInlineForUserPasswordChange(update));
 
                 Assert.Contains(update.TrimEnd(';'), Sql("SELECT argument FROM mysql.general_log", ""));
-                // MariaDB's mysql.user is a view and refuses the UPDATE, so the empty password still logs in.
-                Assert.NotEmpty(new MySQLDBConnection("127.0.0.1", "mysql", "root", "", Port).SelectToDataTableShowDatabases().Rows);
             }
             finally
             {

@@ -43,8 +43,6 @@ namespace MAMP.Tests
             parser.WriteMySQLDataDirToConf(FileManager.ClearExcessBackSlashes(mampPath + "db\\mysql\\"));
             parser.WritePHPMyAdminPathToConf(FileManager.ClearExcessBackSlashes(mampPath + "bin/phpMyAdmin/"), 0);
             parser.writePythonDllPath();
-            parser.WritemySQLPortToPhpMyAdminConf("3307", 0);
-            parser.WritemySQLPortToPhpMyAdminConf("3307", 5);
             parser.SaveChanges();
 
             string httpd = Install.Read(Constants.apacheconfpath);
@@ -64,9 +62,6 @@ namespace MAMP.Tests
             string phpini = Install.Read("conf/php8.2.0/php.ini");
             Assert.Contains("error_log = \"" + Slashed("logs\\php_error.log") + "\"", phpini);
             Assert.Contains("extension_dir = \"" + FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\php8.2.0\\ext\\") + "\"", phpini);
-
-            Assert.Contains("$cfg['Servers'][$i]['port'] = '3307'; // MySQL port", Install.Read("bin/phpMyAdmin/config.inc.php"));
-            Assert.Contains("$cfg['Servers'][$i]['port'] = '3307'; // MySQL port", Install.Read("bin/phpMyAdmin5/config.inc.php"));
         }
 
         [Fact]
@@ -137,6 +132,7 @@ namespace MAMP.Tests
             Assert.Equal("8080", reread.getApachePortFromConf());
             Assert.Equal(7890, reread.getNginxListenPort());
             Assert.Equal("3310", reread.GetMySQLPortFromConf());
+            Assert.Contains("'3310'; // MySQL port", Install.Read("bin/phpMyAdmin/config.inc.php"));
             Assert.Contains("'3310'; // MySQL port", Install.Read("bin/phpMyAdmin5/config.inc.php"));
         }
 

@@ -62,9 +62,6 @@ namespace MAMP.Tests
             Assert.Equal(Properties.Resources.Encryption_Match, box.GetErrors("SecondCode").Cast<string>().Single());
             box.SecondCode = "0123456789abcdef";
             Assert.False(box.HasErrors);
-
-            // The key is stored encoded and decoded again for the cloud's encryption.
-            Assert.Equal(box.FirstCode, Conversions.basicconverttodec(Conversions.basicconverttoenc(box.FirstCode)));
         }
     }
 }

@@ -25,7 +25,7 @@ namespace MAMPLib.Utility
                 using (Aes aes = Aes.Create())
                 using (FileStream output = File.Create(outputFile))
                 {
-                    aes.Key = keys[..32];
+                    aes.Key = keys.AsSpan(0, 32).ToArray();
                     output.Write(salt);
                     output.Write(aes.IV);
                     using (CryptoStream crypto = new CryptoStream(output, aes.CreateEncryptor(), CryptoStreamMode.Write, true))
@@ -33,7 +33,7 @@ namespace MAMPLib.Utility
                     {
                         input.CopyTo(crypto);
                     }
-                    output.Write(Mac(output, keys[32..], output.Length));
+                    output.Write(Mac(output, keys.AsSpan(32).ToArray(), output.Length));
                 }
                 if (deleteInputFile)
                 {
@@ -64,14 +64,14 @@ namespace MAMPLib.Utility
                     input.ReadExactly(mac);
 
                     byte[] keys = Rfc2898DeriveBytes.Pbkdf2(key, salt, Iterations, HashAlgorithmName.SHA256, 64);
-                    if (!CryptographicOperations.FixedTimeEquals(mac, Mac(input, keys[32..], macStart)))
+                    if (!CryptographicOperations.FixedTimeEquals(mac, Mac(input, keys.AsSpan(32).ToArray(), macStart)))
                     {
                         return false;
                     }
 
                     using (Aes aes = Aes.Create())
                     {
-                        aes.Key = keys[..32];
+                        aes.Key = keys.AsSpan(0, 32).ToArray();
                         aes.IV = iv;
                         using (FileStream output = File.Create(outputFile))
                         using (CryptoStream crypto = new CryptoStream(output, aes.CreateDecryptor(), CryptoStreamMode.Write))
