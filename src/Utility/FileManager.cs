@@ -303,7 +303,7 @@ namespace MAMP.Utility
                 return messages;
             }
             messages.Add(exc.Message);
-            var inner = exc is AggregateException aggregate ? aggregate.InnerExceptions : (IEnumerable<Exception>)new[] { exc.InnerException };
+            var inner = exc is AggregateException ? ((AggregateException)exc).InnerExceptions : (IEnumerable<Exception>)new[] { exc.InnerException };
             foreach (var e in inner)
             {
                 messages.AddRange(GetAllMessagesFromExceptionAndInnerException(e));

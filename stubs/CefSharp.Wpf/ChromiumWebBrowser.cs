@@ -33,7 +33,7 @@ namespace CefSharp.Wpf
     {
         private class MainFrame : IFrame
         {
-            public bool IsMain => true;
+            public bool IsMain { get { return true; } }
         }
 
         public static readonly DependencyProperty AddressProperty = DependencyProperty.Register(
