@@ -866,11 +866,6 @@ namespace MAMP.Windows
             {
                 gj.Add2Log("E", "Missing app setting in initialize section.");
             }
-            if (data.IsCloudActive)
-            {
-                await SetCloudStatus();
-            }
-
             // Other
             data.MySQLDbPath = parse.GetMySQLDataDirFromConf();
             data.appversion = FileManager.GetMAMPFileVersion(Assembly.GetExecutingAssembly());
@@ -897,6 +892,10 @@ namespace MAMP.Windows
             data.DocumentRoot = docroot;
             // Preferences call back through this static handler to reload the settings.
             WindowBase.handleMAMPSettings = new HandleReInitMAMPSettings(ReInitMAMPDataSettings);
+            if (data.IsCloudActive)
+            {
+                await SetCloudStatus();
+            }
 
             //add to log
             gj.Add2Log("I", "Doc root:" + docroot);
@@ -1020,7 +1019,7 @@ namespace MAMP.Windows
                     }
                     // CheckAndStartApps is passed so the warning dialog can retry the start once
                     // the port is free.
-                    PortsUsedWarning portsUsedWarning = new PortsUsedWarning(data, message, CheckAndStartApps, phpEngine, false);
+                    PortsUsedWarning portsUsedWarning = new PortsUsedWarning(data, message, CheckAndStartApps, phpEngine, false, ParserConfiguration);
                     portsUsedWarning.ShowDialog();
 
                 }));
@@ -1615,19 +1614,19 @@ namespace MAMP.Windows
 
         private void MenuItem_Click_MySQLVerify(object sender, RoutedEventArgs e)
         {
-            MySQLCheckCommandWindow mysqlcheckCommandWindow = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.verify);
+            MySQLCheckCommandWindow mysqlcheckCommandWindow = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.verify, data);
             mysqlcheckCommandWindow.ShowDialog();
         }
 
         private void MenuItem_Click_MySQLRepair(object sender, RoutedEventArgs e)
         {
-            MySQLCheckCommandWindow mysqlcheckCommandWindow = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.repair);
+            MySQLCheckCommandWindow mysqlcheckCommandWindow = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.repair, data);
             mysqlcheckCommandWindow.ShowDialog();
         }
 
         private void MenuItem_Click_MySQLUpgrade(object sender, RoutedEventArgs e)
         {
-            MySQLCheckCommandWindow mysqlcheckCommandWindow = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.update);
+            MySQLCheckCommandWindow mysqlcheckCommandWindow = new MySQLCheckCommandWindow(MySQLToolsCommandEnum.update, data);
             mysqlcheckCommandWindow.ShowDialog();
         }
 

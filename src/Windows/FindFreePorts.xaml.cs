@@ -17,10 +17,11 @@ namespace MAMP.Windows
         /// <summary>
         /// Lists the servers whose port is taken, each with the next free port proposed.
         /// </summary>
-        public FindFreePorts(MAMPSettings data, HandleRequestInBoolOutVoid startAppsReq, PHPEngine phpEngine, bool isServersRunning)
+        public FindFreePorts(MAMPSettings data, HandleRequestInBoolOutVoid startAppsReq, PHPEngine phpEngine, bool isServersRunning, Parser parser)
         {
             InitializeComponent();
             this.data = data;
+            this.ParserConfiguration = parser;
             this.startAppsReq = startAppsReq;
 
             if (data.WebServer == Constants.nginx_app)
@@ -54,7 +55,7 @@ namespace MAMP.Windows
         /// </summary>
         private void UseNext_Click(object sender, RoutedEventArgs e)
         {
-            Parser parser = new Parser(Settings.GetBaseMampPath() + Constants.apacheconfpath, Settings.GetBaseMampPath() + Constants.mysqlconfpath);
+            Parser parser = ParserConfiguration;
             foreach (var item in portsUsed)
             {
                 if (item.typeApp == AppType.Apache)

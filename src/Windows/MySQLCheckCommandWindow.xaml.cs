@@ -27,9 +27,10 @@ namespace MAMP.Windows
         /// </summary>
         public event EventHandler<ProcessEventArgs> SendChunckOfData;
 
-        public MySQLCheckCommandWindow(MySQLToolsCommandEnum command)
+        public MySQLCheckCommandWindow(MySQLToolsCommandEnum command, MAMPSettings data)
         {
             InitializeComponent();
+            this.data = data;
             commandType = command;
             SendChunckOfData += (source, args) =>
             {
@@ -81,17 +82,17 @@ namespace MAMP.Windows
                 gj.Add2Log("I", "Selected repair command.");
                 // The command line comes from app settings and is prefixed with a space so it can
                 // follow the executable name.
-                command = " " + string.Format(Settings.ReadAppSetting("RepairMysqlCommand"));
+                command = " " + string.Format(Settings.ReadAppSetting("RepairMysqlCommand"), data.mysqlport);
             }
             else if (commandType == MySQLToolsCommandEnum.update)
             {
                 gj.Add2Log("I", "Selected upgrade command.");
-                command = " " + string.Format(Settings.ReadAppSetting("UpgradeMysqlCommand"));
+                command = " " + string.Format(Settings.ReadAppSetting("UpgradeMysqlCommand"), data.mysqlport);
             }
             else
             {
                 gj.Add2Log("I", "Selected check command.");
-                command = " " + string.Format(Settings.ReadAppSetting("CheckMysqlCommand"));
+                command = " " + string.Format(Settings.ReadAppSetting("CheckMysqlCommand"), data.mysqlport);
             }
 
             gj.Add2Log("I", "Starting mysql command:" + command);

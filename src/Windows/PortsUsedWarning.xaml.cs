@@ -21,9 +21,10 @@ namespace MAMP.Windows
         /// FindFreePorts if the user agrees.
         /// </summary>
         public PortsUsedWarning(MAMPSettings dataContext, string message,
-            HandleRequestInBoolOutVoid startAppsReq, PHPEngine phpEngine, bool isServersRunning)
+            HandleRequestInBoolOutVoid startAppsReq, PHPEngine phpEngine, bool isServersRunning, Parser parser)
         {
             InitializeComponent();
+            this.ParserConfiguration = parser;
             this.dataContext = dataContext;
             this.startAppsReq = startAppsReq;
             this.isServersRunning = isServersRunning;
@@ -38,7 +39,7 @@ namespace MAMP.Windows
         /// </summary>
         private void yesbtn_Click_1(object sender, RoutedEventArgs e)
         {
-            FindFreePorts findports = new FindFreePorts(dataContext, startAppsReq, phpEngine, isServersRunning);
+            FindFreePorts findports = new FindFreePorts(dataContext, startAppsReq, phpEngine, isServersRunning, ParserConfiguration);
             findports.Show();
             this.Close();
         }

@@ -53,6 +53,7 @@ namespace MAMP.Windows
             {
                 try
                 {
+                    settings.Databases.Clear();
                     foreach (DataRow row in new MySQLDBConnection("127.0.0.1", "mysql", "root", "root", data.mysqlport).SelectToDataTableShowDatabases().Rows)
                     {
                         settings.Databases.Add(row["Database"].ToString());

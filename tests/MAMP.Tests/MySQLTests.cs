@@ -98,15 +98,11 @@ namespace MAMP.Tests
         [Fact]
         public void TheCheckCommandStreamsMysqlcheckLines()
         {
-            // The tools read the port from their base folder's option file, as the bundled ones read bin\mysql\my.ini.
-            Directory.CreateDirectory(Install.PathOf("bin/mysql"));
-            File.WriteAllText(Install.PathOf("bin/mysql/my.cnf"), "[client]\nport=" + Port + "\n");
-            Environment.SetEnvironmentVariable("MYSQL_HOME", Install.PathOf("bin/mysql"));
             var lines = new ConcurrentQueue<string>();
             var done = new ManualResetEventSlim();
             Exception error = null;
 
-            string command = " " + string.Format(Settings.ReadAppSetting("CheckMysqlCommand"));
+            string command = " " + string.Format(Settings.ReadAppSetting("CheckMysqlCommand"), Port);
             ProcessStartHelper.DoShellExecuteCommandErrorResultEventOutput(Settings.GetBaseMampPath(), "bin\\mysql\\bin\\mysqlcheck.exe", command,
                 result => done.Set(), exc => { error = exc; done.Set(); }, (sender, args) => lines.Enqueue(args.message));
 
