@@ -365,7 +365,10 @@ public class ProccessStartManager
         {
             finishedrequest();
         }
-        continuehandler?.Invoke();
+        if (continuehandler != null)
+        {
+            continuehandler();
+        }
     }
 
     //lastresort! Only to shutdown MAMP if MAMP does not want to shutdown

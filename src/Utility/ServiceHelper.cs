@@ -50,12 +50,18 @@ namespace MAMP.Utility
                         service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
                     }
                 }
-                stoppedHandler?.Invoke();
+                if (stoppedHandler != null)
+                {
+                    stoppedHandler();
+                }
                 return true;
             }
             catch (Exception ex)
             {
-                errorHandler?.Invoke(ex);
+                if (errorHandler != null)
+                {
+                    errorHandler(ex);
+                }
                 return false;
             }
         }
