@@ -145,12 +145,9 @@ namespace MAMP.Cloud
         public static void ClearTempFiles()
         {
             FileManager.DeleteDirectory(HostPackFolderPath);
-            if (FileManager.DoesDirectoryExists(MAMPCloudZipperExtensions.PackFolder))
+            foreach (string file in FileManager.GetAllFileNamesFromDirectoryWithFileMask(MAMPCloudZipperExtensions.PackFolder, "*"))
             {
-                foreach (string file in Directory.GetFiles(MAMPCloudZipperExtensions.PackFolder))
-                {
-                    FileManager.DeleteFile(file);
-                }
+                FileManager.DeleteFile(MAMPCloudZipperExtensions.PackFolder + file);
             }
         }
 

@@ -23,19 +23,18 @@ namespace Dropbox.Api.Files
             return Path.Combine(root, path.Trim('/').Replace('/', Path.DirectorySeparatorChar));
         }
 
-        private Metadata Describe(string local)
+        /// <summary>
+        /// The file's metadata; the program works on files only, so a folder is not found.
+        /// </summary>
+        private FileMetadata Describe(string local)
         {
             string path = "/" + Path.GetRelativePath(root, local).Replace(Path.DirectorySeparatorChar, '/');
-            if (File.Exists(local))
+            if (!File.Exists(local))
             {
-                FileInfo info = new FileInfo(local);
-                return new FileMetadata { Name = info.Name, PathDisplay = path, Rev = info.LastWriteTimeUtc.Ticks.ToString("x") + info.Length.ToString("x"), Size = (ulong)info.Length };
+                throw new ApiException("path/not_found/" + path);
             }
-            if (Directory.Exists(local))
-            {
-                return new FolderMetadata { Name = Path.GetFileName(local), PathDisplay = path };
-            }
-            throw new ApiException("path/not_found/" + path);
+            FileInfo info = new FileInfo(local);
+            return new FileMetadata { PathDisplay = path, Rev = info.LastWriteTimeUtc.Ticks.ToString("x") + info.Length.ToString("x"), Size = (ulong)info.Length };
         }
 
         /// <summary>
@@ -49,7 +48,7 @@ namespace Dropbox.Api.Files
             {
                 await body.CopyToAsync(file);
             }
-            return (FileMetadata)Describe(local);
+            return Describe(local);
         }
 
         public Task<DownloadResponse> DownloadAsync(string path)
@@ -57,7 +56,7 @@ namespace Dropbox.Api.Files
             return Task.Run(() =>
             {
                 string local = Local(path);
-                return new DownloadResponse(Describe(local) as FileMetadata ?? throw new ApiException("path/not_file/" + path), local);
+                return new DownloadResponse(Describe(local), local);
             });
         }
 
@@ -71,13 +70,13 @@ namespace Dropbox.Api.Files
                     throw new ApiException("path/not_found/" + path);
                 }
                 SearchOption depth = recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
-                return new ListFolderResult { Entries = Directory.EnumerateFileSystemEntries(local, "*", depth).Select(Describe).ToList() };
+                return new ListFolderResult { Entries = Directory.EnumerateFiles(local, "*", depth).Select(Describe).ToList<Metadata>() };
             });
         }
 
         public Task<Metadata> GetMetadataAsync(string path)
         {
-            return Task.Run(() => Describe(Local(path)));
+            return Task.Run<Metadata>(() => Describe(Local(path)));
         }
 
         public Task<Metadata> DeleteV2Async(string path)
@@ -86,14 +85,7 @@ namespace Dropbox.Api.Files
             {
                 string local = Local(path);
                 Metadata metadata = Describe(local);
-                if (metadata is FolderMetadata)
-                {
-                    Directory.Delete(local, true);
-                }
-                else
-                {
-                    File.Delete(local);
-                }
+                File.Delete(local);
                 return metadata;
             });
         }
@@ -101,7 +93,6 @@ namespace Dropbox.Api.Files
 
     public class Metadata
     {
-        public string Name { get; internal set; }
         public string PathDisplay { get; internal set; }
     }
 
@@ -109,10 +100,6 @@ namespace Dropbox.Api.Files
     {
         public string Rev { get; internal set; }
         public ulong Size { get; internal set; }
-    }
-
-    public class FolderMetadata : Metadata
-    {
     }
 
     public class ListFolderResult

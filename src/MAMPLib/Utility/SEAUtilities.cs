@@ -18,7 +18,7 @@ namespace MAMPLib.Utility
 
         public static bool AESEncryptFile(string inputFile, string outputFile, byte[] key, bool deleteInputFile)
         {
-            try
+            return Transform(inputFile, outputFile, deleteInputFile, () =>
             {
                 byte[] salt = RandomNumberGenerator.GetBytes(SaltSize);
                 byte[] keys = Rfc2898DeriveBytes.Pbkdf2(key, salt, Iterations, HashAlgorithmName.SHA256, 64);
@@ -35,22 +35,12 @@ namespace MAMPLib.Utility
                     }
                     output.Write(Mac(output, keys.AsSpan(32).ToArray(), output.Length));
                 }
-                if (deleteInputFile)
-                {
-                    File.Delete(inputFile);
-                }
-                return true;
-            }
-            catch (Exception)
-            {
-                File.Delete(outputFile);
-                return false;
-            }
+            });
         }
 
         public static bool AESDecryptFile(string inputFile, string outputFile, byte[] key, bool deleteInputFile)
         {
-            try
+            return Transform(inputFile, outputFile, deleteInputFile, () =>
             {
                 using (FileStream input = File.OpenRead(inputFile))
                 {
@@ -66,7 +56,7 @@ namespace MAMPLib.Utility
                     byte[] keys = Rfc2898DeriveBytes.Pbkdf2(key, salt, Iterations, HashAlgorithmName.SHA256, 64);
                     if (!CryptographicOperations.FixedTimeEquals(mac, Mac(input, keys.AsSpan(32).ToArray(), macStart)))
                     {
-                        return false;
+                        throw new CryptographicException();
                     }
 
                     using (Aes aes = Aes.Create())
@@ -81,6 +71,18 @@ namespace MAMPLib.Utility
                         }
                     }
                 }
+            });
+        }
+
+        /// <summary>
+        /// Runs the job that writes outputFile from inputFile. False, with outputFile deleted, when
+        /// the job throws; otherwise inputFile is deleted when asked.
+        /// </summary>
+        private static bool Transform(string inputFile, string outputFile, bool deleteInputFile, Action job)
+        {
+            try
+            {
+                job();
                 if (deleteInputFile)
                 {
                     File.Delete(inputFile);
