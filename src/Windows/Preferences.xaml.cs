@@ -24,7 +24,6 @@ namespace MAMP.Windows
         private HandleRequestInBoolOutVoid checkAndStartApps;
         private HandleRequestInIntOutVoid changeStartButtonEnabledState;
         private bool areServersRunning;
-        private Parser parser;
         private HandleCloud cloudRegister;
         private HandleCloud cloudLearnMore;
         private HandleChangeCloudStatuses setCloudStatus;
@@ -39,7 +38,7 @@ namespace MAMP.Windows
             this.checkAndStartApps = checkAndStartApps;
             this.changeStartButtonEnabledState = changeStartButtonEnabledState;
             this.areServersRunning = areServersRunning;
-            this.parser = parser;
+            this.ParserConfiguration = parser;
             this.cloudRegister = cloudRegister;
             this.cloudLearnMore = cloudLearnMore;
             this.setCloudStatus = setCloudStatus;
@@ -246,12 +245,13 @@ namespace MAMP.Windows
             stoppingServers?.Invoke();
             changeStartButtonEnabledState(1);
             TaskCompletionSource<bool> stopped = new TaskCompletionSource<bool>();
-            new ProccessStartManager(null, data.mysqlport, parser.GetMySQLDataDirFromConf()).StopProcesses(() => stopped.SetResult(true), ChooseWebServer(data.WebServer, parser));
+            new ProccessStartManager(null, data.mysqlport, ParserConfiguration.GetMySQLDataDirFromConf()).StopProcesses(() => stopped.SetResult(true), ChooseWebServer(data.WebServer, ParserConfiguration));
             return stopped.Task;
         }
 
         private void WriteConfiguration()
         {
+            Parser parser = ParserConfiguration;
             parser.writeApachePortToConf(settings.apacheport);
             parser.writeNginxPortToConf(settings.nginxport);
             parser.writeMySQLPortToConf(settings.mysqlport);

@@ -27,8 +27,15 @@ namespace MAMP.Tests
         private readonly string temp = Path.Combine(Path.GetTempPath(), "cloudtests-" + Guid.NewGuid().ToString("N"));
         private readonly string savedAccount = Settings.ReadAppSetting("CloudAccountFolder");
 
-        private string DocumentRoot => Path.Combine(temp, "htdocs");
-        private string Output => MAMPCloudZipperExtensions.PackFolder + Constants.MAMPCloudArchiveFolder;
+        private string DocumentRoot
+        {
+            get { return Path.Combine(temp, "htdocs"); }
+        }
+
+        private string Output
+        {
+            get { return MAMPCloudZipperExtensions.PackFolder + Constants.MAMPCloudArchiveFolder; }
+        }
 
         public CloudTests()
         {

@@ -12,9 +12,15 @@ namespace MAMP.Tests
     /// </summary>
     public static class Install
     {
-        public static string Base => Settings.GetBaseMampPath();
+        public static string Base
+        {
+            get { return Settings.GetBaseMampPath(); }
+        }
 
-        public static string PathOf(string relative) => Path.Combine(Base, relative.Replace('\\', '/'));
+        public static string PathOf(string relative)
+        {
+            return Path.Combine(Base, relative.Replace('\\', '/'));
+        }
 
         public static void Reset()
         {
@@ -29,6 +35,9 @@ namespace MAMP.Tests
             }
         }
 
-        public static string Read(string relative) => File.ReadAllText(PathOf(relative));
+        public static string Read(string relative)
+        {
+            return File.ReadAllText(PathOf(relative));
+        }
     }
 }

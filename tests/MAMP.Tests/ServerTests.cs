@@ -62,7 +62,10 @@ namespace MAMP.Tests
             File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
         }
 
-        private static string Args(string installName) => File.ReadAllText(Install.Base + installName + ".args").Trim();
+        private static string Args(string installName)
+        {
+            return File.ReadAllText(Install.Base + installName + ".args").Trim();
+        }
 
         private static bool Until(Func<bool> condition)
         {
@@ -73,7 +76,10 @@ namespace MAMP.Tests
             return condition();
         }
 
-        private static bool MySqlRunning() => ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, null);
+        private static bool MySqlRunning()
+        {
+            return ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, null);
+        }
 
         [Fact]
         public void StartRunsNginxPhpAndMySqlAndStopEndsThemThenCallsBack()

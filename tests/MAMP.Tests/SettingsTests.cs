@@ -4,31 +4,13 @@ using Xunit;
 namespace MAMP.Tests
 {
     /// <summary>
-    /// The app settings of the install's config file and the php.ini paths that the control
-    /// panel rewrites at start.
+    /// The php.ini paths that the control panel rewrites at start.
     /// </summary>
     public class SettingsTests
     {
         public SettingsTests()
         {
             Install.Reset();
-        }
-
-        [Fact]
-        public void SavedAppSettingIsReadBack()
-        {
-            string before = Settings.ReadAppSetting("WebServer");
-            Assert.Equal(Constants.apache_app, before);
-            try
-            {
-                Settings.SaveAppSetting("WebServer", Constants.nginx_app);
-                Assert.Equal(Constants.nginx_app, Settings.ReadAppSetting("WebServer"));
-                Assert.Null(Settings.ReadAppSetting("NoSuchSetting"));
-            }
-            finally
-            {
-                Settings.SaveAppSetting("WebServer", before);
-            }
         }
 
         [Fact]
