@@ -4,6 +4,7 @@ using System.Data;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using AutoMapper;
 using MAMP.Helpers;
 using MAMP.Model;
@@ -134,7 +135,12 @@ namespace MAMP.Windows
 
         private async void Save_Click(object sender, RoutedEventArgs e)
         {
-            txtMyWebLink.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+            // Only an edited link is written back: each assignment counts as a configuration change.
+            BindingExpression webLink = txtMyWebLink.GetBindingExpression(TextBox.TextProperty);
+            if (webLink.IsDirty)
+            {
+                webLink.UpdateSource();
+            }
             if (!PortsAreValid() || !CloudDatabaseChosen())
             {
                 return;
