@@ -64,7 +64,10 @@ namespace MAMP.Cloud
                     throw new NotSupportedException(provider.ToString());
             }
             PollingSession = new PollingSession(Provider);
-            OnProviderSwitched?.Invoke(Provider);
+            if (OnProviderSwitched != null)
+            {
+                OnProviderSwitched(Provider);
+            }
         }
 
         /// <summary>
@@ -100,7 +103,7 @@ namespace MAMP.Cloud
         {
             try
             {
-                await Task.Run(() =>
+                await Task.Factory.StartNew(() =>
                 {
                     ClearTempFiles();
                     FileManager.CreateDirectory(HostPackFolderPath);

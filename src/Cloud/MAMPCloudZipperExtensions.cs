@@ -43,7 +43,7 @@ namespace MAMP.Cloud
             string uploadFile = zipFile;
             try
             {
-                await Task.Run(() =>
+                await Task.Factory.StartNew(() =>
                 {
                     using (ZipFile zip = new ZipFile())
                     {
@@ -55,12 +55,15 @@ namespace MAMP.Cloud
                 {
                     remoteName = Path.ChangeExtension(remoteName, ".encrypted" + Path.GetExtension(remoteName));
                     uploadFile = PackFolder + remoteName;
-                    if (!await Task.Run(() => EncryptionFunc(zipFile, uploadFile, encryptionKey)))
+                    if (!await Task.Factory.StartNew(() => EncryptionFunc(zipFile, uploadFile, encryptionKey)))
                     {
                         throw new CryptographicException(Resources.Unknown_Error);
                     }
                 }
-                onUploadStarting?.Invoke();
+                if (onUploadStarting != null)
+                {
+                    onUploadStarting();
+                }
                 await session.Upload(uploadFile, "/" + remoteName, token);
                 return null;
             }
@@ -86,13 +89,16 @@ namespace MAMP.Cloud
             string zipFile = encryptionKey == null ? downloadFile : downloadFile + ".decrypted";
             try
             {
-                onDownloadStarting?.Invoke();
+                if (onDownloadStarting != null)
+                {
+                    onDownloadStarting();
+                }
                 await session.Download(remoteFile, downloadFile, token);
-                if (encryptionKey != null && !await Task.Run(() => DecryptionFunc(downloadFile, zipFile, encryptionKey)))
+                if (encryptionKey != null && !await Task.Factory.StartNew(() => DecryptionFunc(downloadFile, zipFile, encryptionKey)))
                 {
                     throw new CryptographicException(Resources.ControlPanel_CloudFileEncryptedError);
                 }
-                if (!await Task.Run(() => FileManager.ZipExtract(zipFile, outputFolder)))
+                if (!await Task.Factory.StartNew(() => FileManager.ZipExtract(zipFile, outputFolder)))
                 {
                     throw new InvalidDataException(Resources.CloudDownload_UnknownError);
                 }

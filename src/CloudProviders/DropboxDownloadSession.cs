@@ -36,7 +36,10 @@ namespace CloudProviders
                     {
                         await file.WriteAsync(buffer.AsMemory(0, read), token);
                         done += read;
-                        OnDownloadProgressed?.Invoke(this, done * 100m / response.Response.Size);
+                        if (OnDownloadProgressed != null)
+                        {
+                            OnDownloadProgressed(this, done * 100m / response.Response.Size);
+                        }
                     }
                 }
             }
@@ -46,7 +49,10 @@ namespace CloudProviders
             }
             catch (Exception exc)
             {
-                OnDownloadFailed?.Invoke(this, exc);
+                if (OnDownloadFailed != null)
+                {
+                    OnDownloadFailed(this, exc);
+                }
                 throw;
             }
         }

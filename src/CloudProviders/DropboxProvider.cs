@@ -64,10 +64,16 @@ namespace CloudProviders
             }
             catch (Exception exc)
             {
-                OnAuthFailed?.Invoke(new CloudAuthException("Signing in to the cloud account failed.", exc));
+                if (OnAuthFailed != null)
+                {
+                    OnAuthFailed(new CloudAuthException("Signing in to the cloud account failed.", exc));
+                }
                 return Task.FromResult(false);
             }
-            OnAuthCompleted?.Invoke();
+            if (OnAuthCompleted != null)
+            {
+                OnAuthCompleted();
+            }
             return Task.FromResult(true);
         }
 

@@ -25,12 +25,18 @@ namespace CloudProviders
         public async Task Upload(string localFile, string remotePath, CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
-            OnUploadProgressed?.Invoke(this, 0);
+            if (OnUploadProgressed != null)
+            {
+                OnUploadProgressed(this, 0);
+            }
             using (FileStream body = File.OpenRead(localFile))
             {
                 await client.Files.UploadAsync(remotePath, body);
             }
-            OnUploadProgressed?.Invoke(this, 100);
+            if (OnUploadProgressed != null)
+            {
+                OnUploadProgressed(this, 100);
+            }
         }
     }
 }

@@ -54,7 +54,10 @@ namespace CloudProviders
 
         public Task Stop()
         {
-            stop?.Cancel();
+            if (stop != null)
+            {
+                stop.Cancel();
+            }
             Status = PollingSessionStatus.Stopped;
             return Task.CompletedTask;
         }
@@ -124,7 +127,7 @@ namespace CloudProviders
                 List<string> changed = now.Keys.Where(path => known.ContainsKey(path) && known[path] != now[path]).ToList();
                 List<string> added = now.Keys.Where(path => !known.ContainsKey(path)).ToList();
                 List<string> deleted = known.Keys.Where(path => !now.ContainsKey(path)).ToList();
-                if (changed.Count + added.Count + deleted.Count > 0 && (OnFilesUpdated?.Invoke(changed, added, deleted) ?? true))
+                if (changed.Count + added.Count + deleted.Count > 0 && (OnFilesUpdated == null || OnFilesUpdated(changed, added, deleted)))
                 {
                     Acknowledge(now);
                 }

@@ -248,7 +248,10 @@ namespace MAMP.Windows
         /// </summary>
         private Task StopServers()
         {
-            stoppingServers?.Invoke();
+            if (stoppingServers != null)
+            {
+                stoppingServers();
+            }
             changeStartButtonEnabledState(1);
             TaskCompletionSource<bool> stopped = new TaskCompletionSource<bool>();
             new ProccessStartManager(null, data.mysqlport, ParserConfiguration.GetMySQLDataDirFromConf()).StopProcesses(() => stopped.SetResult(true), ChooseWebServer(data.WebServer, ParserConfiguration));

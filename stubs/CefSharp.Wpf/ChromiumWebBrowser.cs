@@ -50,8 +50,14 @@ namespace CefSharp.Wpf
             Content = browser;
             browser.LoadCompleted += (sender, args) =>
             {
-                LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs { IsLoading = false });
-                FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs { Frame = new MainFrame() });
+                if (LoadingStateChanged != null)
+                {
+                    LoadingStateChanged(this, new LoadingStateChangedEventArgs { IsLoading = false });
+                }
+                if (FrameLoadEnd != null)
+                {
+                    FrameLoadEnd(this, new FrameLoadEndEventArgs { Frame = new MainFrame() });
+                }
             };
         }
 
@@ -65,7 +71,10 @@ namespace CefSharp.Wpf
         {
             if (!String.IsNullOrEmpty(address))
             {
-                LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs { IsLoading = true });
+                if (LoadingStateChanged != null)
+                {
+                    LoadingStateChanged(this, new LoadingStateChangedEventArgs { IsLoading = true });
+                }
                 browser.Navigate(new Uri(address, UriKind.RelativeOrAbsolute));
             }
         }

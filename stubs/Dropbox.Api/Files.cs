@@ -53,7 +53,7 @@ namespace Dropbox.Api.Files
 
         public Task<DownloadResponse> DownloadAsync(string path)
         {
-            return Task.Run(() =>
+            return Task.Factory.StartNew(() =>
             {
                 string local = Local(path);
                 return new DownloadResponse(Describe(local), local);
@@ -62,7 +62,7 @@ namespace Dropbox.Api.Files
 
         public Task<ListFolderResult> ListFolderAsync(string path, bool recursive)
         {
-            return Task.Run(() =>
+            return Task.Factory.StartNew(() =>
             {
                 string local = Local(path);
                 if (!Directory.Exists(local))
@@ -76,12 +76,12 @@ namespace Dropbox.Api.Files
 
         public Task<Metadata> GetMetadataAsync(string path)
         {
-            return Task.Run<Metadata>(() => Describe(Local(path)));
+            return Task.Factory.StartNew<Metadata>(() => Describe(Local(path)));
         }
 
         public Task<Metadata> DeleteV2Async(string path)
         {
-            return Task.Run(() =>
+            return Task.Factory.StartNew(() =>
             {
                 string local = Local(path);
                 Metadata metadata = Describe(local);
