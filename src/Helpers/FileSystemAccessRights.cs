@@ -190,8 +190,8 @@ namespace MAMP.Helpers
 
         /// <summary>
         /// Uses the first rule, explicit or inherited, whose account matches ignoring case, and
-        /// looks at no later rules. Any overlap with the requested rights counts: a Read-only rule
-        /// overlaps FullControl. A missing folder or unreadable ACL gives false.
+        /// looks at no later rules. That rule must allow all of the requested rights: a Read-only
+        /// or a deny rule gives false. A missing folder or unreadable ACL gives false.
         /// </summary>
         private bool IsRightsAvailable(string path, string NtAccountName, FileSystemRights rights)
         {
@@ -202,7 +202,7 @@ namespace MAMP.Helpers
                 {
                     if (fsar.IdentityReference.Value.Equals(NtAccountName, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        if ((fsar.FileSystemRights & rights) > 0)
+                        if (fsar.AccessControlType == AccessControlType.Allow && (fsar.FileSystemRights & rights) == rights)
                             return true;
                         else
                             return false;
@@ -260,7 +260,7 @@ namespace MAMP.Helpers
                 {
                     if (fsar.IdentityReference.Value.Equals(NtAccountName, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        if ((fsar.FileSystemRights & rights) > 0)
+                        if (fsar.AccessControlType == AccessControlType.Allow && (fsar.FileSystemRights & rights) == rights)
                             return true;
                         else
                             return false;

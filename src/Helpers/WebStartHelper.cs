@@ -61,10 +61,10 @@ namespace MAMP.Helpers
         public bool DoMatching(string link)
         {
             string text = File.ReadAllText(filename);
-            // The line must start with exactly seven tabs and end with ; } ?>. Replace rewrites
+            // The line must start with exactly seven tabs and end with ; } ?> (then CRLF or LF). Replace rewrites
             // every identical copy of the matched line. With no match, false is returned and
             // nothing is written.
-            string pattern = @"^\t\t\t\t\t\t\t(<\?php\s\$myFavLink=').*(; } \?>)$";
+            string pattern = @"^\t\t\t\t\t\t\t(<\?php\s\$myFavLink=').*(; } \?>)(?=\r?$)";
             string newLink = "\t\t\t\t\t\t\t<?php $myFavLink='" + EscapePhpSingleQuoted(link) + "'; if($myFavLink!='') { echo '<li><a class=\"navbar-brand\" href=\"' . $myFavLink . '\" target=\"_blank\">' . tr('My favorite Link') . '</a></li>'; } ?>";
 
             Match m = Regex.Match(text, pattern, RegexOptions.Multiline);

@@ -92,9 +92,8 @@ namespace MAMP.Model
             ModelChanged = false;
             BasicSettingsChanged = false;
 
-            // The getter creates the collection, so this subscribes to the initial instance. A
-            // collection assigned later through the setter has no handler attached by this class,
-            // so its item changes raise no CloudFiles event.
+            // The getter creates the collection, so this subscribes to the initial instance. The
+            // setter moves the handler to a collection assigned later.
             CloudFiles.CollectionChanged += CloudFiles_CollectionChanged;
         }
         private void CloudFiles_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -840,7 +839,15 @@ namespace MAMP.Model
 
             set
             {
+                if (_CloudFiles != null)
+                {
+                    _CloudFiles.CollectionChanged -= CloudFiles_CollectionChanged;
+                }
                 _CloudFiles = value;
+                if (_CloudFiles != null)
+                {
+                    _CloudFiles.CollectionChanged += CloudFiles_CollectionChanged;
+                }
                 OnPropertyChanged("CloudFiles");
             }
         }

@@ -118,7 +118,11 @@ namespace MAMP.Windows
                 }
             }
             else
+            {
+                // The window stays open, so the user can correct the entries.
                 MessageBox.Show(((List<string>)datax.GetErrors("FirstCode"))[0]);
+                return;
+            }
 
             this.Close();
         }

@@ -474,8 +474,8 @@ namespace MAMP.Windows
         #region Initilization Interface and App
         private void InitilizeDataOnStart(Parser ParserConf)
         {
-            // Init UI interface
-            InitUISettings(ParserConf);
+            // Init UI interface; waited for, so its errors fail the worker
+            InitUISettings(ParserConf).Wait();
         }
 
         private void workerInitilizeUIData_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
@@ -532,7 +532,7 @@ namespace MAMP.Windows
                 await CheckAndUpdateCloudIntegrity(true);
                 return;
 
-            }).ContinueWith((cont) =>
+            }).Unwrap().ContinueWith((cont) =>
             {
                 FinishedInitialization = true;
                 HideLoadingIndicatorUI();
@@ -746,7 +746,7 @@ namespace MAMP.Windows
             gj.Add2Log("I", "Finished Init registry.");
         }
 
-        private async void InitUISettings(Parser ParserConf)
+        private async Task InitUISettings(Parser ParserConf)
         {
             gj.Add2Log("I", "Initilizing UI Settings from conf files.");
             // Init data

@@ -67,7 +67,7 @@ namespace MAMP.Windows
 
         /// <summary>
         /// The transfer starts on its own once the window is first rendered; the Transfer button
-        /// starts it again.
+        /// is disabled while it runs, and the window closes when it ends.
         /// </summary>
         protected override void OnContentRendered(EventArgs e)
         {
@@ -102,6 +102,7 @@ namespace MAMP.Windows
 
         public void DoTransfer()
         {
+            Transfer.IsEnabled = false;
             Task.Factory.StartNew(() =>
             {
                 // Despite its name, this path is used both as the source to back up and as the
@@ -140,13 +141,14 @@ namespace MAMP.Windows
                     string path = FileManager.ChangeSlashToBackSlash(TargetDbPath);
                     List<string> files = null;
                     List<string> sok;
-                    // Busy-waits with no delay or timeout until at least one pid file appears, so
-                    // this task does not end while none exists.
-                    do
+                    // The upgrade needs the running server; without its pid file the transfer
+                    // stops with an error.
+                    sok = FileManager.GetAllFileNamesFromDirectoryWithFileMask(path, "*.pid");
+                    files = sok;
+                    if (sok.Count < 1)
                     {
-                        sok = FileManager.GetAllFileNamesFromDirectoryWithFileMask(path, "*.pid");
-                        files = sok;
-                    } while (sok.Count < 1);
+                        throw new Exception("MySQL is not running: no pid file in " + path);
+                    }
                     string serverToKill = string.Empty;
                     // With several pid files, only a log entry is written and the loop keeps the
                     // last one.

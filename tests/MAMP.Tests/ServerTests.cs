@@ -187,6 +187,11 @@ namespace MAMP.Tests
                 Assert.Equal("it's/", Settings.ReadAppSetting("MyWebLink"));
                 Assert.Contains("$myFavLink='http://localhost:8888/it\\'s/'; if($myFavLink!='')", File.ReadAllText(index));
                 Assert.Equal("http://localhost:8888/it's/", new MAMP.Helpers.WebStartHelper().GetCurrentMyWebLink());
+
+                // A start page saved with Windows line endings.
+                File.WriteAllText(index, File.ReadAllText(index).Replace("\n", "\r\n"));
+                Assert.True(new MAMP.Helpers.WebStartHelper().DoMatching("http://localhost:8888/"));
+                Assert.Equal("http://localhost:8888/", new MAMP.Helpers.WebStartHelper().GetCurrentMyWebLink());
             }
             finally
             {
