@@ -1358,7 +1358,7 @@ namespace MAMP.Windows
             threadCloud = new Thread(async () =>
             {
                 // The loop waits until the parser is ready and initialization has finished.
-                while (true)
+                while (!IsClosing)
                 {
                     if (ParserConfiguration == null || !FinishedInitialization)
                     {
@@ -1445,7 +1445,7 @@ namespace MAMP.Windows
 
                 StopAllStatusThreads();
             }
-            // Set after every path so the Apache and MySQL polling loops exit their next
+            // Set after every path so the Apache, MySQL and cloud polling loops exit their next
             // iteration.
             IsClosing = true;
             gj.Add2Log("F", "Closing MAMP application.");
@@ -3062,6 +3062,12 @@ namespace MAMP.Windows
 
         private void HandleWebLinkOpening(string url)
         {
+            // Before the web server is known (the settings are read at start-up) a relative link
+            // cannot be made whole, and the start page keeps the link it has.
+            if (webServer == null)
+            {
+                return;
+            }
             WebStartHelper webStartHelper = new WebStartHelper();
             webStartHelper.DoMatching(webStartHelper.FixLinkToMampWebLink(url, webServer, data));
         }
