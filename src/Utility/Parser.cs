@@ -859,10 +859,10 @@ namespace MAMP.Utility
         {
             Match match;
 
-            match = Regex.Match(apacheConfText, @"[\r\n]+DocumentRoot \""([^\""]+)\""");
+            match = Regex.Match(apacheConfText, @"[\r\n]Listen +([0-9]+)");
             if (match.Success)
             {
-                apacheConfText = apacheConfText.Replace(match.Value, "\r\n" + @"DocumentRoot ""testdata""");
+                apacheConfText = apacheConfText.Replace(match.Value, "\nListen " + newport);
                 return true;
             }
 
@@ -1125,7 +1125,7 @@ namespace MAMP.Utility
                 sb.AppendLine("#");
 
                 // Only PHP 6 and later get the library block. Otherwise the section is cut down to
-                // its two header lines.
+                // its two header lines and the end marker.
                 if (phpMajor > 5)
                 {
                     SimpleLogger.Add2LogDirectly("Active PHP version 7 or later, adding additional libraries.");
@@ -1251,6 +1251,7 @@ namespace MAMP.Utility
                 else
                 {
                     SimpleLogger.Add2LogDirectly("Apache conf - Not using additional libraries.");
+                    sb.AppendLine("# End Additional libraries");
                 }
 
                 var toReplaceString = String.Empty;

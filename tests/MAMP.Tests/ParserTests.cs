@@ -85,6 +85,19 @@ namespace MAMP.Tests
         }
 
         [Fact]
+        public void Php5KeepsTheEndOfTheLibrariesSection()
+        {
+            // The end line is what a later switch to PHP 7 or 8 finds the section by.
+            Parser parser = NewParser();
+            parser.writeAdditionalLibrariesToPHP("php5.5.38");
+            parser.SaveChanges();
+
+            string httpd = Install.Read(Constants.apacheconfpath);
+            Assert.DoesNotContain("libssh2.dll", httpd);
+            Assert.Contains("# End Additional libraries", httpd);
+        }
+
+        [Fact]
         public void MissingPhpIniIsCreatedFromTheTemplateOfItsVersion()
         {
             Parser parser = NewParser();
@@ -134,6 +147,17 @@ namespace MAMP.Tests
             Assert.Equal("3310", reread.GetMySQLPortFromConf());
             Assert.Contains("'3310'; // MySQL port", Install.Read("bin/phpMyAdmin/config.inc.php"));
             Assert.Contains("'3310'; // MySQL port", Install.Read("bin/phpMyAdmin5/config.inc.php"));
+        }
+
+        [Fact]
+        public void ApachePortGivenAsTextIsWrittenAndTheWebRootKept()
+        {
+            Parser parser = NewParser();
+            Assert.True(parser.writeApachePortToConf("8081"));
+            parser.SaveChanges();
+
+            Assert.Equal("8081", NewParser().getApachePortFromConf());
+            Assert.Contains("DocumentRoot \"C:/OLD/htdocs\"", Install.Read(Constants.apacheconfpath));
         }
 
         [Fact]
