@@ -63,9 +63,8 @@ namespace MAMP.Utility
 
         /// <summary>
         /// The GUID in the file name keeps concurrent calls from writing over each other's script.
-        /// -f runs that file and -c picks the ini. The process output is discarded. True only means
-        /// the file was saved and the process was launched. A failed save throws instead of
-        /// returning false.
+        /// -f runs that file and -c picks the ini. True only when the script's output ends with OK.
+        /// A failed save throws instead of returning false.
         /// </summary>
         public bool ExecuteSQLonPHPInlineCommand(string phpVer, string phpinline, string phpini)
         {
@@ -73,10 +72,11 @@ namespace MAMP.Utility
 
             var dir = Settings.GetCurrentUserExecutePHPFolder();
             var phpExecutingFile = dir + "file-" + System.Guid.NewGuid().ToString() + ".php";
+            string output;
             if (FileManager.SaveTextToFile(phpExecutingFile, phpinline))
             {
                 SimpleLogger.Add2LogDirectly("PHP command file execution from file.");
-                ProcessStartHelper.DoShellExecuteCommandBlockingUIAsString(Settings.GetBaseMampPath(), "bin\\php\\" + phpVer + "\\php.exe", " -f \"" + phpExecutingFile + "\" -c \"" + phpini + "\"");
+                output = ProcessStartHelper.DoShellExecuteCommandBlockingUIAsString(Settings.GetBaseMampPath(), "bin\\php\\" + phpVer + "\\php.exe", " -f \"" + phpExecutingFile + "\" -c \"" + phpini + "\"");
             }
             else
             {
@@ -84,7 +84,7 @@ namespace MAMP.Utility
                 throw new Exception("Could not create php file for inline execution!");
             }
 
-            return true;
+            return output.TrimEnd().EndsWith("OK");
         }
 
         /// <summary>
@@ -161,8 +161,8 @@ namespace MAMP.Utility
                         query
                         );
 
-            // The callee returns true or throws, so this method never returns false. Failures
-            // reach the caller as exceptions.
+            // False when the script could not connect or the query failed. A script file that
+            // cannot be saved reaches the caller as an exception.
             if (ExecuteSQLonPHPInlineCommand(phpversion, contentMySQLData1, phpIniPath))
                 return true;
 

@@ -27,8 +27,7 @@ namespace MAMP.Utility
         }
 
         /// <summary>
-        /// This always returns true. A non-zero result from RunMySql is only logged as a failed
-        /// import.
+        /// A non-zero result from RunMySql is logged as a failed import and gives false.
         /// </summary>
         public bool ImportMySQLDumpDatabases(string databaseImportFile)
         {
@@ -36,6 +35,7 @@ namespace MAMP.Utility
             if (ProcessStartHelper.RunMySql("localhost", this.mysqlport, "root", this.mysqlpassword, "", databaseImportFile, mysqlpath) != 0)
             {
                 SimpleLogger.Add2LogDirectly("Error - no import of databases from import file from cloud.");
+                return false;
             }
             else
             {

@@ -67,9 +67,10 @@ namespace MAMP.Tests
             Sql("SET PASSWORD FOR root@localhost = PASSWORD(''); SET GLOBAL log_output = 'TABLE'; TRUNCATE mysql.general_log; SET GLOBAL general_log = 1;");
             try
             {
-                // The call of ControlPanel.ChangeMySQLPasswordOnServer("", "root", port).
+                // The call of ControlPanel.ChangeMySQLPasswordOnServer("", "root", port). This
+                // server's mysql.user is a view that refuses the update, so it is reported as failed.
                 string update = "UPDATE mysql.user SET authentication_string = PASSWORD('root'), password_expired = 'N' WHERE User = 'root' AND Host = 'localhost';";
-                Assert.True(new MySQLDBConnection("127.0.0.1", "mysql", "root", "", Port).ExecuteSQLOnPHPInlineForUserPasswordChange(update));
+                Assert.False(new MySQLDBConnection("127.0.0.1", "mysql", "root", "", Port).ExecuteSQLOnPHPInlineForUserPasswordChange(update));
 
                 Assert.Contains(update.TrimEnd(';'), Sql("SELECT argument FROM mysql.general_log", ""));
             }
@@ -116,6 +117,7 @@ namespace MAMP.Tests
             Assert.Empty(new MySQLDBConnection("127.0.0.1", "mysql", "root", Password, downPort).SelectToDataTableShowDatabases().Columns);
             Assert.Empty(new MySQLDBConnection("127.0.0.1", "mysql", "root", "wrong", Port).SelectToDataTableShowDatabases().Columns);
             Assert.Equal("", new MySQLDBOperations(Port, "wrong").DoMySQLDumpDatabases("mysql"));
+            Assert.False(new MySQLDBConnection("127.0.0.1", "mysql", "root", "wrong", Port).ExecuteSQLOnPHPInlineForUserPasswordChange("FLUSH PRIVILEGES;"));
 
             Directory.Delete(Install.PathOf("bin/php/php5.5.38"), true);
             Assert.Throws<Exception>(() => new MySQLDBConnection("127.0.0.1", "mysql", "root", Password, Port));
