@@ -157,10 +157,14 @@ namespace MAMP.Utility
             int timeout = 120;
 
 
-            PingReply reply = pingSender.Send(Constants.mampdownloadsite, timeout, buffer, options);
+            PingReply reply;
+            using (pingSender)
+            {
+                reply = pingSender.Send(Constants.mampdownloadsite, timeout, buffer, options);
+            }
             var w = reply.Status;
 
-            return true;
+            return w == IPStatus.Success;
 
         }
 
@@ -201,6 +205,7 @@ namespace MAMP.Utility
             catch (Exception)
             {
                 //Could not connect!!
+                tcpClient.Close();
             }
 
             return false;

@@ -99,8 +99,10 @@ namespace MAMP.Utility
                     stream.Write(encryptedBytes, 0, encryptedBytes.Length);
                 }
             }
-            catch (Exception)
-            {}
+            catch (Exception ex)
+            {
+                SimpleLogger.Add2LogDirectly("Error - could not save the cache " + Path + ": " + ex.Message);
+            }
         }
 
         public void Load()
