@@ -2672,7 +2672,11 @@ namespace MAMP.Windows
                                     string databasesFile = outputFolder + Constants.CloudDatabasesFile;
                                     // The dump is imported with the port and login that the save dumped it with.
                                     MySQLDBOperations operations = new MySQLDBOperations(data.mysqlport, "root");
-                                    operations.ImportMySQLDumpDatabases(databasesFile);
+                                    // A failed import stops the load before the document root is replaced.
+                                    if (!operations.ImportMySQLDumpDatabases(databasesFile))
+                                    {
+                                        throw new Exception("Database import failed.");
+                                    }
                                     gj.Add2Log("I", "Database Imported.");
                                     databaseImported = true;
                                 }
