@@ -56,8 +56,8 @@ namespace MAMP.Utility
         /// </summary>
         public void StartProcesses()
         {
-            // When Apache is already running nothing is started, and neither OperationSuccess nor
-            // the queued next operation runs.
+            // When Apache is already running nothing is started, and the queued next operation
+            // runs at once, as it does after a stop.
             if (!IsRunning())
             {
                 try
@@ -75,6 +75,10 @@ namespace MAMP.Utility
                 {
                     OperationException(exc);
                 }
+            }
+            else
+            {
+                this.OperationSuccess();
             }
         }
 

@@ -9,7 +9,11 @@ namespace MAMP.Utility
     /// </summary>
     public class NginxWebServer : BaseWebServer, IWebServer
     {
-       
+        public ServiceHelper.HandleErrorRequest simpleExceptionHandler
+        {
+            get;
+            set;
+        }
 
         int port;
 
@@ -62,13 +66,13 @@ namespace MAMP.Utility
 
                     // -b makes php-cgi listen for FastCGI on host:port. -c selects its ini file.
                     string argument = string.Format(" -b {0}:{1}",this.PhpHost, this.PhpCGIPort)   +    
-                                                                                                    " -c " + this.PhpConf;
+                                                                                                    " -c \"" + this.PhpConf + "\"";
                    
                     ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), fileToDo, argument);
 
                     // The nginx config path is converted to forward slashes before it is passed
                     // with -c.
-                    ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), "bin\\nginx\\nginx.exe", " -c " + FileManager.ChangeBackSlashToSlash(Settings.GetBaseMampPath() + Constants.mainconfPath + "nginx/nginx.conf"), Settings.GetBaseMampPath() + "bin\\nginx\\");
+                    ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), "bin\\nginx\\nginx.exe", " -c \"" + FileManager.ChangeBackSlashToSlash(Settings.GetBaseMampPath() + Constants.mainconfPath + "nginx/nginx.conf\""), Settings.GetBaseMampPath() + "bin\\nginx\\");
 
 
                     this.OperationSuccess();
@@ -78,6 +82,10 @@ namespace MAMP.Utility
                     OperationException(exc);
                 }
 
+            }
+            else
+            {
+                this.OperationSuccess();
             }
 
         }
@@ -125,7 +133,7 @@ namespace MAMP.Utility
 
         /// <summary>
         /// Only success moves on to the next queued operation. Failure and exception handlers do
-        /// not, so the chain stops there.
+        /// not, so the chain stops there; an exception goes to simpleExceptionHandler.
         /// </summary>
         public void OperationSuccess()
         {
@@ -139,6 +147,10 @@ namespace MAMP.Utility
 
         public void OperationException(Exception exc)
         {
+            if (simpleExceptionHandler != null)
+            {
+                simpleExceptionHandler(exc);
+            }
         }
 
         public void SetNextProgramEntity(ServiceHelper.HandleRequest request)

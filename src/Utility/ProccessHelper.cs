@@ -175,6 +175,7 @@ namespace MAMP.Utility
             }
             catch (Exception ex)
             {
+                return -1;
             }
             return retPid;
         }
@@ -295,24 +296,27 @@ namespace MAMP.Utility
             int id = p;
             // The PID is an int put straight into the WQL query, for example ProcessId = 1234.
             String myQuery = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", id);
-            ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("root\\CIMV2", myQuery);
-            ManagementObjectCollection.ManagementObjectEnumerator moEnum = moSearcher.Get().GetEnumerator();
-            Process parentId = null;
-            // Throws when WMI has no row, for example because the process already exited.
-            if (!moEnum.MoveNext())
-                throw new Exception("Problem with getting process parent.");
-            uint Id = (UInt32)moEnum.Current["ParentProcessId"];
-            try
+            using (ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("root\\CIMV2", myQuery))
+            using (ManagementObjectCollection moResults = moSearcher.Get())
+            using (ManagementObjectCollection.ManagementObjectEnumerator moEnum = moResults.GetEnumerator())
             {
-                // Returns null when the parent has exited; its PID may also belong to a newer,
-                // unrelated process.
-                parentId = Process.GetProcessById((Int32)Id);
-            }
-            catch (Exception ex)
-            {
+                Process parentId = null;
+                // Throws when WMI has no row, for example because the process already exited.
+                if (!moEnum.MoveNext())
+                    throw new Exception("Problem with getting process parent.");
+                uint Id = (UInt32)moEnum.Current["ParentProcessId"];
+                try
+                {
+                    // Returns null when the parent has exited; its PID may also belong to a newer,
+                    // unrelated process.
+                    parentId = Process.GetProcessById((Int32)Id);
+                }
+                catch (Exception ex)
+                {
 
+                }
+                return parentId;
             }
-            return parentId;
 
         }
 

@@ -199,6 +199,10 @@ public class ProccessStartManager
         {
             ((ApacheWebServer)webServer).simpleExceptionHandler = apachenotstarted;
         }
+        else if (webServer is NginxWebServer)
+        {
+            ((NginxWebServer)webServer).simpleExceptionHandler = apachenotstarted;
+        }
         // When the web server is already running no callback will come, so MySQL is started
         // directly.
         if (!webServer.IsRunning())
@@ -342,6 +346,7 @@ public class ProccessStartManager
         SimpleLogger.Add2LogDirectly("MySQL did not stop.");
         SimpleLogger.Add2LogDirectly("Please check your configuration and try again..");
         SimpleLogger.Add2LogDirectly("Please also check if you use proper root passowrd if you have changed default.");
+        MySQLStoppped();
     }
 
     private void MySQLStoppped()

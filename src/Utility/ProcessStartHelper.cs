@@ -37,12 +37,13 @@ namespace MAMP.Utility
                 string output = string.Empty;
 
 
-                while (!proc.HasExited)
+                do
                 {
                     // ReadToEnd returns only once the tool closes its output, so in practice this
-                    // loop body runs once and the exit check is what ends it.
+                    // loop body runs once, also for a tool that has already exited, and the exit
+                    // check is what ends it.
                     output += proc.StandardOutput.ReadToEnd();
-                }
+                } while (!proc.HasExited);
                 return output;
             }
             catch (Exception exc)
@@ -298,13 +299,14 @@ namespace MAMP.Utility
                     string output = string.Empty;
                     string erroroutput = string.Empty;
 
-                    while (!proc.HasExited)
+                    do
                     {
-                        // Standard output is drained fully before standard error is read. If the
-                        // tool fills the error pipe first, it can block while this read waits.
+                        // Standard error is read on its own task while standard output is drained,
+                        // so a tool that fills the error pipe first is not blocked.
+                        var errorRead = proc.StandardError.ReadToEndAsync();
                         output += proc.StandardOutput.ReadToEnd();
-                        erroroutput += proc.StandardError.ReadToEnd();
-                    }
+                        erroroutput += errorRead.Result;
+                    } while (!proc.HasExited);
 
 
                     // IsNullOrWhiteSpace already covers the empty case. Whitespace-only output
@@ -387,7 +389,10 @@ namespace MAMP.Utility
             if (workingDirectory != null)
                 procInfo.WorkingDirectory = workingDirectory;
 
-            return Process.Start(procInfo).Id;
+            using (Process proc = Process.Start(procInfo))
+            {
+                return proc.Id;
+            }
         }
         /// <summary>
         /// Starts the tool with a window and does not wait. resultquest is never called; only start
@@ -540,9 +545,11 @@ namespace MAMP.Utility
 
                     proc.BeginOutputReadLine();
                     proc.BeginErrorReadLine();
-                    // The timeout overload does not wait for the output events to drain, and a
-                    // process still running after 10 seconds is left running.
-                    proc.WaitForExit(10000);
+                    // The timeout overload does not wait for the output events to drain, so after an
+                    // exit the plain overload waits for them. A process still running after 10
+                    // seconds is left running.
+                    if (proc.WaitForExit(10000))
+                        proc.WaitForExit();
 
                     var output = outputBuilder.ToString();
 
@@ -552,7 +559,7 @@ namespace MAMP.Utility
 
                     // End-of-stream events append a null line, so errorBuilder can hold a bare
                     // line break. The whitespace check ignores that case.
-                    if (!string.IsNullOrEmpty(errorOutput) || !string.IsNullOrWhiteSpace(errorOutput))
+                    if (!string.IsNullOrWhiteSpace(errorOutput))
                         throw new Exception(errorOutput);
 
                 }
@@ -628,7 +635,7 @@ namespace MAMP.Utility
                     var output = outputBuilder.ToString();
                     var errorOutput = errorBuilder.ToString();
 
-                    if (!string.IsNullOrEmpty(errorOutput) || !string.IsNullOrWhiteSpace(errorOutput))
+                    if (!string.IsNullOrWhiteSpace(errorOutput))
                         throw new Exception(errorOutput);
 
 
@@ -878,12 +885,12 @@ namespace MAMP.Utility
                 string erroroutput = string.Empty;
 
 
-                while (!proc.HasExited)
+                do
                 {
+                    var errorRead = proc.StandardError.ReadToEndAsync();
                     output += proc.StandardOutput.ReadToEnd();
-                    erroroutput += proc.StandardError.ReadToEnd();
-                    
-                }
+                    erroroutput += errorRead.Result;
+                } while (!proc.HasExited);
 
                 if (string.IsNullOrEmpty(output) || string.IsNullOrWhiteSpace(output))
                     output = erroroutput;    

@@ -268,5 +268,95 @@ namespace MAMP.Tests
                 httpd.Kill();
             }
         }
+
+        [Fact]
+        public async Task NginxThatCannotStartIsReportedToTheStartErrorHandler()
+        {
+            File.Delete(Install.Base + PhpCgi);
+            var result = new TaskCompletionSource<Exception>();
+            new ProccessStartManager(() => result.TrySetResult(null), e => result.TrySetResult(e)).StartProcesses(new NginxWebServer("127.0.0.1", 8080, 9100, "php8.2.0", "php.ini"));
+            Assert.IsType<Win32Exception>(await result.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void AWebServerThatIsAlreadyRunningGoesOnToTheNextStepOnStart()
+        {
+            Process httpd = Process.Start(Named("httpd"), "60");
+            Process nginx = Process.Start(Named("nginx"), "60");
+            Process phpCgi = Process.Start(Named("php-cgi"), "60");
+            File.WriteAllText(ApachePid, httpd.Id.ToString());
+            File.WriteAllText(NginxPid, nginx.Id.ToString());
+            try
+            {
+                foreach (IWebServer web in new IWebServer[] { new ApacheWebServer(8888), new NginxWebServer("127.0.0.1", 8080, 9100, "php8.2.0", "php.ini") })
+                {
+                    bool next = false;
+                    web.SetNextProgramEntity(() => next = true);
+                    web.StartProcesses();
+                    Assert.True(next, web.GetName());
+                }
+            }
+            finally
+            {
+                httpd.Kill();
+                nginx.Kill();
+                phpCgi.Kill();
+            }
+        }
+
+        [Fact]
+        public void APhpIniPathWithASpaceReachesPhpCgiWhole()
+        {
+            Directory.CreateDirectory(Install.Base + "bin\\nginx\\");
+            string ini = Install.Base + PhpCgi + ".ini";
+            File.Delete(ini);
+            StandIn(PhpCgi, "printf '%s' \"$4\" > \"$0.ini\"");
+            StandIn(Nginx, "");
+            string phpIni = Install.Base + "conf/php 8.2.0/php.ini";
+            new NginxWebServer("127.0.0.1", 8080, 9100, "php8.2.0", phpIni).StartProcesses();
+            Assert.True(Until(() => File.Exists(ini) && File.ReadAllText(ini) != ""));
+            Assert.Equal(phpIni, File.ReadAllText(ini));
+        }
+
+        [Fact]
+        public async Task AToolThatEndsAtOnceStillGivesItsOutput()
+        {
+            StandIn("tool", "echo out");
+            for (int i = 0; i < 100; i++)
+            {
+                Assert.Equal("out\n", ProcessStartHelper.DoShellExecuteCommandWithResultNonThread(Install.Base, "tool", ""));
+                Assert.Equal("out\n", ProcessStartHelper.DoShellExecuteCommandBlockingUIAsString(Install.Base, "tool", ""));
+                var result = new TaskCompletionSource<string>();
+                ProcessStartHelper.DoShellExecuteCommandErrorResultHandler(Install.Base, "tool", "", r => result.TrySetResult(r), e => result.TrySetException(e));
+                Assert.Equal("out\n", await result.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            }
+        }
+
+        [Fact]
+        public async Task MuchErrorTextBeforeTheOutputDoesNotHoldUpTheTool()
+        {
+            StandIn("tool", "yes oops | head -c 200000 >&2\necho out");
+            Assert.Equal("out\n", await Task.Run(() => ProcessStartHelper.DoShellExecuteCommandBlockingUIAsString(Install.Base, "tool", "")).WaitAsync(TimeSpan.FromSeconds(10)));
+            var result = new TaskCompletionSource<string>();
+            ProcessStartHelper.DoShellExecuteCommandErrorResultHandler(Install.Base, "tool", "", r => result.TrySetResult(r), e => result.TrySetException(e));
+            Assert.Equal("out\n", await result.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public async Task AToolWithoutErrorTextSucceedsAndOneWithErrorTextFails()
+        {
+            StandIn("tool", "echo out");
+            var result = new TaskCompletionSource<string>();
+            ProcessStartHelper.DoShellExecuteCommandWaitForOutput(Install.Base, "tool", "", null, r => result.TrySetResult(r), e => result.TrySetException(e));
+            Assert.Equal("out", (await result.Task.WaitAsync(TimeSpan.FromSeconds(10))).Trim());
+            var failed = new TaskCompletionSource<Exception>();
+            ProcessStartHelper.DoShellExecuteCommandRequestErrorOrGetOutput(Install.Base, "tool", "", false, null, null, e => failed.TrySetResult(e));
+            Assert.False(failed.Task.Wait(3000));
+
+            StandIn("tool", "echo oops >&2");
+            failed = new TaskCompletionSource<Exception>();
+            ProcessStartHelper.DoShellExecuteCommandRequestErrorOrGetOutput(Install.Base, "tool", "", false, null, null, e => failed.TrySetResult(e));
+            Assert.Equal("oops", (await failed.Task.WaitAsync(TimeSpan.FromSeconds(15))).Message.Trim());
+        }
     }
 }
