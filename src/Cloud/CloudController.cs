@@ -120,6 +120,11 @@ namespace MAMP.Cloud
                     {
                         progressMessage(Resources.Cloud_CreatingDatabaseFiles);
                         string dump = new MySQLDBOperations(data.mysqlport, "root").DoMySQLDumpDatabases(database);
+                        // No text means mysqldump could not dump; the pack fails rather than hold an empty dump.
+                        if (string.IsNullOrEmpty(dump))
+                        {
+                            throw new Exception("The databases could not be dumped: " + database);
+                        }
                         using (ZipFile zip = new ZipFile())
                         {
                             zip.AddEntry(Constants.CloudDatabasesFile, dump);

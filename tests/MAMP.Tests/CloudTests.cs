@@ -149,6 +149,9 @@ namespace MAMP.Tests
             Assert.True(new MySQLDBOperations(mysql.Port, "root").ImportMySQLDumpDatabases((Output + Constants.CloudDatabasesFile).Replace('\\', '/')));
 
             Assert.Equal("1\tit's\n2\tNULL\n7\n", mysql.Sql("SELECT id, name FROM alpha.items ORDER BY id; SELECT id FROM beta.items; DROP DATABASE alpha; DROP DATABASE beta;"));
+
+            // A save while the server cannot be reached fails instead of packing an empty dump.
+            Assert.False(await CloudController.SetupPackDirectoryForUpload(new MAMPSettings { DocumentRoot = DocumentRoot, mysqlport = 1 }, "alpha", message => { }));
         }
 
         [Fact]
