@@ -72,7 +72,7 @@ namespace MAMP.Utility
 
                     // The nginx config path is converted to forward slashes before it is passed
                     // with -c.
-                    ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), "bin\\nginx\\nginx.exe", " -c \"" + FileManager.ChangeBackSlashToSlash(Settings.GetBaseMampPath() + Constants.mainconfPath + "nginx/nginx.conf\""), Settings.GetBaseMampPath() + "bin\\nginx\\");
+                    ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), "bin\\nginx\\nginx.exe", " -c \"" + FileManager.ChangeBackSlashToSlash(Settings.GetBaseMampPath() + Constants.mainconfPath + "nginx/nginx.conf") + "\"", Settings.GetBaseMampPath() + "bin\\nginx\\");
 
 
                     this.OperationSuccess();
