@@ -99,7 +99,7 @@ namespace MAMP.Helpers
         /// <summary>
         /// First queues every folder lacking FullControl, then grants each one with inheritance to
         /// subfolders and files. Stops at the first folder that cannot be set and returns its path
-        /// in name. The config file is handled only after all folders succeed.
+        /// in Path. The config file is handled only after all folders succeed.
         /// </summary>
         public FileSystemAccessRightsData CheckAndSetACL(Logger.LoggerToFile log, bool sethtdocs)
         {
@@ -161,7 +161,7 @@ namespace MAMP.Helpers
                     return new FileSystemAccessRightsData()
                     {
                         IsSuccess = false,
-                        name = ac.Key
+                        Path = ac.Key
                     };
                 }
             }
@@ -177,7 +177,7 @@ namespace MAMP.Helpers
                     return new FileSystemAccessRightsData()
                     {
                         IsSuccess = false,
-                        name = pathname
+                        Path = pathname
                     };
                 }
             }

@@ -362,7 +362,7 @@ namespace MAMP.Windows
                 FileSystemAccessRightsData result = acl.CheckAndSetACL(gj, setHTDocsAccessRights);
                 if (!result.IsSuccess)
                 {
-                    gj.Add2Log("E", "Could not set access rights on folder: " + result.name);
+                    gj.Add2Log("E", "Could not set access rights on folder: " + result.Path);
 
                 }
             }
