@@ -36,11 +36,11 @@ namespace MAMP.Helpers
             string[] dataLines = data.Split("|||");
             try
             {
-                int.TryParse(dataLines[0].ToString(), out int op);
+                int.TryParse(dataLines[0], out int op);
 
-                ret.title = dataLines[1].ToString(); ;
-                ret.message = dataLines[2].ToString(); ;
-                ret.url = dataLines[3].ToString();
+                ret.title = dataLines[1];
+                ret.message = dataLines[2];
+                ret.url = dataLines[3];
                 ret.url = ret.url.Replace("url:", string.Empty);
                 ret.opcode = op;
             }

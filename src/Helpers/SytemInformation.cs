@@ -24,10 +24,10 @@ namespace MAMP.Helpers
             sb.AppendFormat("Operation System:  {0}\n", Environment.OSVersion);
             sb.AppendFormat("ProcessorCount:  {0}\n", Environment.ProcessorCount);
             sb.AppendFormat("64Bit OS:  {0}\n", Environment.Is64BitOperatingSystem ? "Yes" : "No");
-            sb.AppendFormat("Region:  {0}\n", rinfo.EnglishName.ToString());
-            sb.AppendFormat("Region DisplayName:  {0}\n", rinfo.DisplayName.ToString());
-            sb.AppendFormat("TwoLetterISORegionName:  {0}\n", rinfo.TwoLetterISORegionName.ToString());
-            sb.AppendFormat("ThreeLetterISORegionName:  {0}\n", rinfo.ThreeLetterISORegionName.ToString());
+            sb.AppendFormat("Region:  {0}\n", rinfo.EnglishName);
+            sb.AppendFormat("Region DisplayName:  {0}\n", rinfo.DisplayName);
+            sb.AppendFormat("TwoLetterISORegionName:  {0}\n", rinfo.TwoLetterISORegionName);
+            sb.AppendFormat("ThreeLetterISORegionName:  {0}\n", rinfo.ThreeLetterISORegionName);
             sb.AppendFormat("System Page Size:  {0}\n", Environment.SystemPageSize);
             sb.AppendFormat("SystemDirectory:  {0}\n", Environment.SystemDirectory);
             sb.AppendFormat("UserDomainName:  {0}\n", Environment.UserDomainName);

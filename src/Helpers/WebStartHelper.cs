@@ -32,7 +32,7 @@ namespace MAMP.Helpers
             {
                 if (webServer == null)
                 {
-                    return string.Empty; ;
+                    return string.Empty;
                 }
 
                 string port = ":" + webServer.GetPort().ToString();
