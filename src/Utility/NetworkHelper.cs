@@ -162,9 +162,8 @@ namespace MAMP.Utility
             {
                 reply = pingSender.Send(Constants.mampdownloadsite, timeout, buffer, options);
             }
-            var w = reply.Status;
 
-            return w == IPStatus.Success;
+            return reply.Status == IPStatus.Success;
 
         }
 

@@ -110,7 +110,7 @@ namespace MAMP.Utility
                 string phpVerColumnValue = string.Empty;
 
 
-                MatchCollection matches2 = Regex.Matches(matches[0].Value.ToString(), @"\""[^\""]*\""");
+                MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {
                     matches2[0].Value.Replace("\"", "");
@@ -138,7 +138,7 @@ namespace MAMP.Utility
                 string phpVerColumnValue = string.Empty;
 
 
-                MatchCollection matches2 = Regex.Matches(matches[0].Value.ToString(), @"\""[^\""]*\""");
+                MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {
                     matches2[0].Value.Replace("\"", "");
@@ -166,7 +166,7 @@ namespace MAMP.Utility
                 string phpVerColumnValue = string.Empty;
 
 
-                MatchCollection matches2 = Regex.Matches(matches[0].Value.ToString(), @"\""[^\""]*\""");
+                MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {
                     matches2[0].Value.Replace("\"", "");

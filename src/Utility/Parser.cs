@@ -328,7 +328,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"[\r\n]Listen +([0-9]+)");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match portMatch = Regex.Match(match.Value.ToString(), @"(\d+)");
+                System.Text.RegularExpressions.Match portMatch = Regex.Match(match.Value, @"(\d+)");
                 if (portMatch.Success)
                 {
                     try
@@ -359,7 +359,7 @@ namespace MAMP.Utility
             match = Regex.Match(mysqlConfText, @"[\r\n]port		= +([0-9]+)");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match portMatch = Regex.Match(match.Value.ToString(), @"(\d+)");
+                System.Text.RegularExpressions.Match portMatch = Regex.Match(match.Value, @"(\d+)");
                 if (portMatch.Success)
                 {
                     try
@@ -403,7 +403,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"ErrorLog \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -422,7 +422,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"CustomLog \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -445,7 +445,7 @@ namespace MAMP.Utility
                 // The dots are not escaped, so they match any character. "php" plus a major of 5
                 // to 9, one character, one digit, one character, then digits, e.g. "php7.4.33" or
                 // "php8.2.0". Returns an empty string when nothing matches.
-                System.Text.RegularExpressions.Match versionMatch = Regex.Match(match.Value.ToString(), @"php[56789].[0123456789].[0123456789]+");
+                System.Text.RegularExpressions.Match versionMatch = Regex.Match(match.Value, @"php[56789].[0123456789].[0123456789]+");
                 if (versionMatch.Success)
                 {
                     return versionMatch.Value;
@@ -464,7 +464,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"[\r\n]+PHPIniDir \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -482,7 +482,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"[\r\n]+DocumentRoot \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -499,7 +499,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"[\r\n]+ServerRoot \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -516,7 +516,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"CustomLog \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -533,7 +533,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"ScriptAlias /cgi-bin/ \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -669,7 +669,7 @@ namespace MAMP.Utility
             {
                 // The quoted text is taken from the first quote to the last quote inside the outer
                 // match.
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^]]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^]]*\"");
                 if (pathMatch.Success)
                 {
                     return pathMatch.Value.Replace("\"", String.Empty);
@@ -799,7 +799,7 @@ namespace MAMP.Utility
             if (match.Success)
             {
                 String path = String.Empty;
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     path = pathMatch.Value.Replace("\"", "");
@@ -825,7 +825,7 @@ namespace MAMP.Utility
             if (match.Success)
             {
                 String path = String.Empty;
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     path = pathMatch.Value.Replace("\"", "");
@@ -881,7 +881,7 @@ namespace MAMP.Utility
             if (match.Success)
             {
                 String path = String.Empty;
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     path = pathMatch.Value.Replace("\"", "");
@@ -904,7 +904,7 @@ namespace MAMP.Utility
             if (match.Success)
             {
                 String path = String.Empty;
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     path = pathMatch.Value.Replace("\"", "");
@@ -925,7 +925,7 @@ namespace MAMP.Utility
             if (match.Success)
             {
                 String path = String.Empty;
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     path = pathMatch.Value.Replace("\"", "");
@@ -1046,7 +1046,7 @@ namespace MAMP.Utility
                 SimpleLogger.Add2LogDirectly("Old php module line is: " + oldPhpModuleLine);
                 SimpleLogger.Add2LogDirectly("New php module line is: " + phpModuleLine);
 
-                System.Text.RegularExpressions.Match versionMatch = Regex.Match(match.Value.ToString(), @"php[56789].[0123456789].[0123456789]+");
+                System.Text.RegularExpressions.Match versionMatch = Regex.Match(match.Value, @"php[56789].[0123456789].[0123456789]+");
                 // The line is swapped only when the old one carries a recognisable version, so a
                 // hand-edited module line is left alone.
                 if (versionMatch.Success)
@@ -1075,7 +1075,7 @@ namespace MAMP.Utility
                 // The new value points at conf\<phpver>\php.ini under the base path, the same
                 // layout the constructor reads from.
                 String newVer = "PHPIniDir \"" + Settings.GetBaseMampPath() + "conf\\" + phpver + "\\php.ini\"";
-                System.Text.RegularExpressions.Match versionMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match versionMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (versionMatch.Success)
                 {
                     // The old directive is rebuilt as "PHPIniDir" plus one space plus the quoted
@@ -1254,11 +1254,9 @@ namespace MAMP.Utility
                     sb.AppendLine("# End Additional libraries");
                 }
 
-                var toReplaceString = String.Empty;
                 // Only the exact matched text is replaced. The rest of the Apache file stays as it
                 // was.
-                toReplaceString = apacheConfText.Replace(match.Value, sb.ToString()); //replace the matched value with correct new settings
-                apacheConfText = toReplaceString;
+                apacheConfText = apacheConfText.Replace(match.Value, sb.ToString()); //replace the matched value with correct new settings
             }
             else
             {
@@ -1364,7 +1362,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"Alias /MAMP \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -1392,7 +1390,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, AliasString);
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -1414,7 +1412,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"Alias /SQLiteManager \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -1433,7 +1431,7 @@ namespace MAMP.Utility
             match = Regex.Match(apacheConfText, @"Alias /phpLiteAdmin \""([^\""]+)\""");
             if (match.Success)
             {
-                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value.ToString(), "\"[^\"]*\"");
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
                 if (pathMatch.Success)
                 {
                     String pathOld = pathMatch.Value.Replace("\"", "");
@@ -1569,7 +1567,7 @@ namespace MAMP.Utility
                 // None found leaves the line unchanged and returns false.
                 if (pythonDlls.Count == 1) //if we have one file 
                 {
-                    String newPyDLLPath = FileManager.ChangeBackSlashToSlash("LoadFile \"" + apacheBinPath + pythonDlls[0].ToString() + "\"");
+                    String newPyDLLPath = FileManager.ChangeBackSlashToSlash("LoadFile \"" + apacheBinPath + pythonDlls[0] + "\"");
                     this.apacheConfText = this.apacheConfText.Replace(match.Value, newPyDLLPath);
 
                     return true;
@@ -1603,7 +1601,7 @@ namespace MAMP.Utility
                 if (perlDlls.Count == 1) //if we have one file 
                 {
                     //LoadFile "C:/MAMP_5_0/bin/apache/apache2.4.46/bin/perl5.16.dll"
-                    String newPerlDLLPath = FileManager.ChangeBackSlashToSlash("LoadFile \"" + apacheBinPath + perlDlls[0].ToString() + "\"");
+                    String newPerlDLLPath = FileManager.ChangeBackSlashToSlash("LoadFile \"" + apacheBinPath + perlDlls[0] + "\"");
                     this.apacheConfText = this.apacheConfText.Replace(match.Value, newPerlDLLPath);
 
                     return true;

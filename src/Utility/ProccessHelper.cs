@@ -291,9 +291,8 @@ namespace MAMP.Utility
             return false;
         }
 
-        public static Process GetParentProcessById(int p)
+        public static Process GetParentProcessById(int id)
         {
-            int id = p;
             // The PID is an int put straight into the WQL query, for example ProcessId = 1234.
             String myQuery = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", id);
             using (ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("root\\CIMV2", myQuery))

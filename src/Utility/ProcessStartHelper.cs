@@ -352,8 +352,7 @@ namespace MAMP.Utility
                 try
                 {
 
-                    int pID = 0;
-                    pID = procStart.Id;
+                    int pID = procStart.Id;
 
                     if (resultquest != null)
                         resultquest(pID);
@@ -477,9 +476,7 @@ namespace MAMP.Utility
 
                     proc.CancelOutputRead();
 
-                    string output = string.Empty;
-
-                    output = outputBuilder.ToString();
+                    string output = outputBuilder.ToString();
 
                     if (resultquest != null)
                         resultquest(output);
@@ -702,7 +699,7 @@ namespace MAMP.Utility
                               // as a chunk.
                               if (e.Data != null)
                               {
-                                  ProcessEventArgs processTest = new ProcessEventArgs(e.Data.ToString());
+                                  ProcessEventArgs processTest = new ProcessEventArgs(e.Data);
 
                                   ChunckOfData("DoShellExecuteCommandErrorResultEventOutput", processTest);
                               }
@@ -719,9 +716,7 @@ namespace MAMP.Utility
 
                     proc.CancelOutputRead();
 
-                    string output = string.Empty;
-
-                    output = outputBuilder.ToString();
+                    string output = outputBuilder.ToString();
 
                     if (resultquest != null)
                         resultquest(output);

@@ -22,12 +22,10 @@ namespace MAMP.Utility
             if (stream == null)
                 return null;
 
-            string text;
             using (StreamReader reader = new StreamReader(stream))
             {
-                text = reader.ReadToEnd();
+                return reader.ReadToEnd();
             }
-            return text;
         }
     }
 }

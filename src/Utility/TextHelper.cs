@@ -12,8 +12,7 @@ namespace MAMP.Utility
         public static string UpdateSectionInConfigFile(string text, string variablename, string value)
         {
             //replace with default variablename inside text
-            text = text.Replace(variablename, value);
-            return text;
+            return text.Replace(variablename, value);
         }
 
         //calculation of polynomial
