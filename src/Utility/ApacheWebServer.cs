@@ -132,7 +132,7 @@ namespace MAMP.Utility
         /// Polls once per second, up to 10 times, so it blocks the calling thread for at most about
         /// 10 seconds. A final check after the loop decides whether to throw.
         /// </summary>
-        private void WaitForApacheChild(String p, int ProcID)
+        private void WaitForApacheChild(String processName, int ProcID)
         {
             for (int i = 0; i < 10; i++)
             {

@@ -15,19 +15,19 @@ namespace MAMP.Utility
         private NetworkHelper.HandleRequest portCheckOKHandler;
         private NetworkHelper.HandleError portCheckFailedHandler;
         private int webserverport;
-        private int mysql;
+        private int mysqlPort;
         private string webServerName;
         //used for simple check - in case the check of ports is not needed
         private bool IsThisFree;
 
 
         public CheckAllPorts(NetworkHelper.HandleRequest portCheckOKHandler, NetworkHelper.HandleError portCheckFailedHandler,
-            int webserverport, int mysql, string webServerName)
+            int webserverport, int mysqlPort, string webServerName)
         {
             this.portCheckOKHandler = portCheckOKHandler;
             this.portCheckFailedHandler = portCheckFailedHandler;
             this.webserverport = webserverport;
-            this.mysql = mysql;
+            this.mysqlPort = mysqlPort;
             this.IsThisFree = true;
             this.webServerName = webServerName;
         }
@@ -67,7 +67,7 @@ namespace MAMP.Utility
         public void CheckMySQLPorts()
         {
             //check web ports for mysql
-            int port = this.mysql;
+            int port = this.mysqlPort;
             if (!CheckSinglePort(port))
             {
                 portCheckFailedHandler.Invoke(Constants.APP_MYSQL, port);
@@ -161,9 +161,9 @@ namespace MAMP.Utility
                 /*
                  Added 26.04 MySQL
                 */
-                if (!CheckSinglePort(this.mysql))
+                if (!CheckSinglePort(this.mysqlPort))
                 {
-                    portCheckFailedHandler.Invoke(Constants.APP_MYSQL, this.mysql);
+                    portCheckFailedHandler.Invoke(Constants.APP_MYSQL, this.mysqlPort);
 
                     return;
                 }

@@ -128,12 +128,12 @@ namespace MAMP.Utility
             var res = ExecutePHPCommandOnFly(phpversion, phpcommands, phpIniPath);
             // This expects a JSON array of objects with a Database field. Empty output gives null.
             // Output that is not JSON throws.
-            var dts = JsonConvert.DeserializeObject<List<MySQLModel.MySQLDatabase>>(res);
-            if (dts != null)
+            var databases = JsonConvert.DeserializeObject<List<MySQLModel.MySQLDatabase>>(res);
+            if (databases != null)
             {
-                SimpleLogger.Add2LogDirectly("Databse list count: " + dts.Count);
+                SimpleLogger.Add2LogDirectly("Databse list count: " + databases.Count);
                 dt.Columns.Add("Database");
-                foreach (var item in dts)
+                foreach (var item in databases)
                 {
                     var row = dt.NewRow();
                     row["Database"] = item.Database;
@@ -155,7 +155,7 @@ namespace MAMP.Utility
         public bool ExecuteSQLOnPHPInlineForUserPasswordChange(string query)
         {
             SimpleLogger.Add2LogDirectly("Executing query password change.");
-            var contentMySQLData1 = string.Format(MAMP.Utility.MySQLModel.MySQLiPHPConstants.selectPHPNoDatabaseChangeUserPassword,
+            var phpScript = string.Format(MAMP.Utility.MySQLModel.MySQLiPHPConstants.selectPHPNoDatabaseChangeUserPassword,
                         password,
                         port.ToString(),
                         query
@@ -163,7 +163,7 @@ namespace MAMP.Utility
 
             // False when the script could not connect or the query failed. A script file that
             // cannot be saved reaches the caller as an exception.
-            if (ExecuteSQLonPHPInlineCommand(phpversion, contentMySQLData1, phpIniPath))
+            if (ExecuteSQLonPHPInlineCommand(phpversion, phpScript, phpIniPath))
                 return true;
 
             return false;

@@ -45,7 +45,7 @@ namespace MAMP.Utility
             return true;
         }
 
-        public bool ImportMySQLDumpDatabasesXX(string databaseImportFile)
+        public bool ImportMySQLDumpDatabasesRedirectInput(string databaseImportFile)
         {
             // The import file path is quoted so that paths with spaces stay one argument.
             string parameters = string.Format(" -uroot -p{0} -P{1} < \"{2}\" ", this.mysqlpassword, this.mysqlport, databaseImportFile);

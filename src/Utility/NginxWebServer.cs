@@ -18,14 +18,14 @@ namespace MAMP.Utility
         int port;
 
         /// <summary>
-        /// nginxport is the port returned by GetPort. port is the FastCGI port that php-cgi binds
-        /// to.
+        /// nginxport is the port returned by GetPort. phpCgiPort is the FastCGI port that php-cgi
+        /// binds to.
         /// </summary>
-        public NginxWebServer(string host, int nginxport, int port, string phpversion, string confpath)
+        public NginxWebServer(string host, int nginxport, int phpCgiPort, string phpversion, string confpath)
         {
             this.PhpHost = host;
             this.port = nginxport;
-            this.PhpCGIPort = port;
+            this.PhpCGIPort = phpCgiPort;
             this.PhpVersion = phpversion;
             this.PhpConf = confpath;
         }

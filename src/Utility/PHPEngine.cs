@@ -45,8 +45,8 @@ namespace MAMP.Utility
 
             PHPHelper phpH = new PHPHelper();
 
-            List<string> minver = phpH.GetCacheNamesForPHPVersion(minphp.name);
-            List<string> maxver = phpH.GetCacheNamesForPHPVersion(maxphp.name);
+            List<string> minCaches = phpH.GetCacheNamesForPHPVersion(minphp.name);
+            List<string> maxCaches = phpH.GetCacheNamesForPHPVersion(maxphp.name);
 
             // default add option
 
@@ -57,7 +57,7 @@ namespace MAMP.Utility
 
             // Cache ids follow the order in which PHPHelper reports caches, after OS filtering, so
             // removing a cache from the list shifts the ids of those after it.
-            foreach (var c in minver)
+            foreach (var c in minCaches)
             {
                 bool isAvailableForOS = IsCacheAvailableForOs(c);
                 if (isAvailableForOS)
@@ -66,7 +66,7 @@ namespace MAMP.Utility
                 }
             }
 
-            foreach (var c in maxver)
+            foreach (var c in maxCaches)
             {
                 bool isAvailableForOS = IsCacheAvailableForOs(c);
                 if (isAvailableForOS)

@@ -61,7 +61,7 @@ namespace MAMP.Utility
         static private KeyValuePair<double, string> GetLatest54PHPVersion()
         {
             SimpleLogger.Add2LogDirectly("Checking Final phpversion in branch 55...");
-            Dictionary<double, string> dir = FileManager.PHPVersionsFromDirectory(false);
+            Dictionary<double, string> versions = FileManager.PHPVersionsFromDirectory(false);
 
             double maxval = 0;
             string total = string.Empty;
@@ -70,7 +70,7 @@ namespace MAMP.Utility
 
             // Keys are numeric versions, so 55 is kept and 56 or higher is skipped; the largest
             // key below 56 wins.
-            foreach (KeyValuePair<double, string> kv in dir)
+            foreach (KeyValuePair<double, string> kv in versions)
             {
                 if ((kv.Key < 56) && maxval < kv.Key)
                 {

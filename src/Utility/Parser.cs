@@ -183,7 +183,7 @@ namespace MAMP.Utility
         public String GetPhpMin()
         {
             Dictionary<double, String> PHPVersions = FileManager.PHPVersionsFromDirectory(false);
-            KeyValuePair<double, String> PHPVerLesThan700 = PHPVersions.First();
+            KeyValuePair<double, String> phpMin = PHPVersions.First();
 
             if (SytemInformation.GetOSDetails().VistaOrNewer)
             {
@@ -195,12 +195,12 @@ namespace MAMP.Utility
                 {
                     if (item.Key < maxVer)
                     {
-                        PHPVerLesThan700 = item;
+                        phpMin = item;
                         break;
                     }
                 }
             }
-            return PHPVerLesThan700.Value;
+            return phpMin.Value;
         }
 
         public String GetPhpMax()
@@ -219,7 +219,7 @@ namespace MAMP.Utility
         {
             Dictionary<double, String> PHPVersions = FileManager.PHPVersionsFromDirectory(false);
 
-            KeyValuePair<double, String> PHPVerLesThan700 = PHPVersions.First();
+            KeyValuePair<double, String> phpMax = PHPVersions.First();
 
             PHPUIWarningInfo warnigInf = new PHPUIWarningInfo();
 
@@ -234,12 +234,12 @@ namespace MAMP.Utility
                     return GetPhpMin();
                 }
 
-                PHPVerLesThan700 = item;
+                phpMax = item;
 
                 break;
 
             }
-            return PHPVerLesThan700.Value;
+            return phpMax.Value;
         }
 
         /// <summary>
@@ -721,10 +721,10 @@ namespace MAMP.Utility
 
         public string getNginxAccessLog()
         {
-            string pidexpr = Constants.NginxAccessLogPath + "([^]]+)nginx_access.log;";
+            string expr = Constants.NginxAccessLogPath + "([^]]+)nginx_access.log;";
             Match match;
 
-            match = Regex.Match(NginxConfText, pidexpr);
+            match = Regex.Match(NginxConfText, expr);
             if (match.Success)
             {
                 return match.Value;
@@ -734,10 +734,10 @@ namespace MAMP.Utility
 
         public string getNginxErrorLog()
         {
-            string pidexpr = Constants.NginxErrorLogPath + "([^]]+)nginx_error.log;";
+            string expr = Constants.NginxErrorLogPath + "([^]]+)nginx_error.log;";
             Match match;
 
-            match = Regex.Match(NginxConfText, pidexpr);
+            match = Regex.Match(NginxConfText, expr);
             if (match.Success)
             {
                 return match.Value;
@@ -751,8 +751,8 @@ namespace MAMP.Utility
             // [^bin;] is a character class excluding the letters b, i, n and ';'. It is not the
             // word "bin". A match therefore stops at the first such letter and must continue with
             // "bin;".
-            var pidexpr = Constants.NginxAliasDocRootPath + @"[^bin;]*bin;";
-            foreach (Match match in Regex.Matches(NginxConfText, pidexpr))
+            var expr = Constants.NginxAliasDocRootPath + @"[^bin;]*bin;";
+            foreach (Match match in Regex.Matches(NginxConfText, expr))
             {
                 try
                 {
@@ -772,8 +772,8 @@ namespace MAMP.Utility
             ICollection<String> listOfMatches = new List<String>();
             // Every CGI path directive up to its ';' is collected, in file order. An empty list
             // means none were found.
-            var pidexpr = Constants.NginxPHPCGIPath + @"[^;]*;";
-            foreach (Match match in Regex.Matches(NginxConfText, pidexpr))
+            var expr = Constants.NginxPHPCGIPath + @"[^;]*;";
+            foreach (Match match in Regex.Matches(NginxConfText, expr))
             {
                 try
                 {
@@ -1074,14 +1074,14 @@ namespace MAMP.Utility
             {
                 // The new value points at conf\<phpver>\php.ini under the base path, the same
                 // layout the constructor reads from.
-                String newVer = "PHPIniDir \"" + Settings.GetBaseMampPath() + "conf\\" + phpver + "\\php.ini\"";
-                System.Text.RegularExpressions.Match versionMatch = Regex.Match(match.Value, "\"[^\"]*\"");
-                if (versionMatch.Success)
+                String newIniDirLine = "PHPIniDir \"" + Settings.GetBaseMampPath() + "conf\\" + phpver + "\\php.ini\"";
+                System.Text.RegularExpressions.Match pathMatch = Regex.Match(match.Value, "\"[^\"]*\"");
+                if (pathMatch.Success)
                 {
                     // The old directive is rebuilt as "PHPIniDir" plus one space plus the quoted
                     // path. A line with different spacing is not replaced.
-                    String oldVer = "PHPIniDir " + versionMatch.Value;
-                    apacheConfText = apacheConfText.Replace(oldVer, newVer);
+                    String oldIniDirLine = "PHPIniDir " + pathMatch.Value;
+                    apacheConfText = apacheConfText.Replace(oldIniDirLine, newIniDirLine);
                 }
             }
         }

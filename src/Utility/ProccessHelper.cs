@@ -299,22 +299,22 @@ namespace MAMP.Utility
             using (ManagementObjectCollection moResults = moSearcher.Get())
             using (ManagementObjectCollection.ManagementObjectEnumerator moEnum = moResults.GetEnumerator())
             {
-                Process parentId = null;
+                Process parent = null;
                 // Throws when WMI has no row, for example because the process already exited.
                 if (!moEnum.MoveNext())
                     throw new Exception("Problem with getting process parent.");
-                uint Id = (UInt32)moEnum.Current["ParentProcessId"];
+                uint parentId = (UInt32)moEnum.Current["ParentProcessId"];
                 try
                 {
                     // Returns null when the parent has exited; its PID may also belong to a newer,
                     // unrelated process.
-                    parentId = Process.GetProcessById((Int32)Id);
+                    parent = Process.GetProcessById((Int32)parentId);
                 }
                 catch (Exception ex)
                 {
 
                 }
-                return parentId;
+                return parent;
             }
 
         }

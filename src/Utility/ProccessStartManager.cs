@@ -232,7 +232,7 @@ public class ProccessStartManager
     /// Polls for the Apache child process for up to 10 seconds, one check per second. If none
     /// appears it throws instead of starting MySQL.
     /// </summary>
-    private async void WaitForApacheChild(string p, int ProcID)
+    private async void WaitForApacheChild(string processName, int ProcID)
     {
         for (var i = 0; i < 10; i++)
         {

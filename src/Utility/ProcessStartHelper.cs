@@ -699,9 +699,9 @@ namespace MAMP.Utility
                               // as a chunk.
                               if (e.Data != null)
                               {
-                                  ProcessEventArgs processTest = new ProcessEventArgs(e.Data);
+                                  ProcessEventArgs chunk = new ProcessEventArgs(e.Data);
 
-                                  ChunckOfData("DoShellExecuteCommandErrorResultEventOutput", processTest);
+                                  ChunckOfData("DoShellExecuteCommandErrorResultEventOutput", chunk);
                               }
                           }
                       };
@@ -752,12 +752,12 @@ namespace MAMP.Utility
                         WindowStyle = ProcessWindowStyle.Normal
                     };
 
-                    Process service = new Process
+                    Process proc = new Process
                     {
                         StartInfo = procInfo,
                     };
 
-                    service.Start();
+                    proc.Start();
 
                     if (resultquest != null)
                         resultquest();

@@ -20,7 +20,7 @@ namespace MAMP.Utility
         public Dictionary<string, string> Cache { get; private set; } = new Dictionary<string, string>();
 
         // Additional entropy to protect saved values from other apps
-        private readonly byte[] IV = new byte[5] { 0, 0, 0, 0, 0 }; 
+        private readonly byte[] entropy = new byte[5] { 0, 0, 0, 0, 0 }; 
 
         public void SaveValue<T>(string key, T value)
         {
@@ -91,9 +91,9 @@ namespace MAMP.Utility
 
                 string content = JsonConvert.SerializeObject(Cache);
                 byte[] bytes = Encoding.UTF8.GetBytes(content);
-                // IV is passed as DPAPI optional entropy. Load must pass the same bytes or
+                // DPAPI takes entropy as its optional entropy. Load must pass the same bytes or
                 // Unprotect fails.
-                byte[] encryptedBytes = ProtectedData.Protect(bytes, IV, DataProtectionScope.CurrentUser);
+                byte[] encryptedBytes = ProtectedData.Protect(bytes, entropy, DataProtectionScope.CurrentUser);
                 using (FileStream stream = File.Open(Path, FileMode.Create)) 
                 {
                     stream.Write(encryptedBytes, 0, encryptedBytes.Length);
@@ -113,7 +113,7 @@ namespace MAMP.Utility
                     return;
 
                 byte[] encyrptedBytes = File.ReadAllBytes(Path);
-                byte[] bytes = ProtectedData.Unprotect(encyrptedBytes, IV, DataProtectionScope.CurrentUser);
+                byte[] bytes = ProtectedData.Unprotect(encyrptedBytes, entropy, DataProtectionScope.CurrentUser);
                 Cache = JsonConvert.DeserializeObject<Dictionary<string, string>>(Encoding.UTF8.GetString(bytes));
             }
             catch (Exception)
