@@ -291,31 +291,30 @@ namespace MAMP.Utility
             return false;
         }
 
-        public static Process GetParentProcessById(int p)
+        public static Process GetParentProcessById(int id)
         {
-            int id = p;
             // The PID is an int put straight into the WQL query, for example ProcessId = 1234.
             String myQuery = string.Format("SELECT ParentProcessId FROM Win32_Process WHERE ProcessId = {0}", id);
             using (ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("root\\CIMV2", myQuery))
             using (ManagementObjectCollection moResults = moSearcher.Get())
             using (ManagementObjectCollection.ManagementObjectEnumerator moEnum = moResults.GetEnumerator())
             {
-                Process parentId = null;
+                Process parent = null;
                 // Throws when WMI has no row, for example because the process already exited.
                 if (!moEnum.MoveNext())
                     throw new Exception("Problem with getting process parent.");
-                uint Id = (UInt32)moEnum.Current["ParentProcessId"];
+                uint parentId = (UInt32)moEnum.Current["ParentProcessId"];
                 try
                 {
                     // Returns null when the parent has exited; its PID may also belong to a newer,
                     // unrelated process.
-                    parentId = Process.GetProcessById((Int32)Id);
+                    parent = Process.GetProcessById((Int32)parentId);
                 }
                 catch (Exception ex)
                 {
 
                 }
-                return parentId;
+                return parent;
             }
 
         }
