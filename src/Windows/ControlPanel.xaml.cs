@@ -1033,7 +1033,7 @@ namespace MAMP.Windows
         }
         #endregion
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void StartStopButton_Click(object sender, RoutedEventArgs e)
         {
             ChangeStartButtonEnabledState(2);
 
@@ -1474,7 +1474,7 @@ namespace MAMP.Windows
             }
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void QuitButton_Click(object sender, RoutedEventArgs e)
         {
             // Servers are stopped only when the stop-on-exit option is set. Shutdown does not wait
             // for them to stop.
@@ -1485,12 +1485,12 @@ namespace MAMP.Windows
             Application.Current.Shutdown();
         }
 
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void OpenStartPageButton_Click(object sender, RoutedEventArgs e)
         {
             OpenWebStartPage();
         }
 
-        private void Button_Click_4(object sender, RoutedEventArgs e)
+        private void PreferencesButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -1598,7 +1598,7 @@ namespace MAMP.Windows
             OpenDocumentOnSystem(url);
         }
 
-        private void Button_Click_5(object sender, RoutedEventArgs e)
+        private void MoreInfoButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -1630,7 +1630,7 @@ namespace MAMP.Windows
             mysqlcheckCommandWindow.ShowDialog();
         }
 
-        private void testbtn_Click_1(object sender, RoutedEventArgs e)
+        private void ConfigurationButton_Click(object sender, RoutedEventArgs e)
         {
             ReconfigureConfPaths(false);
         }
