@@ -78,7 +78,7 @@ namespace MAMP.Windows
         //Control for main initilization
         private bool FinishedInitialization { get; set; }
         //Data
-        private PHPSettings phpExecPath { get; set; }
+        private PHPSettings phpSettings { get; set; }
 
 
         public ControlPanel()
@@ -344,10 +344,10 @@ namespace MAMP.Windows
             // finish before they exist.
             Task.Factory.StartNew(() =>
             {
-                phpExecPath = new PHPSettings();
+                phpSettings = new PHPSettings();
 
                 //Init all php paths in .exec file and start bat file operations
-                phpExecPath.WriteAllConfigs();
+                phpSettings.WriteAllConfigs();
             });
         }
 
@@ -610,7 +610,7 @@ namespace MAMP.Windows
         private void ShowBanner(BannerData banner)
         {
             BitmapImage image = null;
-            byte[] bimage = null;
+            byte[] imageBytes = null;
             Task.Factory.StartNew(() =>
             {
                 string url = string.Empty;
@@ -639,10 +639,10 @@ namespace MAMP.Windows
 
                     FileDownloader fd = new FileDownloader();
 
-                    bimage = fd.DoDownloadSynchronous(url);
+                    imageBytes = fd.DoDownloadSynchronous(url);
 
                     gj.Add2Log("I", "Decoding image from byte array.");
-                    MemoryStream ms = new MemoryStream(bimage);
+                    MemoryStream ms = new MemoryStream(imageBytes);
                     image = new BitmapImage();
                     image.BeginInit();
                     image.StreamSource = ms;
@@ -660,9 +660,9 @@ namespace MAMP.Windows
                     gj.Add2Log("E", "There was an error in downloading or decoding image for banner.");
                     return;
                 }
-                if (bimage != null)
+                if (imageBytes != null)
                 {
-                    data.bannerByteArrayImage = bimage;
+                    data.bannerByteArrayImage = imageBytes;
                 }
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -1884,7 +1884,7 @@ namespace MAMP.Windows
                 CancellationToken token = cts.Token;
 
                 //update button after valid start / stop
-                Task tontime = Task.Factory.StartNew(() =>
+                Task waitForState = Task.Factory.StartNew(() =>
                 {
                     while (true)
                     {
@@ -1923,8 +1923,8 @@ namespace MAMP.Windows
 
                     }, token);
                 //if 10 seconds elapsed, maybe error in start.
-                tontime.Wait(10000);
-                if (!tontime.IsCompleted)
+                waitForState.Wait(10000);
+                if (!waitForState.IsCompleted)
                 {
                     cts.Cancel();
                 }
