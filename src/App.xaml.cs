@@ -210,12 +210,12 @@ namespace MAMP
             if (e.Exception != null)
             {
                 SimpleLogger.Add2LogDirectly(logFilePath, "\n----Exception------\n");
-                SimpleLogger.Add2LogDirectly(logFilePath,e.Exception.Message.ToString());
+                SimpleLogger.Add2LogDirectly(logFilePath,e.Exception.Message);
             }
             if (e.Exception.InnerException != null)
             {
                 SimpleLogger.Add2LogDirectly(logFilePath, "\n----InnerException------\n");
-                SimpleLogger.Add2LogDirectly(logFilePath, e.Exception.InnerException.Message.ToString());
+                SimpleLogger.Add2LogDirectly(logFilePath, e.Exception.InnerException.Message);
             }
             if (e.Exception.StackTrace != null)
             {

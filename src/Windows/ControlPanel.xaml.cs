@@ -354,8 +354,8 @@ namespace MAMP.Windows
         private void SetWorkingFoldersPermissions()
         {
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
-            gj.Add2Log("I", "Checking file access rights:" + identity.Name.ToString());
-            FileSystemAccessRights acl = new FileSystemAccessRights(Settings.GetBaseMampPath(), identity.Name.ToString());
+            gj.Add2Log("I", "Checking file access rights:" + identity.Name);
+            FileSystemAccessRights acl = new FileSystemAccessRights(Settings.GetBaseMampPath(), identity.Name);
             if (!acl.CheckFileSystemRights())
             {
                 gj.Add2Log("I", "MAMP detected that it needs to set file access rights for at least one file.");
@@ -395,12 +395,12 @@ namespace MAMP.Windows
                 gj.Add2Log("E", "MAMP could not create configuration files for PHP version. Please check your configuration permissions and write rights and try again. MAMP will exit now.");
                 if (e.Message != null)
                 {
-                    gj.Add2Log("E", e.Message.ToString());
+                    gj.Add2Log("E", e.Message);
                 }
 
                 if (e.InnerException != null)
                 {
-                    gj.Add2Log("E", e.InnerException.Message.ToString());
+                    gj.Add2Log("E", e.InnerException.Message);
                 }
                 throw e;
             }
@@ -487,7 +487,7 @@ namespace MAMP.Windows
                 gj.Add2Log("E", "Exception in initilizing UI interface data.");
                 if (e.Error.Message != null)
                 {
-                    gj.Add2Log("E", e.Error.Message.ToString());
+                    gj.Add2Log("E", e.Error.Message);
                 }
                 if (e.Error.InnerException != null)
                 {
@@ -690,7 +690,7 @@ namespace MAMP.Windows
             catch (Exception e)
             {
                 gj.Add2Log("E", "Problem with openening registry key.");
-                gj.Add2Log("E", e.Message.ToString());
+                gj.Add2Log("E", e.Message);
             }
             gj.Add2Log("I", "Start when MAMP start check.");
 
@@ -1399,9 +1399,9 @@ namespace MAMP.Windows
                 // element 1 must parse as an integer port. If the port does not parse, the port
                 // keeps its default and only an error is logged.
                 var mamppro = Conversions.basicconverttodecMySQL(serializedData).Split('|');
-                result.mysqlpass = mamppro[0].ToString();
+                result.mysqlpass = mamppro[0];
                 int port = 0;
-                if (!int.TryParse(mamppro[1].ToString(), out port))
+                if (!int.TryParse(mamppro[1], out port))
                 {
                     gj.Add2Log("E", "Error in parsing port for MAMP PRO MySQL data.");
                 }
@@ -1564,13 +1564,13 @@ namespace MAMP.Windows
             gj.Add2Log("E", "Starting process failed with Exception.");
             if (exc.Message != null)
             {
-                gj.Add2Log("E", "Exception message:" + exc.Message.ToString());
+                gj.Add2Log("E", "Exception message:" + exc.Message);
             }
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
                 gj.Add2Log("E", "Error in starting Apache.");
-                gj.Add2Log("E", exc.Message.ToString());
-                MessageBox.Show(exc.Message.ToString(), Properties.Resources.MAMP_ErrorStart, MessageBoxButton.OK, MessageBoxImage.Warning);
+                gj.Add2Log("E", exc.Message);
+                MessageBox.Show(exc.Message, Properties.Resources.MAMP_ErrorStart, MessageBoxButton.OK, MessageBoxImage.Warning);
                 HideLoadingIndicatorUI();
             }));
         }
@@ -1840,7 +1840,7 @@ namespace MAMP.Windows
 
                             if (continuation.Exception.Message != null)
                             {
-                                gj.Add2Log("E", "Exception on start apps:" + continuation.Exception.Message.ToString());
+                                gj.Add2Log("E", "Exception on start apps:" + continuation.Exception.Message);
                             }
                             if (startFailed != null)
                             {
@@ -1854,7 +1854,7 @@ namespace MAMP.Windows
                 gj.Add2Log("E", "Exception in start apps.");
                 if (e.Message != null)
                 {
-                    gj.Add2Log("E", "Exception on start apps:" + e.Message.ToString());
+                    gj.Add2Log("E", "Exception on start apps:" + e.Message);
                 }
                 if (startFailed != null)
                 {

@@ -148,7 +148,7 @@ namespace MAMP.Windows
         {
             if (e.Message != null)
             {
-                gj.Add2Log("E", "Error ic executing mysql command:" + e.Message.ToString());
+                gj.Add2Log("E", "Error ic executing mysql command:" + e.Message);
             }
             else
             {
@@ -179,7 +179,7 @@ namespace MAMP.Windows
             }
             catch (Exception e)
             {
-                gj.Add2Log("E", $"Error in scrolling items: {(e.Message != null ? e.Message.ToString() : null)}");
+                gj.Add2Log("E", $"Error in scrolling items: {e.Message}");
             }
         }
     }
