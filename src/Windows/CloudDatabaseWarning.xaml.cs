@@ -23,11 +23,11 @@ namespace MAMP.Windows
 
         #region control events
 
-        private void yesbtn_Click_1(object sender, RoutedEventArgs e)
+        private void yesbtn_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
         }
-        private void nobtn_Click_2(object sender, RoutedEventArgs e)
+        private void nobtn_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
         }

@@ -37,7 +37,7 @@ namespace MAMP.Windows
         /// Opens the free-port finder with the same settings, start callback, PHP engine and
         /// running state, then closes this warning.
         /// </summary>
-        private void yesbtn_Click_1(object sender, RoutedEventArgs e)
+        private void yesbtn_Click(object sender, RoutedEventArgs e)
         {
             FindFreePorts findports = new FindFreePorts(dataContext, startAppsReq, phpEngine, isServersRunning, ParserConfiguration);
             findports.Show();
@@ -47,7 +47,7 @@ namespace MAMP.Windows
         /// <summary>
         /// Declining closes the dialog and nothing else happens.
         /// </summary>
-        private void nobtn_Click_2(object sender, RoutedEventArgs e)
+        private void nobtn_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
         }
