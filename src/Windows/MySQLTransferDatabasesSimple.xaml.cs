@@ -26,7 +26,7 @@ namespace MAMP.Windows
         MAMPSettings data;
         Logger.LoggerToFile log;
         string sourceDbPath;
-        List<int> targetDbPath;
+        List<int> targetDbVersions;
         string MAMPDbFolder;
 
         /// <summary>
@@ -43,13 +43,13 @@ namespace MAMP.Windows
             this.data = data;
             this.log = log;
 
-            targetDbPath = new List<int>();
+            targetDbVersions = new List<int>();
             this.MAMPDbFolder = MAMPDbFolder;
             this.DataContext = data;
 
             if (this.TransferFrom == 1 && this.TransferTo == 2)
             {
-                targetDbPath.Add(2);
+                targetDbVersions.Add(2);
                 this.log.Add2Log("I", "Selected MySQL upgrade from 5.6 to 5.7.");
             }
             else
@@ -105,10 +105,10 @@ namespace MAMP.Windows
             Transfer.IsEnabled = false;
             Task.Factory.StartNew(() =>
             {
-                // Despite its name, this path is used both as the source to back up and as the
+                // This path is used both as the source to back up and as the
                 // folder searched for pid files.
-                string ScriptToStopMySQL = Settings.GetBaseMampPath() + Constants.mysqlprocesspidpath;
-                foreach (int item in targetDbPath)
+                string mysqlDataPath = Settings.GetBaseMampPath() + Constants.mysqlprocesspidpath;
+                foreach (int item in targetDbVersions)
                 {
                     string TargetDbPath = string.Empty;
                     string copyBackPath = string.Empty;
@@ -117,14 +117,14 @@ namespace MAMP.Windows
 
                     if (item == 2) //From 5.6 to 5.7
                     {
-                        TargetDbPath = ScriptToStopMySQL; //refers to target db path
+                        TargetDbPath = mysqlDataPath; //refers to target db path
                     }
                     else
                     {
                         throw new Exception("Only allowed to 2 type db.");
                     }
 
-                    string sourceDbPath = ScriptToStopMySQL;//refers to the source db location
+                    string sourceDbPath = mysqlDataPath;//refers to the source db location
                     // The backup folder name ends in the current date and time, so each run copies
                     // into a new folder.
                     copyBackPath = Settings.GetBaseMampPath() + Constants.mysqlDbBackup + FileManager.GetCurrentDateTimeStringFileName();
@@ -140,16 +140,14 @@ namespace MAMP.Windows
                     string app = Constants.APP_MYSQL;
                     string path = FileManager.ChangeSlashToBackSlash(TargetDbPath);
                     List<string> files = null;
-                    List<string> sok;
                     // The upgrade needs the running server; without its pid file the transfer
                     // stops with an error.
-                    sok = FileManager.GetAllFileNamesFromDirectoryWithFileMask(path, "*.pid");
-                    files = sok;
-                    if (sok.Count < 1)
+                    files = FileManager.GetAllFileNamesFromDirectoryWithFileMask(path, "*.pid");
+                    if (files.Count < 1)
                     {
                         throw new Exception("MySQL is not running: no pid file in " + path);
                     }
-                    string serverToKill = string.Empty;
+                    string pidFile = string.Empty;
                     // With several pid files, only a log entry is written and the loop keeps the
                     // last one.
                     if (files.Count > 1)
@@ -158,8 +156,8 @@ namespace MAMP.Windows
                     }
                     foreach (string file in files)
                     {
-                        serverToKill = file;
-                        log.Add2Log("I", "MySQL PID file location is: " + serverToKill);
+                        pidFile = file;
+                        log.Add2Log("I", "MySQL PID file location is: " + pidFile);
                     }
                     string user = "root";
 
@@ -186,7 +184,7 @@ namespace MAMP.Windows
                     {
                         // Records the new version next to the data so later runs can see the
                         // databases were upgraded.
-                        FileManager.SaveTextToFile(ScriptToStopMySQL + Constants.MySQLDBVersionFileNameSimple, Constants.MySQLVersion57);
+                        FileManager.SaveTextToFile(mysqlDataPath + Constants.MySQLDBVersionFileNameSimple, Constants.MySQLVersion57);
                     }
                     log.Add2Log("I", "Finished saving MySQL db version file.");
                 }
