@@ -26,7 +26,7 @@ namespace MAMP
         {
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            ServicePointManager.ServerCertificateValidationCallback += CertificateAppt;
+            ServicePointManager.ServerCertificateValidationCallback += ValidateServerCertificate;
         }
 
         private async void InitializeCloud()
@@ -86,8 +86,8 @@ namespace MAMP
                 }
             }
 
-            var backslash = Constants.registrySoftwareBranch + @"\" + Constants.companyName + @"\" + Constants.appName + @"\";
-            string language = MAMPLib.Settings.Settings.GetRegistryKey(Constants.registryCurrentUser + @"\" + backslash,
+            var appRegistryPath = Constants.registrySoftwareBranch + @"\" + Constants.companyName + @"\" + Constants.appName + @"\";
+            string language = MAMPLib.Settings.Settings.GetRegistryKey(Constants.registryCurrentUser + @"\" + appRegistryPath,
                 Constants.registryLanguage);
 
             if (!String.IsNullOrEmpty(language))
@@ -150,14 +150,14 @@ namespace MAMP
 
             log.Add2Log("I", "Checking MAMP PRO.");
             // A null setting converts to false, which skips the PRO check.
-            var checkme = Convert.ToBoolean(Settings.ReadAppSetting("CheckForMAMPPro"));
+            var checkForPro = Convert.ToBoolean(Settings.ReadAppSetting("CheckForMAMPPro"));
             log.Add2Log("I", "Done reading app setting.");
 
             log.Add2Log("I", "Initializing Cloud...");
             InitializeCloud();
             log.Add2Log("I", "Cloud Initialized.");
 
-            if (checkme)
+            if (checkForPro)
             {
                 log.Add2Log("I", "Checking if PRO version is installed.");
                 if (FileManager.CheckIfProIsInstalled())
@@ -229,7 +229,7 @@ namespace MAMP
             e.Handled = false;
         }
 
-        private static bool CertificateAppt(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate,
+        private static bool ValidateServerCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate,
                                             System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors policyErrors)
         {
             // Only certificates with no policy errors are accepted.
