@@ -131,8 +131,8 @@ namespace MAMP.Windows
                 }
                 if (ownerTop.HasValue && ownerLeft.HasValue)
                 {
-                    this.Top = ownerTop.Value + (((FrameworkElement)this.Owner).Height - this.Height) / 2;
-                    this.Left = ownerLeft.Value + (((FrameworkElement)this.Owner).Width - this.Width) / 2;
+                    this.Top = ownerTop.Value + (this.Owner.Height - this.Height) / 2;
+                    this.Left = ownerLeft.Value + (this.Owner.Width - this.Width) / 2;
                 }
             }
             catch
@@ -153,13 +153,13 @@ namespace MAMP.Windows
         protected void TerminateAllProcessesByName(string ProcessName)
         {
 
-            Process[] processApacheArray = Process.GetProcessesByName(ProcessName);
-            if (processApacheArray != null && processApacheArray.Length >= 1
-                && processApacheArray[0] != null)
+            Process[] processes = Process.GetProcessesByName(ProcessName);
+            if (processes != null && processes.Length >= 1
+                && processes[0] != null)
             {
-                for (int i = 0; i < processApacheArray.Length; i++)
+                for (int i = 0; i < processes.Length; i++)
                 {
-                    processApacheArray[i].Kill();
+                    processes[i].Kill();
                 }
             }
         }
