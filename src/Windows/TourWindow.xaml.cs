@@ -97,7 +97,7 @@ namespace MAMP.Windows
 
         private void btnBack_Click(object sender, RoutedEventArgs e)
         {
-            var taskForward = browser.EvaluateScriptAsync("goPrevious");
+            var taskBack = browser.EvaluateScriptAsync("goPrevious");
             DoExecuteJavaScript().ContinueWith(cont => { }); 
         }
     }
