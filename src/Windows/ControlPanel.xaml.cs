@@ -1385,7 +1385,7 @@ namespace MAMP.Windows
 
         #endregion
 
-        #region Validation of delete rules
+        #region MAMP PRO MySQL data
 
         private MAMPPROProcessData GetMAMPPROProcessMySQLPassword()
         {
