@@ -78,7 +78,7 @@ namespace MAMP.Windows
         //Control for main initilization
         private bool FinishedInitialization { get; set; }
         //Data
-        private PHPSettings phpExecPath { get; set; }
+        private PHPSettings phpSettings { get; set; }
 
 
         public ControlPanel()
@@ -344,18 +344,18 @@ namespace MAMP.Windows
             // finish before they exist.
             Task.Factory.StartNew(() =>
             {
-                phpExecPath = new PHPSettings();
+                phpSettings = new PHPSettings();
 
                 //Init all php paths in .exec file and start bat file operations
-                phpExecPath.WriteAllConfigs();
+                phpSettings.WriteAllConfigs();
             });
         }
 
         private void SetWorkingFoldersPermissions()
         {
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
-            gj.Add2Log("I", "Checking file access rights:" + identity.Name.ToString());
-            FileSystemAccessRights acl = new FileSystemAccessRights(Settings.GetBaseMampPath(), identity.Name.ToString());
+            gj.Add2Log("I", "Checking file access rights:" + identity.Name);
+            FileSystemAccessRights acl = new FileSystemAccessRights(Settings.GetBaseMampPath(), identity.Name);
             if (!acl.CheckFileSystemRights())
             {
                 gj.Add2Log("I", "MAMP detected that it needs to set file access rights for at least one file.");
@@ -395,12 +395,12 @@ namespace MAMP.Windows
                 gj.Add2Log("E", "MAMP could not create configuration files for PHP version. Please check your configuration permissions and write rights and try again. MAMP will exit now.");
                 if (e.Message != null)
                 {
-                    gj.Add2Log("E", e.Message.ToString());
+                    gj.Add2Log("E", e.Message);
                 }
 
                 if (e.InnerException != null)
                 {
-                    gj.Add2Log("E", e.InnerException.Message.ToString());
+                    gj.Add2Log("E", e.InnerException.Message);
                 }
                 throw e;
             }
@@ -487,7 +487,7 @@ namespace MAMP.Windows
                 gj.Add2Log("E", "Exception in initilizing UI interface data.");
                 if (e.Error.Message != null)
                 {
-                    gj.Add2Log("E", e.Error.Message.ToString());
+                    gj.Add2Log("E", e.Error.Message);
                 }
                 if (e.Error.InnerException != null)
                 {
@@ -610,7 +610,7 @@ namespace MAMP.Windows
         private void ShowBanner(BannerData banner)
         {
             BitmapImage image = null;
-            byte[] bimage = null;
+            byte[] imageBytes = null;
             Task.Factory.StartNew(() =>
             {
                 string url = string.Empty;
@@ -639,10 +639,10 @@ namespace MAMP.Windows
 
                     FileDownloader fd = new FileDownloader();
 
-                    bimage = fd.DoDownloadSynchronous(url);
+                    imageBytes = fd.DoDownloadSynchronous(url);
 
                     gj.Add2Log("I", "Decoding image from byte array.");
-                    MemoryStream ms = new MemoryStream(bimage);
+                    MemoryStream ms = new MemoryStream(imageBytes);
                     image = new BitmapImage();
                     image.BeginInit();
                     image.StreamSource = ms;
@@ -660,9 +660,9 @@ namespace MAMP.Windows
                     gj.Add2Log("E", "There was an error in downloading or decoding image for banner.");
                     return;
                 }
-                if (bimage != null)
+                if (imageBytes != null)
                 {
-                    data.bannerByteArrayImage = bimage;
+                    data.bannerByteArrayImage = imageBytes;
                 }
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -690,7 +690,7 @@ namespace MAMP.Windows
             catch (Exception e)
             {
                 gj.Add2Log("E", "Problem with openening registry key.");
-                gj.Add2Log("E", e.Message.ToString());
+                gj.Add2Log("E", e.Message);
             }
             gj.Add2Log("I", "Start when MAMP start check.");
 
@@ -1033,7 +1033,7 @@ namespace MAMP.Windows
         }
         #endregion
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void StartStopButton_Click(object sender, RoutedEventArgs e)
         {
             ChangeStartButtonEnabledState(2);
 
@@ -1385,7 +1385,7 @@ namespace MAMP.Windows
 
         #endregion
 
-        #region Validation of delete rules
+        #region MAMP PRO MySQL data
 
         private MAMPPROProcessData GetMAMPPROProcessMySQLPassword()
         {
@@ -1399,9 +1399,9 @@ namespace MAMP.Windows
                 // element 1 must parse as an integer port. If the port does not parse, the port
                 // keeps its default and only an error is logged.
                 var mamppro = Conversions.basicconverttodecMySQL(serializedData).Split('|');
-                result.mysqlpass = mamppro[0].ToString();
+                result.mysqlpass = mamppro[0];
                 int port = 0;
-                if (!int.TryParse(mamppro[1].ToString(), out port))
+                if (!int.TryParse(mamppro[1], out port))
                 {
                     gj.Add2Log("E", "Error in parsing port for MAMP PRO MySQL data.");
                 }
@@ -1474,7 +1474,7 @@ namespace MAMP.Windows
             }
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void QuitButton_Click(object sender, RoutedEventArgs e)
         {
             // Servers are stopped only when the stop-on-exit option is set. Shutdown does not wait
             // for them to stop.
@@ -1485,12 +1485,12 @@ namespace MAMP.Windows
             Application.Current.Shutdown();
         }
 
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void OpenStartPageButton_Click(object sender, RoutedEventArgs e)
         {
             OpenWebStartPage();
         }
 
-        private void Button_Click_4(object sender, RoutedEventArgs e)
+        private void PreferencesButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -1564,13 +1564,13 @@ namespace MAMP.Windows
             gj.Add2Log("E", "Starting process failed with Exception.");
             if (exc.Message != null)
             {
-                gj.Add2Log("E", "Exception message:" + exc.Message.ToString());
+                gj.Add2Log("E", "Exception message:" + exc.Message);
             }
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
                 gj.Add2Log("E", "Error in starting Apache.");
-                gj.Add2Log("E", exc.Message.ToString());
-                MessageBox.Show(exc.Message.ToString(), Properties.Resources.MAMP_ErrorStart, MessageBoxButton.OK, MessageBoxImage.Warning);
+                gj.Add2Log("E", exc.Message);
+                MessageBox.Show(exc.Message, Properties.Resources.MAMP_ErrorStart, MessageBoxButton.OK, MessageBoxImage.Warning);
                 HideLoadingIndicatorUI();
             }));
         }
@@ -1598,7 +1598,7 @@ namespace MAMP.Windows
             OpenDocumentOnSystem(url);
         }
 
-        private void Button_Click_5(object sender, RoutedEventArgs e)
+        private void MoreInfoButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -1630,7 +1630,7 @@ namespace MAMP.Windows
             mysqlcheckCommandWindow.ShowDialog();
         }
 
-        private void testbtn_Click_1(object sender, RoutedEventArgs e)
+        private void ConfigurationButton_Click(object sender, RoutedEventArgs e)
         {
             ReconfigureConfPaths(false);
         }
@@ -1840,7 +1840,7 @@ namespace MAMP.Windows
 
                             if (continuation.Exception.Message != null)
                             {
-                                gj.Add2Log("E", "Exception on start apps:" + continuation.Exception.Message.ToString());
+                                gj.Add2Log("E", "Exception on start apps:" + continuation.Exception.Message);
                             }
                             if (startFailed != null)
                             {
@@ -1854,7 +1854,7 @@ namespace MAMP.Windows
                 gj.Add2Log("E", "Exception in start apps.");
                 if (e.Message != null)
                 {
-                    gj.Add2Log("E", "Exception on start apps:" + e.Message.ToString());
+                    gj.Add2Log("E", "Exception on start apps:" + e.Message);
                 }
                 if (startFailed != null)
                 {
@@ -1884,7 +1884,7 @@ namespace MAMP.Windows
                 CancellationToken token = cts.Token;
 
                 //update button after valid start / stop
-                Task tontime = Task.Factory.StartNew(() =>
+                Task waitForState = Task.Factory.StartNew(() =>
                 {
                     while (true)
                     {
@@ -1923,8 +1923,8 @@ namespace MAMP.Windows
 
                     }, token);
                 //if 10 seconds elapsed, maybe error in start.
-                tontime.Wait(10000);
-                if (!tontime.IsCompleted)
+                waitForState.Wait(10000);
+                if (!waitForState.IsCompleted)
                 {
                     cts.Cancel();
                 }
