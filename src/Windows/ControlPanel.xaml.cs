@@ -96,15 +96,15 @@ namespace MAMP.Windows
             setHTDocsAccessRights = true;
 
 
-            gj.Add2Log("I", "Starting MAMP");
-            gj.Add2Log("I", "MAMP Build version: " + FileManager.GetCurrentMAMPBuildVersion(false));
+            logger.Add2Log("I", "Starting MAMP");
+            logger.Add2Log("I", "MAMP Build version: " + FileManager.GetCurrentMAMPBuildVersion(false));
             if (Settings.IsThis64BitBinariesDistro())
             {
-                gj.Add2Log("I", "MAMP x64 release binaries.");
+                logger.Add2Log("I", "MAMP x64 release binaries.");
             }
             else
             {
-                gj.Add2Log("I", "MAMP x86 release binaries.");
+                logger.Add2Log("I", "MAMP x86 release binaries.");
             }
 
             //Closing MAMP app
@@ -306,7 +306,7 @@ namespace MAMP.Windows
             string[] lines = SytemInformation.SysInfo().Split('\n');
             foreach (string line in lines)
             {
-                gj.Add2Log("I", line);
+                logger.Add2Log("I", line);
             }
 
             //Parse commands
@@ -354,15 +354,15 @@ namespace MAMP.Windows
         private void SetWorkingFoldersPermissions()
         {
             WindowsIdentity identity = WindowsIdentity.GetCurrent();
-            gj.Add2Log("I", "Checking file access rights:" + identity.Name);
+            logger.Add2Log("I", "Checking file access rights:" + identity.Name);
             FileSystemAccessRights acl = new FileSystemAccessRights(Settings.GetBaseMampPath(), identity.Name);
             if (!acl.CheckFileSystemRights())
             {
-                gj.Add2Log("I", "MAMP detected that it needs to set file access rights for at least one file.");
-                FileSystemAccessRightsData result = acl.CheckAndSetACL(gj, setHTDocsAccessRights);
+                logger.Add2Log("I", "MAMP detected that it needs to set file access rights for at least one file.");
+                FileSystemAccessRightsData result = acl.CheckAndSetACL(logger, setHTDocsAccessRights);
                 if (!result.IsSuccess)
                 {
-                    gj.Add2Log("E", "Could not set access rights on folder: " + result.Path);
+                    logger.Add2Log("E", "Could not set access rights on folder: " + result.Path);
 
                 }
             }
@@ -370,10 +370,10 @@ namespace MAMP.Windows
 
         private void CheckIfConfFilesAreValid(Parser parse)
         {
-            gj.Add2Log("I", "Checking configuration files variables.");
+            logger.Add2Log("I", "Checking configuration files variables.");
             SimpleLogger.Add2LogDirectly("mampPath: " + Settings.GetBaseMampPath());
 
-            gj.Add2Log("I", "Base MAMP path is: " + Settings.GetBaseMampPath());
+            logger.Add2Log("I", "Base MAMP path is: " + Settings.GetBaseMampPath());
 
 
             //check and correct configuration
@@ -386,43 +386,43 @@ namespace MAMP.Windows
                 if (parse.ConfirmPHPDirectoriesAndConfigurationsExist())
                 {
                     changedPHPIniDir = true;
-                    gj.Add2Log("I", "For php version there is missing php.ini configuration. Now system needs to reconfigure itself.");
+                    logger.Add2Log("I", "For php version there is missing php.ini configuration. Now system needs to reconfigure itself.");
                 }
             }
             catch (Exception e)
             {
                 MessageBox.Show("MAMP could not create configuration files for PHP version. Please check your configuration permissions and write rights and try again. MAMP will exit now.", "Saving configuration", MessageBoxButton.OK, MessageBoxImage.Error);
-                gj.Add2Log("E", "MAMP could not create configuration files for PHP version. Please check your configuration permissions and write rights and try again. MAMP will exit now.");
+                logger.Add2Log("E", "MAMP could not create configuration files for PHP version. Please check your configuration permissions and write rights and try again. MAMP will exit now.");
                 if (e.Message != null)
                 {
-                    gj.Add2Log("E", e.Message);
+                    logger.Add2Log("E", e.Message);
                 }
 
                 if (e.InnerException != null)
                 {
-                    gj.Add2Log("E", e.InnerException.Message);
+                    logger.Add2Log("E", e.InnerException.Message);
                 }
                 throw e;
             }
 
             if (IsAnySystemStateChanged(parse) || changedPHPIniDir)
             {
-                gj.Add2Log("I", "System state changed. MAMP needs to reconfigure.");
+                logger.Add2Log("I", "System state changed. MAMP needs to reconfigure.");
                 ReconfigureConfPaths(false);
             }
 
             if (!SytemInformation.GetOSDetails().VistaOrNewer)
             {
-                gj.Add2Log("I", "This is old Win 5.x system");
-                gj.Add2Log("I", "PHP version set in configuration: " + parse.GetPHPversion());
-                gj.Add2Log("I", "PHP min version: " + parse.GetPhpMin());
-                gj.Add2Log("I", "PHP max version: " + parse.GetPhpMax());
+                logger.Add2Log("I", "This is old Win 5.x system");
+                logger.Add2Log("I", "PHP version set in configuration: " + parse.GetPHPversion());
+                logger.Add2Log("I", "PHP min version: " + parse.GetPhpMin());
+                logger.Add2Log("I", "PHP max version: " + parse.GetPhpMax());
                 // On pre-Vista systems, a PHP version other than min or max is switched to max.
                 if (parse.GetPHPversion() == parse.GetPhpMin() || parse.GetPHPversion() == parse.GetPhpMax()){
-                    gj.Add2Log("I", "Current php version is valid for system: " + parse.GetPHPversion());
+                    logger.Add2Log("I", "Current php version is valid for system: " + parse.GetPHPversion());
                 }
                 else{
-                    gj.Add2Log("I", "Current php version is not compatible with Win 5.x version.Reconfiguring paths.");
+                    logger.Add2Log("I", "Current php version is not compatible with Win 5.x version.Reconfiguring paths.");
                     ReconfigurePhpVersion();    
                 }
             }
@@ -431,39 +431,39 @@ namespace MAMP.Windows
         private bool IsAnySystemStateChanged(Parser parse)
         {
             string serverRootConf = parse.GetServerRootFromConf();
-            gj.Add2Log("I", "Server root is: '" + serverRootConf + "'");
+            logger.Add2Log("I", "Server root is: '" + serverRootConf + "'");
             // The comparison ignores case. A server root outside the current install path, for
             // example after the folder was moved, forces a full path reconfiguration.
             if (!serverRootConf.ToUpper().StartsWith(Settings.GetBaseMampPath().ToUpper()))
             {
                 SimpleLogger.Add2LogDirectly("Reconfiguring paths as serverroot is: " + serverRootConf);
-                gj.Add2Log("I", "Reconfiguring paths as serverroot is: " + serverRootConf);
+                logger.Add2Log("I", "Reconfiguring paths as serverroot is: " + serverRootConf);
                 return true;
             }
 
             //Check if PHP version is present, and this is causing crush
             SimpleLogger.Add2LogDirectly("Checking if current php version is valid.");
-            gj.Add2Log("I", "Checking if current php version is valid.");
+            logger.Add2Log("I", "Checking if current php version is valid.");
             if (!parse.DoesPHPVersionSetInConfigExists())
             {
                 SimpleLogger.Add2LogDirectly("Current PHP Version does not exist: " + parse.GetPHPversion());
-                gj.Add2Log("I", "Current PHP Version does not exist: " + parse.GetPHPversion());
+                logger.Add2Log("I", "Current PHP Version does not exist: " + parse.GetPHPversion());
                 return true;
             }
 
             SimpleLogger.Add2LogDirectly("Now checking if current PHP Version is max or min php version:" + parse.GetPHPversion());
-            gj.Add2Log("I", "Now checking if current PHP Version is max or min php version:" + parse.GetPHPversion());
+            logger.Add2Log("I", "Now checking if current PHP Version is max or min php version:" + parse.GetPHPversion());
 
             SimpleLogger.Add2LogDirectly("PHP Min Version is:" + parse.GetPhpMin());
-            gj.Add2Log("I", "PHP Min Version is:" + parse.GetPhpMin());
+            logger.Add2Log("I", "PHP Min Version is:" + parse.GetPhpMin());
             SimpleLogger.Add2LogDirectly("PHP Max Version is:" + parse.GetPhpMax());
-            gj.Add2Log("I", "PHP Max Version is:" + parse.GetPhpMax());
+            logger.Add2Log("I", "PHP Max Version is:" + parse.GetPhpMax());
             // Only the min or max bundled PHP version is accepted. Any other configured version
             // triggers reconfiguration.
             if (parse.GetPHPversion() != parse.GetPhpMin() && parse.GetPHPversion() != parse.GetPhpMax())
             {
                 SimpleLogger.Add2LogDirectly("Need reconfiguration as current PHP Version is not Min or Max.");
-                gj.Add2Log("I", "Need reconfiguration as current PHP Version is not Min or Max.");
+                logger.Add2Log("I", "Need reconfiguration as current PHP Version is not Min or Max.");
 
                 return true;
             }
@@ -484,14 +484,14 @@ namespace MAMP.Windows
             // below.
             if (e.Error != null)
             {
-                gj.Add2Log("E", "Exception in initilizing UI interface data.");
+                logger.Add2Log("E", "Exception in initilizing UI interface data.");
                 if (e.Error.Message != null)
                 {
-                    gj.Add2Log("E", e.Error.Message);
+                    logger.Add2Log("E", e.Error.Message);
                 }
                 if (e.Error.InnerException != null)
                 {
-                    gj.Add2Log("E", e.Error.InnerException.ToString());
+                    logger.Add2Log("E", e.Error.InnerException.ToString());
                 }
 
                 MessageBox.Show("MAMP has detected errors in configuration files. Please check logs for more details.", "Configuration", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -501,20 +501,20 @@ namespace MAMP.Windows
                 CheckAndStartApps(false);
             }
 
-            gj.Add2Log("I", "Finished initilizing UI interface data.");
+            logger.Add2Log("I", "Finished initilizing UI interface data.");
             btnPreferences.IsEnabled = true;
             btnCloud.IsEnabled = true;
             menuPreferences.IsEnabled = true;
-            gj.Add2Log("I", "Enabled Preferences button.");
+            logger.Add2Log("I", "Enabled Preferences button.");
 
             try
             {
-                gj.Add2Log("I", "Trying to start logging events for Windows events generated by MAMP PRO servers.");
+                logger.Add2Log("I", "Trying to start logging events for Windows events generated by MAMP PRO servers.");
                 StartLoggingEvents();
             }
             catch (Exception)
             {
-                gj.Add2Log("E", "Failed to start logging for events from Windows Events log.");
+                logger.Add2Log("E", "Failed to start logging for events from Windows Events log.");
             }
 
             CheckVisualCPPRuntimes();
@@ -522,7 +522,7 @@ namespace MAMP.Windows
 
             // Init banner data
             InitilizeBannerData();
-            gj.Add2Log("I", "Finished main app initialization.");
+            logger.Add2Log("I", "Finished main app initialization.");
 
             // FinishedInitialization becomes true only after the network check and the cloud check
             // have run. The cloud loop and the new-files prompt wait on it.
@@ -543,7 +543,7 @@ namespace MAMP.Windows
         {
             //get version from dll
             string mysqlbinversion = System.Diagnostics.FileVersionInfo.GetVersionInfo(Settings.GetBaseMampPath() + "bin\\mysql\\bin\\mysqld.exe").ProductVersion;
-            gj.Add2Log("I", "MySQL bin version: " + mysqlbinversion);
+            logger.Add2Log("I", "MySQL bin version: " + mysqlbinversion);
             try
             {
                 int lastIndex = mysqlbinversion.LastIndexOf(".");
@@ -551,8 +551,8 @@ namespace MAMP.Windows
             }
             catch (Exception exc)
             {
-                gj.Add2Log("E", "Error in fetching MySQL bin version.");
-                gj.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerExceptionAsString(exc));
+                logger.Add2Log("E", "Error in fetching MySQL bin version.");
+                logger.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerExceptionAsString(exc));
             }
             //fetch from data files
             return GetPROMySQLVersionAsTextDataFiles();
@@ -589,14 +589,14 @@ namespace MAMP.Windows
             {
                 FileDownloader fd = new FileDownloader();
                 string bannerUrl = string.Format(Constants.urlBannerData, FileManager.GetMAMPFileVersionSmall(Assembly.GetExecutingAssembly()));
-                gj.Add2Log("I", "Downloading banner metadata from : " + bannerUrl);
+                logger.Add2Log("I", "Downloading banner metadata from : " + bannerUrl);
                 string textBanner = fd.DownloadAsStringNonThread(bannerUrl);
                 bannerMetaData = JsonConvert.DeserializeObject<BannerData>(textBanner);
             }).ContinueWith(continuation =>
             {
                 if (continuation.Exception != null)
                 {
-                    gj.Add2Log("E", "Error in downloading banner metadata.");
+                    logger.Add2Log("E", "Error in downloading banner metadata.");
                     data.bannerData = null;
                     return;
                 }
@@ -618,7 +618,7 @@ namespace MAMP.Windows
                 // bytes are stored on the settings.
                 if (banner != null)
                 {
-                    gj.Add2Log("I", "Downloading image banner.");
+                    logger.Add2Log("I", "Downloading image banner.");
                     // German gets the German banner and every other language gets English. The
                     // action links are replaced as a side effect.
                     if (MAMP.Utility.Settings.GetCurrentLanguageCodeOnlyAvailable() == "de")
@@ -635,13 +635,13 @@ namespace MAMP.Windows
                         actionLower = banner.en.current.actionLower;
                     }
 
-                    gj.Add2Log("I", "Image banner url:" + url);
+                    logger.Add2Log("I", "Image banner url:" + url);
 
                     FileDownloader fd = new FileDownloader();
 
                     imageBytes = fd.DoDownloadSynchronous(url);
 
-                    gj.Add2Log("I", "Decoding image from byte array.");
+                    logger.Add2Log("I", "Decoding image from byte array.");
                     MemoryStream ms = new MemoryStream(imageBytes);
                     image = new BitmapImage();
                     image.BeginInit();
@@ -651,13 +651,13 @@ namespace MAMP.Windows
                 }
                 else
                 {
-                    gj.Add2Log("I", "Banner metadata is null. Please check current version and if internet connection is available.");
+                    logger.Add2Log("I", "Banner metadata is null. Please check current version and if internet connection is available.");
                 }
             }).ContinueWith(continuation =>
             {
                 if (continuation.Exception != null)
                 {
-                    gj.Add2Log("E", "There was an error in downloading or decoding image for banner.");
+                    logger.Add2Log("E", "There was an error in downloading or decoding image for banner.");
                     return;
                 }
                 if (imageBytes != null)
@@ -672,7 +672,7 @@ namespace MAMP.Windows
         /// </summary>
         private void CheckAndStartApps(bool restartAnyway = false)
         {
-            gj.Add2Log("I", "Checking ports.");
+            logger.Add2Log("I", "Checking ports.");
             // These handlers must be set before StartApps runs, because the port check and the
             // start failure path call them.
             portCheckOKHandler = new NetworkHelper.HandleRequest(PortChecksOK);
@@ -684,18 +684,18 @@ namespace MAMP.Windows
             {
                 if (Settings.IsProVersion())
                 {
-                    gj.Add2Log("I", "MAMP PRO also used on this computer.");
+                    logger.Add2Log("I", "MAMP PRO also used on this computer.");
                 }
             }
             catch (Exception e)
             {
-                gj.Add2Log("E", "Problem with openening registry key.");
-                gj.Add2Log("E", e.Message);
+                logger.Add2Log("E", "Problem with openening registry key.");
+                logger.Add2Log("E", e.Message);
             }
-            gj.Add2Log("I", "Start when MAMP start check.");
+            logger.Add2Log("I", "Start when MAMP start check.");
 
             //Move UI Data loading and form initilization to Dispatcher
-            gj.Add2Log("I", "Set data to data context.");
+            logger.Add2Log("I", "Set data to data context.");
 
             // DataContext must be set on the UI thread. The worker's completion handler can reach
             // this method from the dispatcher thread.
@@ -710,7 +710,7 @@ namespace MAMP.Windows
         {
             if (data == null)
             {
-                gj.Add2Log("E", "Data should not be null.");
+                logger.Add2Log("E", "Data should not be null.");
                 return;
             }
 
@@ -718,18 +718,18 @@ namespace MAMP.Windows
             // after a cloud import changed the web server.
             if (data.StartWhenMAMPStart)
             {
-                gj.Add2Log("I", "ShowLoadingIndicatorUI");
+                logger.Add2Log("I", "ShowLoadingIndicatorUI");
                 ShowLoadingIndicatorUI();
-                gj.Add2Log("I", "Starting MAMP server processes.");
+                logger.Add2Log("I", "Starting MAMP server processes.");
                 StartApps();
             }
             else
             {
                 if (startservers)
                 {
-                    gj.Add2Log("I", "ShowLoadingIndicatorUI");
+                    logger.Add2Log("I", "ShowLoadingIndicatorUI");
                     ShowLoadingIndicatorUI();
-                    gj.Add2Log("I", "Starting MAMP server processes as befre were started.");
+                    logger.Add2Log("I", "Starting MAMP server processes as befre were started.");
                     StartApps();
                 }
                 else
@@ -739,16 +739,16 @@ namespace MAMP.Windows
             }
 
             //Reinit registry for started MAMP
-            gj.Add2Log("I", "Init registry.");
+            logger.Add2Log("I", "Init registry.");
 
             // Writes a free flag and the install path to the registry on every start.
             InitRegistry();
-            gj.Add2Log("I", "Finished Init registry.");
+            logger.Add2Log("I", "Finished Init registry.");
         }
 
         private async Task InitUISettings(Parser ParserConf)
         {
-            gj.Add2Log("I", "Initilizing UI Settings from conf files.");
+            logger.Add2Log("I", "Initilizing UI Settings from conf files.");
             // Init data
             if (data == null)
             {
@@ -773,7 +773,7 @@ namespace MAMP.Windows
             // fails the worker.
             if (parse == null)
             {
-                gj.Add2Log("E", "General Exception! Parse object is null for MAMP Servers in InitUISet.!");
+                logger.Add2Log("E", "General Exception! Parse object is null for MAMP Servers in InitUISet.!");
             }
             // doc root
             string docroot = parse.getDocumentRootFromConf();
@@ -783,11 +783,11 @@ namespace MAMP.Windows
             // to 0 on failure, so the 80 and 3306 starting values never survive a parse error.
             if (int.TryParse(parse.getApachePortFromConf(), out apacheport))
             {
-                gj.Add2Log("I", "Apache port for MAMP:" + apacheport.ToString());
+                logger.Add2Log("I", "Apache port for MAMP:" + apacheport.ToString());
             }
             else
             {
-                gj.Add2Log("E", "There was an error in parsing configuration files for Apache: " + parse.getApachePortFromConf());
+                logger.Add2Log("E", "There was an error in parsing configuration files for Apache: " + parse.getApachePortFromConf());
                 throw new Exception("There was an error in parsing configuration files for Apache: " + parse.getApachePortFromConf());
             }
 
@@ -797,11 +797,11 @@ namespace MAMP.Windows
 
             if (int.TryParse(parse.GetMySQLPortFromConf(), out mysqlport))
             {
-                gj.Add2Log("I", "MySQL port for MAMP:" + mysqlport.ToString());
+                logger.Add2Log("I", "MySQL port for MAMP:" + mysqlport.ToString());
             }
             else
             {
-                gj.Add2Log("E", "There was an error in parsing configuration files for MySQL: " + parse.GetMySQLPortFromConf());
+                logger.Add2Log("E", "There was an error in parsing configuration files for MySQL: " + parse.GetMySQLPortFromConf());
                 throw new Exception("There was an error in parsing configuration files for MySQL: " + parse.GetMySQLPortFromConf());
             }
 
@@ -812,18 +812,18 @@ namespace MAMP.Windows
             try
             {
                 nginxport = parse.getNginxListenPort();
-                gj.Add2Log("I", "Nginx port for MAMP from configuration file:" + nginxport.ToString());
+                logger.Add2Log("I", "Nginx port for MAMP from configuration file:" + nginxport.ToString());
             }
             catch (Exception e)
             {
-                gj.Add2Log("E", "There was an error in parsing configuration files for Nginx!");
+                logger.Add2Log("E", "There was an error in parsing configuration files for Nginx!");
                 StringBuilder sb = new StringBuilder();
                 var args = FileManager.GetAllMessagesFromExceptionAndInnerException(e);
                 foreach (var arg in args)
                 {
                     sb.AppendLine(arg);
                 }
-                gj.Add2Log("E", sb.ToString());
+                logger.Add2Log("E", sb.ToString());
             }
 
 
@@ -846,25 +846,25 @@ namespace MAMP.Windows
             // Init Cloud
             try
             {
-                gj.Add2Log("I", "Initialize cloud option active.");
+                logger.Add2Log("I", "Initialize cloud option active.");
                 data.IsCloudActive = Convert.ToBoolean(Settings.ReadAppSetting("IsCloudActive"));
 
-                gj.Add2Log("I", "Initialize cloud database.");
+                logger.Add2Log("I", "Initialize cloud database.");
                 data.CloudDatabase = Settings.ReadAppSetting("CloudDatabase");
 
-                gj.Add2Log("I", "Initialize cloud IsCloudEncrypted.");
+                logger.Add2Log("I", "Initialize cloud IsCloudEncrypted.");
                 data.IsCloudEncrypted = Convert.ToBoolean(Settings.ReadAppSetting("IsCloudEncrypted"));
 
-                gj.Add2Log("I", "Initialize cloud enc key.");
+                logger.Add2Log("I", "Initialize cloud enc key.");
                 data.CloudEncryptionKey = Settings.ReadAppSetting("CloudEncryptionKey");
 
-                gj.Add2Log("I", "Initialize MyWebLink.");
+                logger.Add2Log("I", "Initialize MyWebLink.");
                 data.MyWebLink = Settings.ReadAppSetting("MyWebLink");
 
             }
             catch (Exception)
             {
-                gj.Add2Log("E", "Missing app setting in initialize section.");
+                logger.Add2Log("E", "Missing app setting in initialize section.");
             }
             // Other
             data.MySQLDbPath = parse.GetMySQLDataDirFromConf();
@@ -881,11 +881,11 @@ namespace MAMP.Windows
             // because a failed init leaves it unset.
             if (webServer == null)
             {
-                gj.Add2Log("E", "General Exception! WebServer is null.");
-                gj.Add2Log("E", "WebServer is:" + data.WebServer);
+                logger.Add2Log("E", "General Exception! WebServer is null.");
+                logger.Add2Log("E", "WebServer is:" + data.WebServer);
                 throw new Exception("General Exception! WebServer is null.");
             }
-            gj.Add2Log("I", "webServer port is: " + webServer.GetPort().ToString());
+            logger.Add2Log("I", "webServer port is: " + webServer.GetPort().ToString());
 
 
             //assignments
@@ -898,10 +898,10 @@ namespace MAMP.Windows
             }
 
             //add to log
-            gj.Add2Log("I", "Doc root:" + docroot);
-            gj.Add2Log("I", "Apache port:" + apacheport.ToString());
-            gj.Add2Log("I", "Mysql port is:" + mysqlport.ToString());
-            gj.Add2Log("I", "Finished Initilizing UI Settings.");
+            logger.Add2Log("I", "Doc root:" + docroot);
+            logger.Add2Log("I", "Apache port:" + apacheport.ToString());
+            logger.Add2Log("I", "Mysql port is:" + mysqlport.ToString());
+            logger.Add2Log("I", "Finished Initilizing UI Settings.");
         }
 
         private void InitPHPData(Parser parser)
@@ -971,7 +971,7 @@ namespace MAMP.Windows
 
         private void PortChecksFailed(string app, int port)
         {
-            gj.Add2Log("E", "Port is already used! Blocked app is: " + app + " and port: " + port.ToString());
+            logger.Add2Log("E", "Port is already used! Blocked app is: " + app + " and port: " + port.ToString());
 
             // Do this in background
             Task.Factory.StartNew<string>(() =>
@@ -1039,7 +1039,7 @@ namespace MAMP.Windows
 
             if (webServer == null)
             {
-                gj.Add2Log("E", "General exception, WebServer is null! Probably configuration is not valid?");
+                logger.Add2Log("E", "General exception, WebServer is null! Probably configuration is not valid?");
                 MessageBox.Show("MAMP could not start servers as configuration is not valid. Please check logs for more details and after editing configuration restart MAMP.", "Server start", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
@@ -1074,7 +1074,7 @@ namespace MAMP.Windows
 
         private void stoppedAllProcesses()
         {
-            gj.Add2Log("I", "Stopped all processes is called.");
+            logger.Add2Log("I", "Stopped all processes is called.");
             HideLoadingIndicatorUI();
             StoppingProcesses = false;
         }
@@ -1140,13 +1140,13 @@ namespace MAMP.Windows
                         //First start of MAMP or MAMP PRO
                         string newpass = "root";
                         ChangeMySQLPasswordOnServer("", newpass, data.mysqlport);
-                        gj.Add2Log("I", "First check when MySQL password is updated from empty to default was success.");
+                        logger.Add2Log("I", "First check when MySQL password is updated from empty to default was success.");
                         isMySQLFirstStart = false;
                     }
                     else
                     {
                         isMySQLFirstStart = false;
-                        gj.Add2Log("I", "First check when password is changed from empty to default was not success. Probably empty passowrd is now updated to default or new.");
+                        logger.Add2Log("I", "First check when password is changed from empty to default was not success. Probably empty passowrd is now updated to default or new.");
                     }
                 }
             }
@@ -1165,12 +1165,12 @@ namespace MAMP.Windows
             else
             if (TryToGetMySQLVersionFromFiles() == MySQLVersion.Version56 || TryToGetMySQLVersionFromFiles() == MySQLVersion.VersionUnknown)
             {
-                gj.Add2Log("I", "Database version 5.6 upgrading to 5.7.");
+                logger.Add2Log("I", "Database version 5.6 upgrading to 5.7.");
                 MessageBoxResult messageResult = MessageBox.Show("MySQL need to upgrade databases to version 5.7. It is highly recommended that you do upgrade process now. Would you continue with upgrade process now?", "MySQL upgrade", MessageBoxButton.YesNo, MessageBoxImage.Warning);
                 //preferences selected
                 if (messageResult == MessageBoxResult.Yes)
                 {
-                    MySQLTransferDatabasesSimple mySQLTransferDatabasesSimple = new MySQLTransferDatabasesSimple(1, 2, 0, data, gj, null);
+                    MySQLTransferDatabasesSimple mySQLTransferDatabasesSimple = new MySQLTransferDatabasesSimple(1, 2, 0, data, logger, null);
                     mySQLTransferDatabasesSimple.ShowDialog();
                 }
 
@@ -1403,7 +1403,7 @@ namespace MAMP.Windows
                 int port = 0;
                 if (!int.TryParse(mamppro[1], out port))
                 {
-                    gj.Add2Log("E", "Error in parsing port for MAMP PRO MySQL data.");
+                    logger.Add2Log("E", "Error in parsing port for MAMP PRO MySQL data.");
                 }
                 else
                 {
@@ -1439,16 +1439,16 @@ namespace MAMP.Windows
             catch (Exception exc)
             {
 
-                gj.Add2Log("E", "Error in closing MAMP application.");
-                gj.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerExceptionAsString(exc));
-                gj.Add2Log("E", "Stopping all threads.");
+                logger.Add2Log("E", "Error in closing MAMP application.");
+                logger.Add2Log("E", FileManager.GetAllMessagesFromExceptionAndInnerExceptionAsString(exc));
+                logger.Add2Log("E", "Stopping all threads.");
 
                 StopAllStatusThreads();
             }
             // Set after every path so the Apache, MySQL and cloud polling loops exit their next
             // iteration.
             IsClosing = true;
-            gj.Add2Log("F", "Closing MAMP application.");
+            logger.Add2Log("F", "Closing MAMP application.");
         }
 
         private void StopAllStatusThreads()
@@ -1496,7 +1496,7 @@ namespace MAMP.Windows
             {
                 if (webServer == null)
                 {
-                    gj.Add2Log("E", "General exception, WebServer is null! Probably configuration is not valid?");
+                    logger.Add2Log("E", "General exception, WebServer is null! Probably configuration is not valid?");
                     MessageBox.Show("MAMP could not start servers as configuration is not valid. Please check logs for more details and after editing configuration restart MAMP.", "Server start", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
@@ -1525,15 +1525,15 @@ namespace MAMP.Windows
         /// </summary>
         protected void PortChecksOK()
         {
-            gj.Add2Log("I", "Ports ok.");
-            gj.Add2Log("I", "Starting all processes.");
+            logger.Add2Log("I", "Ports ok.");
+            logger.Add2Log("I", "Starting all processes.");
 
             // If we are here we can start processess.
             //Get web server based on selection from settings
             webServer = ChooseWebServer(data.WebServer, ParserConfiguration);
             if (webServer == null)
             {
-                gj.Add2Log("E", "WebServer is null on starting processes!");
+                logger.Add2Log("E", "WebServer is null on starting processes!");
             }
 
             MAMPPROProcessData mamppro = GetMAMPPROProcessMySQLPassword();
@@ -1546,7 +1546,7 @@ namespace MAMP.Windows
         /// </summary>
         private void finishedStartRequest()
         {
-            gj.Add2Log("I", "Finished starting all processes.");
+            logger.Add2Log("I", "Finished starting all processes.");
             if (AppStarted)
             {
                 //only when program is first started test start page
@@ -1561,15 +1561,15 @@ namespace MAMP.Windows
 
         private void ApacheStartException(Exception exc)
         {
-            gj.Add2Log("E", "Starting process failed with Exception.");
+            logger.Add2Log("E", "Starting process failed with Exception.");
             if (exc.Message != null)
             {
-                gj.Add2Log("E", "Exception message:" + exc.Message);
+                logger.Add2Log("E", "Exception message:" + exc.Message);
             }
             Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
-                gj.Add2Log("E", "Error in starting Apache.");
-                gj.Add2Log("E", exc.Message);
+                logger.Add2Log("E", "Error in starting Apache.");
+                logger.Add2Log("E", exc.Message);
                 MessageBox.Show(exc.Message, Properties.Resources.MAMP_ErrorStart, MessageBoxButton.OK, MessageBoxImage.Warning);
                 HideLoadingIndicatorUI();
             }));
@@ -1607,7 +1607,7 @@ namespace MAMP.Windows
             }
             catch (Exception)
             {
-                gj.Add2Log("E", "There was an error opening vendor.example site, maybe browser is not set? ");
+                logger.Add2Log("E", "There was an error opening vendor.example site, maybe browser is not set? ");
             }
 
         }
@@ -1654,7 +1654,7 @@ namespace MAMP.Windows
             }
             else
             {
-                gj.Add2Log("<I>", "Set php version to current php max version:" + parser.GetCheckedPhpMax());
+                logger.Add2Log("<I>", "Set php version to current php max version:" + parser.GetCheckedPhpMax());
                 parser.writePHPVersion(parser.GetCheckedPhpMax());
                 parser.writePHPIniDir(parser.GetCheckedPhpMax());
                 parser.writeAdditionalLibrariesToPHP(parser.GetCheckedPhpMax());
@@ -1741,7 +1741,7 @@ namespace MAMP.Windows
             parser.writePHPVersion(parser.GetPhpMax());
             parser.writePHPIniDir(parser.GetPhpMax());
             parser.writeAdditionalLibrariesToPHP(parser.GetPhpMax());
-            gj.Add2Log("I", "Saved php max version to config file.");
+            logger.Add2Log("I", "Saved php max version to config file.");
 
             parser.WritePHPErrorLogToConf(FileManager.ClearExcessBackSlashes(mampPath + Constants.mainlogsPath + "phperror.log"));
             string phpversion = parser.GetPhpMax();
@@ -1814,7 +1814,7 @@ namespace MAMP.Windows
                                 }
                                 else if ((webServer != null && webServer.IsRunning()) && ProccessHelper.IsProcessActiveByName(Constants.PROC_MYSQL, false, true, ParserConfiguration.GetMySQLDataDirFromConf()))
                                 {
-                                    gj.Add2Log("I", "WebServer and mysql are active.");
+                                    logger.Add2Log("I", "WebServer and mysql are active.");
                                     //if webserver and mysql are active than ports are free, we can go on to starting
                                     if (portCheckOKHandler != null)
                                     {
@@ -1826,7 +1826,7 @@ namespace MAMP.Windows
                                 }
                                 else
                                 {
-                                    gj.Add2Log("I", "WebServer or mysql are not active, checking ports.");
+                                    logger.Add2Log("I", "WebServer or mysql are not active, checking ports.");
                                     //get new to be used web server check only running, no stopped ones
                                     IWebServer wserver = ChooseWebServer(data.WebServer, ParserConfiguration);
                                     CheckAllPorts ports = new CheckAllPorts(portCheckOKHandler, portCheckFailedHandler, wserver.GetPort(), mysql, wserver.GetName());
@@ -1836,11 +1836,11 @@ namespace MAMP.Windows
                         }
                         else
                         {
-                            gj.Add2Log("E", "Exception in start apps.");
+                            logger.Add2Log("E", "Exception in start apps.");
 
                             if (continuation.Exception.Message != null)
                             {
-                                gj.Add2Log("E", "Exception on start apps:" + continuation.Exception.Message);
+                                logger.Add2Log("E", "Exception on start apps:" + continuation.Exception.Message);
                             }
                             if (startFailed != null)
                             {
@@ -1851,10 +1851,10 @@ namespace MAMP.Windows
             }
             catch (Exception e)
             {
-                gj.Add2Log("E", "Exception in start apps.");
+                logger.Add2Log("E", "Exception in start apps.");
                 if (e.Message != null)
                 {
-                    gj.Add2Log("E", "Exception on start apps:" + e.Message);
+                    logger.Add2Log("E", "Exception on start apps:" + e.Message);
                 }
                 if (startFailed != null)
                 {
@@ -1971,7 +1971,7 @@ namespace MAMP.Windows
             // The string holds "A" for the Apache service and "M" for the MySQL service.
             if (result == string.Empty || result == null)
             {
-                gj.Add2Log("I", "MAMP checked MAMPPRO services are not active.");
+                logger.Add2Log("I", "MAMP checked MAMPPRO services are not active.");
             }
             else
             {
@@ -1987,7 +1987,7 @@ namespace MAMP.Windows
                 {
                     serverResult = "MySQL";
                 }
-                gj.Add2Log("E", "MAMP checked MAMPPRO service are active! Servers: " + serverResult + " " + result);
+                logger.Add2Log("E", "MAMP checked MAMPPRO service are active! Servers: " + serverResult + " " + result);
                 MessageBox.Show("MAMP has detected that MAMPPRO services (" + serverResult + ") are active. Please exit MAMP and use MAMPPRO to stop services before using MAMP servers.", "MAMPPRO services active", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
@@ -2002,10 +2002,10 @@ namespace MAMP.Windows
             eventLog = new EventLog(Constants.eventLog_Application);
             if (eventLog == null)
             {
-                gj.Add2Log("E", "Could not log events.");
+                logger.Add2Log("E", "Could not log events.");
                 return;
             }
-            gj.Add2Log("I", "Started logging events form Windows Application events generated  by MAMP PRO servers.");
+            logger.Add2Log("I", "Started logging events form Windows Application events generated  by MAMP PRO servers.");
             eventLog.EntryWritten += OnEntryWritten;
             eventLog.EnableRaisingEvents = true;
         }
@@ -2030,7 +2030,7 @@ namespace MAMP.Windows
                 builder.AppendLine("EventID:" + e.Entry.EventID.ToString());
                 builder.AppendLine("UserName:" + e.Entry.UserName);
                 builder.AppendLine("TimeGenerated:" + e.Entry.TimeGenerated.ToShortTimeString());
-                gj.Add2Log("I", builder.ToString());
+                logger.Add2Log("I", builder.ToString());
             }
         }
         #endregion
@@ -2041,24 +2041,24 @@ namespace MAMP.Windows
         /// </summary>
         private void CheckVisualCPPRuntimes()
         {
-            gj.Add2Log("I", "Starting checking VC rutime versions.");
+            logger.Add2Log("I", "Starting checking VC rutime versions.");
             Task<CheckVisualCppRuntimes>.Factory.StartNew(() =>
             {
                 OSDetails os = SytemInformation.GetOSDetails();
                 CheckVisualCppRuntimes check = new CheckVisualCppRuntimes(Settings.GetBaseMampPath(), os.VistaOrNewer);
                 if (check.CheckIfAllRuntimesAreOk())
                 {
-                    gj.Add2Log("I", "Executed checking VC versions was success.");
-                    gj.Add2Log("I", "VC2010 runtime:" + check.IsVC2010.ToString());
+                    logger.Add2Log("I", "Executed checking VC versions was success.");
+                    logger.Add2Log("I", "VC2010 runtime:" + check.IsVC2010.ToString());
                     if (os.VistaOrNewer)
                     {
-                        gj.Add2Log("I", "VC2012 runtime:" + check.IsVC2012.ToString());
-                        gj.Add2Log("I", "VC2015 runtime:" + check.IsVC2015.ToString());
+                        logger.Add2Log("I", "VC2012 runtime:" + check.IsVC2012.ToString());
+                        logger.Add2Log("I", "VC2015 runtime:" + check.IsVC2015.ToString());
                     }
                 }
                 else
                 {
-                    gj.Add2Log("E", "Checking VC versions was not success.");
+                    logger.Add2Log("E", "Checking VC versions was not success.");
                 }
                 return check;
 
@@ -2067,22 +2067,22 @@ namespace MAMP.Windows
                 //logging and error if failed
                 if (continuation.Exception != null)
                 {
-                    gj.Add2Log("E", "VC runtimes tests failed with Exception from main class.");
+                    logger.Add2Log("E", "VC runtimes tests failed with Exception from main class.");
                     return;
                 }
                 if (continuation.Result == null)
                 {
-                    gj.Add2Log("E", "VC runtimes tests produced null as result.");
+                    logger.Add2Log("E", "VC runtimes tests produced null as result.");
                     return;
                 }
                 CheckVisualCppRuntimes result = continuation.Result;
                 if (result.IsSuccess)
                 {
-                    gj.Add2Log("I", "VC runtimes tests were ok.");
+                    logger.Add2Log("I", "VC runtimes tests were ok.");
                     return;
                 }
                 //logging and error if failed
-                gj.Add2Log("E", "VC runtimes tests failed.");
+                logger.Add2Log("E", "VC runtimes tests failed.");
                 string msg = "System has detected corrupted VC version:";
                 string msg2 = " Please exit application, reinstall VC runtime and run again.";
                 // Every missing runtime gets its own box. 2012 and 2015 are checked only on Vista
@@ -2130,7 +2130,7 @@ namespace MAMP.Windows
             }
             else
             {
-                gj.Add2Log("E", "Banner action is not a web link: " + actionUpper);
+                logger.Add2Log("E", "Banner action is not a web link: " + actionUpper);
             }
         }
 
@@ -2147,7 +2147,7 @@ namespace MAMP.Windows
             }
             else
             {
-                gj.Add2Log("E", "Banner action is not a web link: " + actionLower);
+                logger.Add2Log("E", "Banner action is not a web link: " + actionLower);
             }
         }
 
@@ -2400,7 +2400,7 @@ namespace MAMP.Windows
 
             if (activate)
             {
-                gj.Add2Log("I", "Turning On Cloud.");
+                logger.Add2Log("I", "Turning On Cloud.");
                 Exception lastError = null;
                 // Login runs on a pool thread with blocking waits. Failing auth falls back to
                 // turning the cloud off, and exceptions are shown after the await.
@@ -2430,25 +2430,25 @@ namespace MAMP.Windows
 
                 if (lastError != null)
                 {
-                    gj.Add2Log("I", "Cloud Failed to Start: \n" + lastError);
+                    logger.Add2Log("I", "Cloud Failed to Start: \n" + lastError);
                     MessageBox.Show("Failed to start Cloud, see the Log for more information.", "MAMP Cloud", MessageBoxButton.OK);
                 }
                 else
                 {
-                    gj.Add2Log("I", "Cloud Started.");
+                    logger.Add2Log("I", "Cloud Started.");
                 }
             }
             else
             {
-                gj.Add2Log("I", "Turning Off Cloud.");
+                logger.Add2Log("I", "Turning Off Cloud.");
                 if (CloudController.Provider != null)
                 {
                     await CloudController.PollingSession.Stop();
-                    gj.Add2Log("I", "Turning Off Cloud.");
+                    logger.Add2Log("I", "Turning Off Cloud.");
                     await CloudController.CancelOperations();
-                    gj.Add2Log("I", "All Cloud Operations Cancelled.");
+                    logger.Add2Log("I", "All Cloud Operations Cancelled.");
                     await CloudController.Provider.Disconnect();
-                    gj.Add2Log("I", "Cloud Disconnected.");
+                    logger.Add2Log("I", "Cloud Disconnected.");
                     // Unsubscribing here balances the subscriptions made in
                     // HandleCloudProviderChanged.
                     CloudController.Provider.OnAuthCompleted -= Provider_OnAuthCompleted;
@@ -2475,7 +2475,7 @@ namespace MAMP.Windows
             SetCloudProgress(null);
             SetCloudLayerVisibility(true);
             SetCloudLayerMessage(Properties.Resources.MAMP_Cloud_Archiving);
-            gj.Add2Log("I", "Upload Started.");
+            logger.Add2Log("I", "Upload Started.");
 
             string database = "";
             if (!string.IsNullOrEmpty(data.CloudDatabase))
@@ -2487,7 +2487,7 @@ namespace MAMP.Windows
             if (await CloudController.SetupPackDirectoryForUpload(data, database, message => SetCloudLayerMessage(message)))
             {
                 await CloudController.PollingSession.Pause();
-                gj.Add2Log("I", "Directory has been prepared for Upload.");
+                logger.Add2Log("I", "Directory has been prepared for Upload.");
                 SetCloudLayerMessage(Properties.Resources.MAMP_Cloud_Archiving);
 
                 IMAMPUploadSession uploadSession = CloudController.Provider.CreateUploadSession();
@@ -2516,13 +2516,13 @@ namespace MAMP.Windows
                 }
                 else
                 {
-                    gj.Add2Log("I", "Archive Uploaded.");
+                    logger.Add2Log("I", "Archive Uploaded.");
                     SetCloudLayerMessage(Properties.Resources.MAMP_Cloud_Cleanup);
                     // Polling is reset after a successful upload, so the app's own upload is not
                     // reported as new remote data.
                     await CloudController.PollingSession.Reset();
                     FileManager.DeleteDirectory(CloudController.HostPackFolderPath);
-                    gj.Add2Log("I", "Pack Directory deleted.");
+                    logger.Add2Log("I", "Pack Directory deleted.");
                     SetCloudCancelButtonEnabled(false);
                 }
             }
@@ -2550,7 +2550,7 @@ namespace MAMP.Windows
             SetCloudLayerVisibility(true);
             SetCloudLayerMessage(Properties.Resources.MAMP_Cloud_Checking);
             SetCloudProgress(null);
-            gj.Add2Log("I", "Checking if Archive Exists remotely...");
+            logger.Add2Log("I", "Checking if Archive Exists remotely...");
 
             // The remote name depends on the encryption setting. If no matching archive exists,
             // the method returns silently.
@@ -2579,7 +2579,7 @@ namespace MAMP.Windows
                 return;
             }
 
-            gj.Add2Log("I", "Archive Exists remotely.");
+            logger.Add2Log("I", "Archive Exists remotely.");
             SetCloudLayerMessage(Properties.Resources.MAMP_Cloud_DeletingTemp);
             CloudController.ClearTempFiles();
             // Leftovers from an earlier download are removed so stale archives are not imported.
@@ -2605,7 +2605,7 @@ namespace MAMP.Windows
                 {
                 }
             }
-            gj.Add2Log("I", "Deleted Temp Files.");
+            logger.Add2Log("I", "Deleted Temp Files.");
 
             SetCloudProgress(0);
             SetCloudLayerMessage(Properties.Resources.MAMP_Cloud_Downloading);
@@ -2623,7 +2623,7 @@ namespace MAMP.Windows
             };
             downloadSession.OnDownloadFailed += (session, error) =>
             {
-                gj.Add2Log("E", error.ToString());
+                logger.Add2Log("E", error.ToString());
                 Window errorWindow = new MessageBoxIconOkCancel(true, "See the log for more information.", string.Empty, "Unknown Download Error");
                 errorWindow.Owner = this;
                 errorWindow.ShowDialog();
@@ -2634,7 +2634,7 @@ namespace MAMP.Windows
             downloadError = await MAMPCloudZipperExtensions.ZippedDownload(downloadSession, remoteFile, outputFolder, encryptionKey, null);
             if (downloadError != null)
             {
-                gj.Add2Log("E", downloadError.ToString());
+                logger.Add2Log("E", downloadError.ToString());
                 if (downloadError is UnauthorizedAccessException)
                 {
                     MessageBox.Show(Properties.Resources.Error_FileLocked, Properties.Resources.Error);
@@ -2662,7 +2662,7 @@ namespace MAMP.Windows
                     {
                         try
                         {
-                            gj.Add2Log("I", "Download contains all required files.");
+                            logger.Add2Log("I", "Download contains all required files.");
                             bool databaseImported = false;
                             if (FileManager.FileExists(databaseArchive))
                             {
@@ -2677,12 +2677,12 @@ namespace MAMP.Windows
                                     {
                                         throw new Exception("Database import failed.");
                                     }
-                                    gj.Add2Log("I", "Database Imported.");
+                                    logger.Add2Log("I", "Database Imported.");
                                     databaseImported = true;
                                 }
                                 else
                                 {
-                                    gj.Add2Log("E", "Failed to Database Extract Archive.");
+                                    logger.Add2Log("E", "Failed to Database Extract Archive.");
                                 }
                             }
 
@@ -2714,7 +2714,7 @@ namespace MAMP.Windows
                                 CloudController.CreateBackup(data.DocumentRoot);
                             }
                             SetCloudProgress(null);
-                            gj.Add2Log("I", "Backup Created.");
+                            logger.Add2Log("I", "Backup Created.");
                             Thread.Sleep(500);
 
                             SetCloudLayerMessage(Properties.Resources.MAMP_Cloud_Copying);
@@ -2759,7 +2759,7 @@ namespace MAMP.Windows
                         }
                         catch (Exception exc)
                         {
-                            gj.Add2Log("E", "Error Importing Cloud Data: \n" + exc);
+                            logger.Add2Log("E", "Error Importing Cloud Data: \n" + exc);
                             if (exc is IOException)
                             {
                                 MessageBox.Show(Properties.Resources.Error_InvalidFileName, Properties.Resources.Error);
@@ -2805,9 +2805,9 @@ namespace MAMP.Windows
             string localHostName = "/" + Constants.LocalhostCloudName;
             string localHostEncryptedName = "/" + Constants.LocalhostCloudEncryptedName;
             bool normalArchiveExists = await CloudController.Provider.FileExistRemote(localHostName);
-            gj.Add2Log("I", "Normal Archive Exists remotely.");
+            logger.Add2Log("I", "Normal Archive Exists remotely.");
             bool encryptedArchiveExists = await CloudController.Provider.FileExistRemote(localHostEncryptedName);
-            gj.Add2Log("I", "Encrypted Archive Exists remotely.");
+            logger.Add2Log("I", "Encrypted Archive Exists remotely.");
             SetCloudProgress(50);
 
             if (normalArchiveExists || encryptedArchiveExists)
@@ -2819,14 +2819,14 @@ namespace MAMP.Windows
                 if (normalArchiveExists && !data.IsCloudEncrypted)
                 {
                     await CloudController.Provider.DeleteOnCloud(localHostName);
-                    gj.Add2Log("I", "Normal Archive has been deleted.");
+                    logger.Add2Log("I", "Normal Archive has been deleted.");
                     deleted = true;
                 }
                 SetCloudProgress(75);
                 if (encryptedArchiveExists && data.IsCloudEncrypted)
                 {
                     await CloudController.Provider.DeleteOnCloud(localHostEncryptedName);
-                    gj.Add2Log("I", "Encrypted Archive has been deleted.");
+                    logger.Add2Log("I", "Encrypted Archive has been deleted.");
                     deleted = true;
                 }
                 if (deleted)
@@ -2970,7 +2970,7 @@ namespace MAMP.Windows
                 // only when it is stopped.
                 CloudController.PollingSession.PollingInterval = Debugger.IsAttached ? 10000 : 180000;
                 await CloudController.PollingSession.Start(MAMPCloudZipperExtensions.PackFolder, "");
-                gj.Add2Log("I", "Update Checker Started.");
+                logger.Add2Log("I", "Update Checker Started.");
             }
             UpdateCloudItemsList().Wait();
         }
@@ -3029,7 +3029,7 @@ namespace MAMP.Windows
         private async void Provider_OnAuthFailed(CloudAuthException error)
         {
             data.IsCloudActive = false;
-            gj.Add2Log("E", error.ToString());
+            logger.Add2Log("E", error.ToString());
             MessageBox.Show(Properties.Resources.Cloud_AuthError, "MAMP Cloud");
             await CheckAndUpdateCloudIntegrity(true);
         }
@@ -3117,9 +3117,9 @@ namespace MAMP.Windows
 
         private MySQLVersion CheckMySQLVersion(string path)
         {
-            gj.Add2Log("I", "Cheking version with: " + path);
+            logger.Add2Log("I", "Cheking version with: " + path);
             string text = FileManager.LoadTextFromFile(path);
-            gj.Add2Log("I", "Current MySQL version is: " + text);
+            logger.Add2Log("I", "Current MySQL version is: " + text);
             if (MySQLUpgradeInfo.GetMySQLVersionFromUpgradeText(text) == MySQLVersion.Version55)
             {
                 return MySQLVersion.Version55;

@@ -20,7 +20,7 @@ namespace MAMP.Windows
         {
             if (!CloudTypeOperation.RegisterSerial(txtSerial.Text.Trim()))
             {
-                gj.Add2Log("I", "Cloud serial was refused.");
+                logger.Add2Log("I", "Cloud serial was refused.");
                 txtResult.Text = Properties.Resources.Serial_InvalidKey;
                 return;
             }

@@ -77,7 +77,7 @@ namespace MAMP.Windows
                 }
             }
             parser.SaveChanges();
-            gj.Add2Log("I", "Saved free ports to configuration.");
+            logger.Add2Log("I", "Saved free ports to configuration.");
             startAppsReq(true);
             Close();
         }

@@ -60,7 +60,7 @@ namespace MAMP.Windows
             // The path is joined without adding a separator, so GetBaseMampPath must return a path
             // that ends in a backslash.
             string pathfile = MAMP.Utility.Settings.GetBaseMampPath() + "logs\\mampapp.log";
-            gj.Add2Log("I", $"Path to log file: " + pathfile);
+            logger.Add2Log("I", $"Path to log file: " + pathfile);
             // The editor is opened before the flags are set and before the dialog closes.
             OpenNotepad(pathfile);
 

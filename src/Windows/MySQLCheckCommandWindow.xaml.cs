@@ -79,23 +79,23 @@ namespace MAMP.Windows
 
             if (commandType == MySQLToolsCommandEnum.repair)
             {
-                gj.Add2Log("I", "Selected repair command.");
+                logger.Add2Log("I", "Selected repair command.");
                 // The command line comes from app settings and is prefixed with a space so it can
                 // follow the executable name.
                 command = " " + string.Format(Settings.ReadAppSetting("RepairMysqlCommand"), data.mysqlport);
             }
             else if (commandType == MySQLToolsCommandEnum.update)
             {
-                gj.Add2Log("I", "Selected upgrade command.");
+                logger.Add2Log("I", "Selected upgrade command.");
                 command = " " + string.Format(Settings.ReadAppSetting("UpgradeMysqlCommand"), data.mysqlport);
             }
             else
             {
-                gj.Add2Log("I", "Selected check command.");
+                logger.Add2Log("I", "Selected check command.");
                 command = " " + string.Format(Settings.ReadAppSetting("CheckMysqlCommand"), data.mysqlport);
             }
 
-            gj.Add2Log("I", "Starting mysql command:" + command);
+            logger.Add2Log("I", "Starting mysql command:" + command);
 
             // Upgrade runs mysql_upgrade and returns early; repair and check both run mysqlcheck,
             // differing only in their setting.
@@ -132,7 +132,7 @@ namespace MAMP.Windows
         /// </summary>
         private void ResultWithString(string s)
         {
-            gj.Add2Log("I", "Got string from mysql command.");
+            logger.Add2Log("I", "Got string from mysql command.");
             Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
             {
                 ActionInProgress.Visibility = Visibility.Collapsed;
@@ -148,11 +148,11 @@ namespace MAMP.Windows
         {
             if (e.Message != null)
             {
-                gj.Add2Log("E", "Error ic executing mysql command:" + e.Message);
+                logger.Add2Log("E", "Error ic executing mysql command:" + e.Message);
             }
             else
             {
-                gj.Add2Log("E", "Error ic executing mysql command");
+                logger.Add2Log("E", "Error ic executing mysql command");
             }
 
             Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
@@ -179,7 +179,7 @@ namespace MAMP.Windows
             }
             catch (Exception e)
             {
-                gj.Add2Log("E", $"Error in scrolling items: {e.Message}");
+                logger.Add2Log("E", $"Error in scrolling items: {e.Message}");
             }
         }
     }

@@ -61,7 +61,7 @@ namespace MAMP.Windows
                 }
                 catch (Exception exc)
                 {
-                    gj.Add2Log("E", "Could not read the database list: " + exc.Message);
+                    logger.Add2Log("E", "Could not read the database list: " + exc.Message);
                 }
             }
 
@@ -280,7 +280,7 @@ namespace MAMP.Windows
             phpIni.WritePHPExtensionDirToConf(FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\" + version + "\\ext\\"));
             phpIni.writeCacheToPHPIni(phpEngine.GetCacheName(settings.PHPVersionID, settings.PHPCacheID));
             phpIni.SaveChanges();
-            gj.Add2Log("I", "Saved preferences to configuration.");
+            logger.Add2Log("I", "Saved preferences to configuration.");
         }
     }
 }

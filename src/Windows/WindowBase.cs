@@ -32,7 +32,7 @@ namespace MAMP.Windows
         protected Thread threadApacheStart, threadMYSQLStart,
             threadConfigStart, threadOpenStartPage;
 
-        protected Logger.LoggerToFile gj = new Logger.LoggerToFile("mampapp.log");
+        protected Logger.LoggerToFile logger = new Logger.LoggerToFile("mampapp.log");
 
         protected Process procApache = null;
         protected Process procMysql = null;
@@ -85,7 +85,7 @@ namespace MAMP.Windows
             {
                 if (str.ToLower() == "/logenable")
                 {
-                    if (gj != null)
+                    if (logger != null)
                         Logger.LoggerToFile.IsEnabled = true;
                     Utility.SimpleLogger.IsEnabled = true;
                 }
@@ -285,7 +285,7 @@ namespace MAMP.Windows
                                 "Launcher",
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Warning);
-                gj.AddToLog("E", $"Launcher exception:" + FileManager.GetAllMessagesFromExceptionAndInnerException(exc));
+                logger.AddToLog("E", $"Launcher exception:" + FileManager.GetAllMessagesFromExceptionAndInnerException(exc));
             }
 
             return false;
@@ -360,7 +360,7 @@ namespace MAMP.Windows
             string fileTemplate = Settings.GetBaseMampPath() + string.Format(Constants.apacheconftemplatepath, DateTime.Now.ToString("-yyyy-dd-MM-HH-mm-ss"));
             if (FileManager.CopyFile(filePotentialToBackUp, fileTemplate, true))
             {
-                gj.Add2Log("I", "Backuped old Apache configuration in: " + fileTemplate);
+                logger.Add2Log("I", "Backuped old Apache configuration in: " + fileTemplate);
             }
         }
     }
