@@ -91,7 +91,7 @@ namespace MAMP.Utility
 
                 string content = JsonConvert.SerializeObject(Cache);
                 byte[] bytes = Encoding.UTF8.GetBytes(content);
-                // DPAPI takes entropy as its optional entropy. Load must pass the same bytes or
+                // entropy is DPAPI's optional entropy. Load must pass the same bytes or
                 // Unprotect fails.
                 byte[] encryptedBytes = ProtectedData.Protect(bytes, entropy, DataProtectionScope.CurrentUser);
                 using (FileStream stream = File.Open(Path, FileMode.Create)) 
