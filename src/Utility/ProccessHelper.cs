@@ -103,8 +103,8 @@ namespace MAMP.Utility
                     bool isParentApache = false;
                     foreach (Process proc in allprocesses)
                     {
-                        // The parent lookup throws when WMI cannot find the process; the catch
-                        // below then makes the whole result false.
+                        // A process that has exited since the listing has no parent and is
+                        // checked by its id alone.
                         Process parentproc = GetParentProcessById(proc.Id);
                         if (parentproc != null)
                         {
@@ -300,9 +300,10 @@ namespace MAMP.Utility
             using (ManagementObjectCollection.ManagementObjectEnumerator moEnum = moResults.GetEnumerator())
             {
                 Process parent = null;
-                // Throws when WMI has no row, for example because the process already exited.
+                // No WMI row, for example because the process already exited, gives null, as an
+                // exited parent does.
                 if (!moEnum.MoveNext())
-                    throw new Exception("Problem with getting process parent.");
+                    return null;
                 uint parentId = (UInt32)moEnum.Current["ParentProcessId"];
                 try
                 {
