@@ -68,6 +68,9 @@ namespace MAMP.Utility
                     string argument = string.Format(" -b {0}:{1}",this.PhpHost, this.PhpCGIPort)   +    
                                                                                                     " -c \"" + this.PhpConf + "\"";
                    
+                    // php-cgi inherits this; without it the single php-cgi ends after its default
+                    // 500 requests and PHP pages fail until the servers are restarted.
+                    Environment.SetEnvironmentVariable("PHP_FCGI_MAX_REQUESTS", "0");
                     ProcessStartHelper.DoShellExecuteCommandProcessIDBlockUI(Settings.GetBaseMampPath(), fileToDo, argument);
 
                     // The nginx config path is converted to forward slashes before it is passed

@@ -383,11 +383,11 @@ namespace MAMP.Utility
             String dataDir = "datadir = ";
             Match match;
             // Only the first "datadir = " line is read, and the value runs to the end of that
-            // line.
+            // line. Spaces inside the path, as in an install folder with a space, are kept.
             match = Regex.Match(mysqlConfText, dataDir + ".*");
             if (match.Success)
             { 
-                return match.Value.Replace(dataDir, String.Empty).Replace(" ", string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty);
+                return match.Value.Replace(dataDir, String.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty).Trim();
             }
 
             return String.Empty;
@@ -1542,8 +1542,9 @@ namespace MAMP.Utility
                 SimpleLogger.Add2LogDirectly("Nginx port from configuration: " + match.Value);
                 
                 // Written with one space before default_server, which the reader's space stripping
-                // accepts.
+                // accepts. The IPv6 listen line that follows it gets the same port.
                 String newPortLine = Constants.NginxPortListen + String.Format(@"{0} default_server;", nginxport);
+                NginxConfText = Regex.Replace(NginxConfText, Constants.NginxPortListen + @"\[::\]:[0-9]+ default_server;", Constants.NginxPortListen + "[::]:" + nginxport + " default_server;");
                 NginxConfText = NginxConfText.Replace(match.Value, newPortLine);
 
                 return true;

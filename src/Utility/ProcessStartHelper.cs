@@ -13,7 +13,8 @@ namespace MAMP.Utility
         }
         /// <summary>
         /// Runs the tool synchronously with its standard output redirected and returns everything
-        /// it printed. Blocks the calling thread until the process exits.
+        /// it printed, or empty text when it exits with an error code. Blocks the calling thread
+        /// until the process exits.
         /// </summary>
         public static string DoShellExecuteCommandWithResultNonThread(string pathMamp, string filename, string arguments)
         {
@@ -44,6 +45,10 @@ namespace MAMP.Utility
                     // check is what ends it.
                     output += proc.StandardOutput.ReadToEnd();
                 } while (!proc.HasExited);
+                // A tool that fails part way, such as mysqldump on a missing database, may
+                // already have printed some of its output.
+                if (proc.ExitCode != 0)
+                    return string.Empty;
                 return output;
             }
             catch (Exception exc)

@@ -150,8 +150,10 @@ namespace MAMP.Tests
 
             Assert.Equal("1\tit's\n2\tNULL\n7\n", mysql.Sql("SELECT id, name FROM alpha.items ORDER BY id; SELECT id FROM beta.items; DROP DATABASE alpha; DROP DATABASE beta;"));
 
-            // A save while the server cannot be reached fails instead of packing an empty dump.
+            // A save while the server cannot be reached fails instead of packing an empty dump,
+            // and so does one naming a database that is gone, though mysqldump prints its header.
             Assert.False(await CloudController.SetupPackDirectoryForUpload(new MAMPSettings { DocumentRoot = DocumentRoot, mysqlport = 1 }, "alpha", message => { }));
+            Assert.False(await CloudController.SetupPackDirectoryForUpload(new MAMPSettings { DocumentRoot = DocumentRoot, mysqlport = mysql.Port }, "alpha", message => { }));
         }
 
         [Fact]

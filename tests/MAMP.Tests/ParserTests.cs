@@ -59,6 +59,11 @@ namespace MAMP.Tests
             Assert.Contains("basedir = " + Slashed("bin\\mysql\\"), myini);
             Assert.Contains("datadir = " + Slashed("db\\mysql\\"), myini);
 
+            // An install folder with a space keeps it in the data folder that is read back.
+            parser.WriteMySQLDataDirToConf("C:\\Web Dev\\MAMP\\db\\mysql\\");
+            parser.SaveChanges();
+            Assert.Equal("C:/Web Dev/MAMP/db/mysql/", NewParser().GetMySQLDataDirFromConf());
+
             string phpini = Install.Read("conf/php8.2.0/php.ini");
             Assert.Contains("error_log = \"" + Slashed("logs\\php_error.log") + "\"", phpini);
             Assert.Contains("extension_dir = \"" + FileManager.ClearExcessBackSlashes(mampPath + "bin\\php\\php8.2.0\\ext\\") + "\"", phpini);
@@ -144,6 +149,7 @@ namespace MAMP.Tests
             Parser reread = NewParser();
             Assert.Equal("8080", reread.getApachePortFromConf());
             Assert.Equal(7890, reread.getNginxListenPort());
+            Assert.Contains(Constants.NginxPortListen + "[::]:7890 default_server;", Install.Read("conf/nginx/nginx.conf"));
             Assert.Equal("3310", reread.GetMySQLPortFromConf());
             Assert.Contains("'3310'; // MySQL port", Install.Read("bin/phpMyAdmin/config.inc.php"));
             Assert.Contains("'3310'; // MySQL port", Install.Read("bin/phpMyAdmin5/config.inc.php"));

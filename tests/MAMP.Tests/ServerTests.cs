@@ -85,7 +85,7 @@ namespace MAMP.Tests
         public void StartRunsNginxPhpAndMySqlAndStopEndsThemThenCallsBack()
         {
             Directory.CreateDirectory(Install.Base + "bin\\nginx\\");
-            StandIn(PhpCgi, "exec '" + Named("php-cgi") + "' 60");
+            StandIn(PhpCgi, "echo \"$PHP_FCGI_MAX_REQUESTS\" > \"$0.env\"\nexec '" + Named("php-cgi") + "' 60");
             StandIn(Nginx, "case \"$*\" in *'-s stop'*) kill $(cat '" + NginxPid + "'); exit;; esac\necho $$ > '" + NginxPid + "'\nexec '" + Named("nginx") + "' 60");
             StandIn(Mysqld, "echo $$ > '" + MysqlPid + "'\nexec '" + Named("mysqld") + "' 60");
             StandIn(Mysqladmin, "kill $(cat '" + MysqlPid + "')");
@@ -101,6 +101,8 @@ namespace MAMP.Tests
             Assert.True(started.Wait(10000));
             Assert.True(Until(() => web.IsRunning() && MySqlRunning()));
             Assert.Equal("-b 127.0.0.1:9100 -c " + phpIni, Args(PhpCgi));
+            // No request limit, so php-cgi does not end after its default 500 requests.
+            Assert.Equal("0", File.ReadAllText(Install.Base + PhpCgi + ".env").Trim());
             Assert.Equal("-c " + FileManager.ChangeBackSlashToSlash(Install.Base + "conf/nginx/nginx.conf"), Args(Nginx));
             Assert.Equal("--defaults-file=" + Install.Base + "conf\\mysql\\my.ini", Args(Mysqld));
 
