@@ -25,10 +25,5 @@ namespace Logger
                 SimpleLogger.Add2LogDirectly(Settings.GetGeneralMAMPLogsFolder() + logFileName, "[" + type + "] " + message);
             }
         }
-
-        public void AddToLog(string type, string message)
-        {
-            Add2Log(type, message);
-        }
     }
 }

@@ -285,7 +285,7 @@ namespace MAMP.Windows
                                 "Launcher",
                                 MessageBoxButton.OK,
                                 MessageBoxImage.Warning);
-                logger.AddToLog("E", $"Launcher exception:" + FileManager.GetAllMessagesFromExceptionAndInnerException(exc));
+                logger.Add2Log("E", $"Launcher exception:" + FileManager.GetAllMessagesFromExceptionAndInnerException(exc));
             }
 
             return false;
