@@ -210,7 +210,7 @@ namespace MAMP.Helpers
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -268,7 +268,7 @@ namespace MAMP.Helpers
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return false;
