@@ -21,7 +21,7 @@ namespace MAMP.Utility
         /// throws if there is none.
         /// </summary>
         public PHPSettings()
-            : this(PHPSettings.GetLatest54PHPVersion().Value)
+            : this(PHPSettings.GetLatest55PHPVersion().Value)
         {
         }
 
@@ -58,7 +58,7 @@ namespace MAMP.Utility
             return phpConf;
         }
 
-        static private KeyValuePair<double, string> GetLatest54PHPVersion()
+        static private KeyValuePair<double, string> GetLatest55PHPVersion()
         {
             SimpleLogger.Add2LogDirectly("Checking Final phpversion in branch 55...");
             Dictionary<double, string> versions = FileManager.PHPVersionsFromDirectory(false);
