@@ -107,9 +107,6 @@ namespace MAMP.Utility
 
             if (matches.Count > 0)
             {
-                string phpVerColumnValue = string.Empty;
-
-
                 MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {
@@ -135,9 +132,6 @@ namespace MAMP.Utility
 
             if (matches.Count > 0)
             {
-                string phpVerColumnValue = string.Empty;
-
-
                 MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {
@@ -163,9 +157,6 @@ namespace MAMP.Utility
 
             if (matches.Count > 0)
             {
-                string phpVerColumnValue = string.Empty;
-
-
                 MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {
