@@ -40,7 +40,6 @@ namespace MAMP.Utility
 
         public MySQLDBConnection()
         {
-            var appsetting = new Model.AppSettings();
             server = "127.0.0.1";
             port = 3306;
             database = "mysql";
