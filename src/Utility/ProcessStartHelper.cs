@@ -553,9 +553,6 @@ namespace MAMP.Utility
                     if (proc.WaitForExit(10000))
                         proc.WaitForExit();
 
-                    var output = outputBuilder.ToString();
-
-
                     var errorOutput = errorBuilder.ToString();
 
 
@@ -799,7 +796,6 @@ namespace MAMP.Utility
                 };
 
                 var process = Process.Start(procInfo);
-                var output = string.Empty;
                 do
                 {
                 } while (!process.HasExited);
@@ -819,9 +815,6 @@ namespace MAMP.Utility
 
             try
             {
-
-                StringBuilder outputBuilder = new StringBuilder();
-
 
                 ProcessStartInfo pro = new ProcessStartInfo()
                 {
