@@ -756,7 +756,7 @@ namespace MAMP.Utility
             {
                 try
                 {
-                    listOfMatches.Add((match.Value));
+                    listOfMatches.Add(match.Value);
                 }
                 catch (Exception ex)
                 {
@@ -777,7 +777,7 @@ namespace MAMP.Utility
             {
                 try
                 {
-                    listOfMatches.Add((match.Value));
+                    listOfMatches.Add(match.Value);
                 }
                 catch (Exception ex)
                 {
@@ -1536,7 +1536,7 @@ namespace MAMP.Utility
             // The same pattern as getNginxListenPort, so whatever that reads is what gets
             // replaced.
             var nginxPortListenExpr = Constants.NginxPortListen + "([^]]+)default_server;";
-            match = Regex.Match(NginxConfText, @nginxPortListenExpr);
+            match = Regex.Match(NginxConfText, nginxPortListenExpr);
             if (match.Success)
             {
                 SimpleLogger.Add2LogDirectly("Nginx port from configuration: " + match.Value);
