@@ -339,9 +339,8 @@ namespace MAMP.Utility
                         int result = int.Parse(portMatch.Value);
                         return result.ToString();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        String message = ex.Message.ToString();
                         // port not valid number
                     }
                 }
@@ -367,9 +366,8 @@ namespace MAMP.Utility
                         int result = int.Parse(portMatch.Value);
                         return result.ToString();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        String message = ex.Message.ToString();
                         // port not valid number
                     }
                 }
