@@ -447,7 +447,7 @@ namespace MAMP.Utility
                     StringBuilder outputBuilder = new StringBuilder();
 
 
-                    ProcessStartInfo pro = new ProcessStartInfo()
+                    ProcessStartInfo procInfo = new ProcessStartInfo()
                     {
                         FileName = pathMamp + filename,
                         Arguments = arguments,
@@ -462,7 +462,7 @@ namespace MAMP.Utility
 
                     Process proc = new Process
                     {
-                        StartInfo = pro,
+                        StartInfo = procInfo,
                         EnableRaisingEvents = true
                     };
 
@@ -519,7 +519,7 @@ namespace MAMP.Utility
                         return;
                     }
 
-                    ProcessStartInfo pro = new ProcessStartInfo()
+                    ProcessStartInfo procInfo = new ProcessStartInfo()
                     {
                         FileName = pathMamp + filename,
                         Arguments = arguments,
@@ -533,7 +533,7 @@ namespace MAMP.Utility
                     };
                     Process proc = new Process
                     {
-                        StartInfo = pro,
+                        StartInfo = procInfo,
                         EnableRaisingEvents = true
                     };
 
@@ -672,7 +672,7 @@ namespace MAMP.Utility
                     StringBuilder outputBuilder = new StringBuilder();
 
 
-                    ProcessStartInfo pro = new ProcessStartInfo()
+                    ProcessStartInfo procInfo = new ProcessStartInfo()
                     {
                         FileName = pathMamp + filename,
                         Arguments = arguments,
@@ -687,7 +687,7 @@ namespace MAMP.Utility
 
                     Process proc = new Process
                     {
-                        StartInfo = pro,
+                        StartInfo = procInfo,
                         EnableRaisingEvents = true
                     };
 
@@ -816,7 +816,7 @@ namespace MAMP.Utility
             try
             {
 
-                ProcessStartInfo pro = new ProcessStartInfo()
+                ProcessStartInfo procInfo = new ProcessStartInfo()
                 {
                     FileName = pathMamp + filename,
                     Arguments = arguments,
@@ -831,7 +831,7 @@ namespace MAMP.Utility
 
                 Process proc = new Process
                 {
-                    StartInfo = pro,
+                    StartInfo = procInfo,
 
                 };
 
