@@ -21,7 +21,7 @@ namespace MAMP.Utility
         /// throws if there is none.
         /// </summary>
         public PHPSettings()
-            : this(PHPSettings.GetLatest54PHPVersion().Value)
+            : this(PHPSettings.GetLatest55PHPVersion().Value)
         {
         }
 
@@ -58,7 +58,7 @@ namespace MAMP.Utility
             return phpConf;
         }
 
-        static private KeyValuePair<double, string> GetLatest54PHPVersion()
+        static private KeyValuePair<double, string> GetLatest55PHPVersion()
         {
             SimpleLogger.Add2LogDirectly("Checking Final phpversion in branch 55...");
             Dictionary<double, string> versions = FileManager.PHPVersionsFromDirectory(false);
@@ -107,9 +107,6 @@ namespace MAMP.Utility
 
             if (matches.Count > 0)
             {
-                string phpVerColumnValue = string.Empty;
-
-
                 MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {
@@ -135,9 +132,6 @@ namespace MAMP.Utility
 
             if (matches.Count > 0)
             {
-                string phpVerColumnValue = string.Empty;
-
-
                 MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {
@@ -163,9 +157,6 @@ namespace MAMP.Utility
 
             if (matches.Count > 0)
             {
-                string phpVerColumnValue = string.Empty;
-
-
                 MatchCollection matches2 = Regex.Matches(matches[0].Value, @"\""[^\""]*\""");
                 if (matches2.Count > 0)
                 {

@@ -339,9 +339,8 @@ namespace MAMP.Utility
                         int result = int.Parse(portMatch.Value);
                         return result.ToString();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        String message = ex.Message.ToString();
                         // port not valid number
                     }
                 }
@@ -367,9 +366,8 @@ namespace MAMP.Utility
                         int result = int.Parse(portMatch.Value);
                         return result.ToString();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        String message = ex.Message.ToString();
                         // port not valid number
                     }
                 }
@@ -756,7 +754,7 @@ namespace MAMP.Utility
             {
                 try
                 {
-                    listOfMatches.Add((match.Value));
+                    listOfMatches.Add(match.Value);
                 }
                 catch (Exception ex)
                 {
@@ -777,7 +775,7 @@ namespace MAMP.Utility
             {
                 try
                 {
-                    listOfMatches.Add((match.Value));
+                    listOfMatches.Add(match.Value);
                 }
                 catch (Exception ex)
                 {
@@ -1536,7 +1534,7 @@ namespace MAMP.Utility
             // The same pattern as getNginxListenPort, so whatever that reads is what gets
             // replaced.
             var nginxPortListenExpr = Constants.NginxPortListen + "([^]]+)default_server;";
-            match = Regex.Match(NginxConfText, @nginxPortListenExpr);
+            match = Regex.Match(NginxConfText, nginxPortListenExpr);
             if (match.Success)
             {
                 SimpleLogger.Add2LogDirectly("Nginx port from configuration: " + match.Value);

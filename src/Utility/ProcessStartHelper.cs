@@ -447,7 +447,7 @@ namespace MAMP.Utility
                     StringBuilder outputBuilder = new StringBuilder();
 
 
-                    ProcessStartInfo pro = new ProcessStartInfo()
+                    ProcessStartInfo procInfo = new ProcessStartInfo()
                     {
                         FileName = pathMamp + filename,
                         Arguments = arguments,
@@ -462,7 +462,7 @@ namespace MAMP.Utility
 
                     Process proc = new Process
                     {
-                        StartInfo = pro,
+                        StartInfo = procInfo,
                         EnableRaisingEvents = true
                     };
 
@@ -519,7 +519,7 @@ namespace MAMP.Utility
                         return;
                     }
 
-                    ProcessStartInfo pro = new ProcessStartInfo()
+                    ProcessStartInfo procInfo = new ProcessStartInfo()
                     {
                         FileName = pathMamp + filename,
                         Arguments = arguments,
@@ -533,7 +533,7 @@ namespace MAMP.Utility
                     };
                     Process proc = new Process
                     {
-                        StartInfo = pro,
+                        StartInfo = procInfo,
                         EnableRaisingEvents = true
                     };
 
@@ -552,9 +552,6 @@ namespace MAMP.Utility
                     // seconds is left running.
                     if (proc.WaitForExit(10000))
                         proc.WaitForExit();
-
-                    var output = outputBuilder.ToString();
-
 
                     var errorOutput = errorBuilder.ToString();
 
@@ -675,7 +672,7 @@ namespace MAMP.Utility
                     StringBuilder outputBuilder = new StringBuilder();
 
 
-                    ProcessStartInfo pro = new ProcessStartInfo()
+                    ProcessStartInfo procInfo = new ProcessStartInfo()
                     {
                         FileName = pathMamp + filename,
                         Arguments = arguments,
@@ -690,7 +687,7 @@ namespace MAMP.Utility
 
                     Process proc = new Process
                     {
-                        StartInfo = pro,
+                        StartInfo = procInfo,
                         EnableRaisingEvents = true
                     };
 
@@ -799,7 +796,6 @@ namespace MAMP.Utility
                 };
 
                 var process = Process.Start(procInfo);
-                var output = string.Empty;
                 do
                 {
                 } while (!process.HasExited);
@@ -820,10 +816,7 @@ namespace MAMP.Utility
             try
             {
 
-                StringBuilder outputBuilder = new StringBuilder();
-
-
-                ProcessStartInfo pro = new ProcessStartInfo()
+                ProcessStartInfo procInfo = new ProcessStartInfo()
                 {
                     FileName = pathMamp + filename,
                     Arguments = arguments,
@@ -838,7 +831,7 @@ namespace MAMP.Utility
 
                 Process proc = new Process
                 {
-                    StartInfo = pro,
+                    StartInfo = procInfo,
 
                 };
 
