@@ -220,7 +220,7 @@ namespace MAMP
             if (e.Exception.StackTrace != null)
             {
                 SimpleLogger.Add2LogDirectly(logFilePath, "\n----Stack Trace------\n");
-                SimpleLogger.Add2LogDirectly(logFilePath, e.Exception.StackTrace.ToString());
+                SimpleLogger.Add2LogDirectly(logFilePath, e.Exception.StackTrace);
             }
 
 

@@ -27,7 +27,7 @@ namespace MAMP.Windows
             base.OnContentRendered(e);
 
             // The version is read when the window is first rendered, not in the constructor.
-            this.buildNumber.Text = "Version: " + FileManager.GetCurrentMAMPBuildVersion(false).ToString();
+            this.buildNumber.Text = "Version: " + FileManager.GetCurrentMAMPBuildVersion(false);
 
             // Collapsed rather than Hidden, so the caption takes no space and the SizeToContent
             // window shrinks to fit when it is absent.
