@@ -28,7 +28,7 @@ namespace MAMP.Windows
             {
                 resultCheck = NetworkHelper.CheckIfInternetConnectionIsOn();
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
             }
             if (resultCheck)
